@@ -1,0 +1,13 @@
+// The maker's copy of Json.NET under its own namespace, bridged to the Newtonsoft.Json package.
+using System;
+
+namespace Quavarel.Newtonsoft.Json
+{
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public sealed class JsonPropertyAttribute : Attribute
+    {
+        public string PropertyName { get; }
+        public JsonPropertyAttribute() { }
+        public JsonPropertyAttribute(string propertyName) { PropertyName = propertyName; }
+    }
+}
