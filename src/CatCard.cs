@@ -771,7 +771,7 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener
 
 			if (hp)
 			{
-				hp.text = catInstance.data.GetUnmodifiedHealth(Mathf.Max(starTabOpen, 0)).ToString("f0");
+				hp.text = catInstance.data.GetUnmodifiedHealth(Mathf.Max(starTabOpen, 0), 1).ToString("f0");
 			}
 		}
 

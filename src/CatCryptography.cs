@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using Quavarel;
 using Quavarel.Cryptography;
 using Quavarel.Managers;
 using Quavarel.Newtonsoft.Json;

@@ -7,6 +7,7 @@ using System.Linq;
 using Quavarel;
 using Catastrophe;
 using Quavarel.Debugging;
+using Quavarel.Extensions;
 using Quavarel.Store;
 using Quavarel.Managers;
 using Quavarel.Newtonsoft.Json;
@@ -211,7 +212,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
 		get { return KoIAPManager.Get; }
 	}
 
-	public IEnumerator<ShopItemData> ShopItems {
+	public IEnumerable<ShopItemData> ShopItems {
 		get {
 			// With no current quest, or during a tutorial quest, only CatBoxes items are yielded.
 			// LoadShopData has already moved those to summonItems, so this normally yields
@@ -230,7 +231,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
 		}
 	}
 
-	public IEnumerator<ShopItemData> SummonItems {
+	public IEnumerable<ShopItemData> SummonItems {
 		get {
 			using (List<ShopItemData>.Enumerator enumerator = summonItems.GetEnumerator ()) {
 				while (enumerator.MoveNext ()) {
@@ -544,7 +545,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
 		{
 			for (int i = 0; i < item.Rewards.Count; i++) {
 				KoReward reward = item.Rewards [i];
-				RewardCategory rewardCategory = StringTools.ParseEnum (reward.Category, RewardCategory.NotAwardable);
+				RewardCategory rewardCategory = StringTools.ParseEnum<RewardCategory> (reward.Category, RewardCategory.NotAwardable);
                 // Flag bit 8 skips the GachaStar bonus. Only real-money purchases get it: the tier
                 // enum is raised by the modifier's integer result and capped at CatTier5, so Tier3
                 // with a bonus of 3 becomes Tier5.

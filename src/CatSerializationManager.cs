@@ -54,7 +54,7 @@ public class CatSerializationManager : KoSerializationManager
     /// An active save profile replaces the default path, but the ".bak" suffix is still appended
     /// for backup depths, e.g. depth 1 gives ".dat.bak1".
     /// </summary>
-    public override string SavePath(int redundantPath)
+    public override string SavePath(int redundantPath = 0)
     {
         string savePath = string.Empty;
         if (useOldSavePath) savePath = $"/save-v105-{Catastrophe.PlayerInfo.UUID}.dat";

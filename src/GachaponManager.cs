@@ -13,6 +13,7 @@ using Quavarel.Extensions.MeshSlice;
 using Quavarel.Extensions.RichString;
 using Quavarel.Extensions.ODSwitch;
 using Quavarel.Utils;
+using Quavarel.Tuning;
 
 /**
 * @class GachaponManager

@@ -2,6 +2,7 @@ using Catastrophe;
 using Quavarel;
 using Quavarel.Core;
 using Quavarel.Managers;
+using Quavarel.UI;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

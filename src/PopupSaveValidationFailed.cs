@@ -4,6 +4,7 @@ using Quavarel.UI;
 using Quavarel.Managers;
 using Quavarel.Debugging;
 using Quavarel.Utils;
+using Prime31;
 
 
 using System.Text;

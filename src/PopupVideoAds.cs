@@ -1,6 +1,7 @@
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.UI;
+using Quavarel.Tuning;
 using Catastrophe;
 using System.Collections.Generic;
 using UnityEngine;

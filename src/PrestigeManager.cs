@@ -15,7 +15,7 @@ public class PrestigeManager : KoLoadableManager<PrestigeManager>, ILoadable, IS
     /// Stat session name also used by CatQuestManager to save and restore MAX_LOCATION_VISITED
     /// around quests.
     /// </summary>
-    public const string STAT_SESSION_PRESTIGE = "Prestige";
+    public const string STAT_SESSION_PRESTIGE = "prestige";
     private LoadResponse loadResponse;
 
     protected void Initialize()

@@ -1,3 +1,4 @@
+using Catastrophe;
 using Quavarel;
 using Quavarel.Managers;
 using System;

@@ -592,7 +592,7 @@ namespace Catastrophe
 
       for (int surface_iteration = 0; surface_iteration < ownedCats.Count; ++surface_iteration)
       {
-        if (this.CanMergeAnyStar(ownedCats[surface_iteration].data))
+        if (CanMergeAnyStar(ownedCats[surface_iteration].data))
         {
           mergable = true;
         }
@@ -710,7 +710,7 @@ namespace Catastrophe
       for (int surface_iteration = 0; surface_iteration < ownedCats.Count; ++surface_iteration)
       {
 
-        if (this.CanMergeAnyStar(ownedCats[surface_iteration].data))
+        if (CanMergeAnyStar(ownedCats[surface_iteration].data))
         {
           mergable = true;
         }
@@ -973,7 +973,7 @@ namespace Catastrophe
 
         for (int y = 0; y < ownedCats.Count; y++)
         {
-          if (this.CanMergeAnyStar(ownedCats[y].data))
+          if (CanMergeAnyStar(ownedCats[y].data))
           {
             mergable = true;
           }

@@ -19,16 +19,9 @@ namespace Catastrophe
 {
     public partial class MainGame : IGame, IGlobalButtonHandler, IEventListener, IDisposable
     {
-        enum DuelState
-        {
-            Nothing,
-            AnimatingIn,
-            AnimatingOut,
-        }
-
         public void Flip1v1()
         {
-            if (mDuelState == DuelState.Nothing)
+            if (mDuelState == DuelState.NotInDuel)
             {
                 if (m1v1CatSave != null)
                 {

@@ -635,7 +635,7 @@ namespace Catastrophe {
             return gachaLootStr;
         }
 
-        void DespawnAllEnemies(bool enemyDied, bool hasDied, bool critPerformed, float timeUntilNextSpawn) {
+        void DespawnAllEnemies(bool enemyDied, bool hasDied, bool critPerformed, float timeUntilNextSpawn = 1f) {
             if (CurrentEnemyGroup != null && CurrentEnemyGroup.enemies != null && CurrentEnemyGroup.ui != null) {
                 if (CurrentEnemyGroup.ui.Count > CurrentEnemyGroup.enemies.Count) {
                     Logger.Error($"Calling DespawnAllEnemies, and ui.Count={CurrentEnemyGroup.ui.Count} > enemies.Count={CurrentEnemyGroup.enemies.Count}");

@@ -176,7 +176,7 @@ namespace Catastrophe
         /// </summary>
         void LeaveBoss()
         {
-            DespawnAllEnemies(animated: false);
+            DespawnAllEnemies(false, false, false);
 
             TimeUntilSpawn = 1f;
 
@@ -184,7 +184,7 @@ namespace Catastrophe
 
             KoSingletonManager<LocationManager>.Get.ReverseLocation();
 
-            UpdateLocation(clearUI: false);
+            UpdateLocation();
         }
         #endregion
 

@@ -527,7 +527,7 @@ namespace Catastrophe
 			// bonuses at levels 5 and 10 but not the one at 15.
 			for(int i = 0; i < bonuses.Count; i++)
 			{
-				if(tickerSave.catInstance.GetBonusIndexOwnedState(bonuses[i].index) == OwnedState.Unpurchased
+				if(tickerSave.catInstance.GetBonusIndexOwnedState(bonuses[i].index) == CatInstance.CatBonusOwnedState.NotOwned
 					&& bonuses[i].level <= dynamicStartingLevel)
 				{
 					ticker.PurchaseUpgrade(bonuses[i], false, false);
@@ -636,9 +636,9 @@ namespace Catastrophe
 
 				if(mCatSlotUpdaters.Count > 0)
 				{
-					if(ab.Buff is BoostData)
+					if(ab.Buff != null && ab.Buff.boostData != null)
 					{
-						switch((ab.Buff as BoostData).boostData.effect)
+						switch(ab.Buff.boostData.effect)
 						{
 							case "HireRarityCat":
 								try

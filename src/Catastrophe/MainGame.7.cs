@@ -13,7 +13,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using Development;
 using Quavarel.Backend.DataLogging;
 using Quavarel.DataStructures;
-using Debug = Debugging.Debug;
+using Debug = UnityEngine.Debug;
 using Quavarel.UnityProfiling;
 using System.Collections;
 
@@ -1033,7 +1033,7 @@ namespace Catastrophe
 
         public static void CollectCatBox(string context, string landingDataID)
         {
-            KoSingletonManager<PlayerInfo>.Get.AddFreeGacha(landingDataID, context);
+            KoSingletonManager<PlayerInfo>.Get.AddFreeGacha(landingDataID, context, 1);
             KoSingletonManager<KoStatManager>.Get.IncrementStat("GACHA_PICKED_UP", 1);
         }
 

@@ -25,6 +25,9 @@ public partial class MainGame : IGame, IGlobalButtonHandler, IEventListener, IDi
 		SetupComplete,
 		InDuel,
 		AnimatingOut,
+		NotAvailable = NotInDuel,
+		START1V1 = AnimatingIn,
+		DuelExtended = AnimatingIn,
 	}
 
 	/// <summary>

@@ -193,8 +193,8 @@ namespace Catastrophe
             // Need to initialize those database depend values.
             switch (gameMode)
             {
-                case GameMode.Playing:
-                    // Only Playing mode loads pipeline-dependent values. Other modes reach the
+                case GameMode.LoadFromCSV:
+                    // Only LoadFromCSV mode loads pipeline-dependent values. Other modes reach the
                     // first-run reset and the wave request without them.
                     InitFromDataPipeline();
                     break;

@@ -8,6 +8,7 @@ using Quavarel;
 using Quavarel.Extensions;
 using Quavarel.Managers;
 using Quavarel.Store;
+using Quavarel.Tuning;
 using Quavarel.UI;
 using Quavarel.Utils;
 
@@ -1733,7 +1734,7 @@ namespace Catastrophe
 			}
 		}
 
-		public void SubtractCurrency( CurrencyType currencyType, double amount, string analyticItemID )
+		public void SubtractCurrency( CurrencyType currencyType, double amount, string analyticItemID = null )
 		{
 			bool dispatchEvent = true;
 			double absoluteAmount = Math.Abs( amount );
@@ -1981,7 +1982,7 @@ namespace Catastrophe
 			return checkIfTrue;
 		}
 
-		public IEnumerator<StatBonus> GetActiveAbilityBonuses(bool includeRewardBonuses)
+		public IEnumerator<StatBonus> GetActiveAbilityBonuses(bool includePermanentAbilities)
 		{
 			for (int i = 0; i < renewingAbilities.Count; ++i)
 			{
@@ -2038,7 +2039,7 @@ namespace Catastrophe
 				
 			}
 
-			if ( includeRewardBonuses )
+			if ( includePermanentAbilities )
 			{
 				for ( int i = 0; i < this.rewardBonuses.Count; i++ )
 				{
@@ -2627,7 +2628,7 @@ namespace Catastrophe
 			return values;
 		}
 
-		public HashSet<EnemyInstance> DealDamage( double amount, PreferredTarget target, bool doesDamageBleedOver = false, Dictionary<EnemyFaction, double> factionScalers = null, List<EnemyInstance> enemiesToAttack = null )
+		public HashSet<EnemyInstance> DealDamage( double amount, PreferredTarget target = PreferredTarget.NoPreference, bool doesDamageBleedOver = false, Dictionary<EnemyFaction, double> factionScalers = null, List<EnemyInstance> enemiesToAttack = null )
 		{
 			HashSet<EnemyInstance> enemiesAttacked = new HashSet<EnemyInstance>();
 			if ( currentEnemyGroup != null )

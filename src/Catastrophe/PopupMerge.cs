@@ -67,7 +67,7 @@ namespace Catastrophe
 					// Only entry 0 computes its border, background and icon; the other entries
 					// copy them, so entry 0 must stay first.
 					if (i == 0) {
-						CatabasePanel.ChangeBorder (catabase.CurrentData.defaultRarity, mergeEntries [i].border, border: true);
+						CatabasePanel.ChangeBorder (catabase.CurrentData.defaultRarity, mergeEntries [i].border, catCardBorders: true);
 						CatabasePanel.ChangeBorder (catabase.CurrentData.defaultRarity, mergeEntries [i].bg);
 						CatabasePanel.ChangeIcon (catabase.CurrentData.FindTypeTrait (), catabase.CurrentData.defaultRarity, mergeEntries [i].typeIcon);
 					} else {

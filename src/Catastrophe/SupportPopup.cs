@@ -18,6 +18,7 @@ using Quavarel.View;
 using Quavarel.Managers;
 using Quavarel.UI;
 using Quavarel.Tweaks;
+using Prime31;
 
 namespace Catastrophe
 {

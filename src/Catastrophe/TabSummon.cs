@@ -14,6 +14,7 @@ using Quavarel.KoEditorHelpers;
 #endif
 using Quavarel.Core;
 using Quavarel.Store;
+using Quavarel.Tuning;
 
 namespace Catastrophe
 {

@@ -4,6 +4,7 @@ using Quavarel.Core;
 using Quavarel.Managers;
 using Quavarel.Social;
 using Quavarel.Store;
+using Quavarel.Tuning;
 using Quavarel.UI;
 using System;
 using System.Collections.Generic;
@@ -233,7 +234,7 @@ namespace Catastrophe
 
             if (CatPurchaseManager.Get.IAPStore != null)
             {
-                var data = CatPurchaseManager.Get.GetVisibleLandingShowcases();
+                var data = new List<LandingScreenShowcaseData>(CatPurchaseManager.Get.GetVisibleLandingShowcases());
                 for (int i = 0; i < data.Count; ++i)
                 {
                     var showcase = data[i];

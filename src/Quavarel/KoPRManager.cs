@@ -93,6 +93,8 @@ namespace Quavarel {
 		public virtual IEnumerator BeginLoad() {
 			if (KoSingletonManager<KoPlayFabManager>.Exists) {
 				if (KoSingletonManager<KoPlayFabManager>.Get.ClientAPI.IsLoggedIn) {
+					yield return StartCoroutine(KoSingletonManager<KoPlayFabManager>.Get.ClientAPI.GetRedeemCodes(
+						(KoRedeemCodeData[] result) => { foreach (KoRedeemCodeData code in result) { redeemCodes[code.codeHash] = code; } }));
 					Coroutine coroutine = StartCoroutine(KoSingletonManager<KoPlayFabManager>.Get.ClientAPI.GetCompensations(
 					                                                                    (KoCompensation[] result) => {
 						compensations = result;

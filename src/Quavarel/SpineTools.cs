@@ -3,6 +3,7 @@ namespace Quavarel
     using Quavarel.Utils;
     using System;
     using System.Collections.Generic;
+    using Spine.Unity;
     using UnityEngine;
 
     public static class SpineTools

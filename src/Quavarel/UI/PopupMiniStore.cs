@@ -9,6 +9,7 @@ using Catastrophe;
 using Quavarel;
 using Quavarel.Core;
 using Quavarel.Store;
+using Quavarel.Tuning;
 using Quavarel.UI;
 using Quavarel.Managers;
 

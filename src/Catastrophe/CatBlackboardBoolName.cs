@@ -1,0 +1,10 @@
+namespace Catastrophe
+{
+    /// <summary>
+    /// Flags kept on the CatBlackboard.
+    /// </summary>
+    public enum CatBlackboardBoolName
+    {
+        NoInternet = 0,
+    }
+}

@@ -1,0 +1,22 @@
+using Quavarel.Managers;
+using UnityEngine;
+
+namespace Catastrophe
+{
+    /// <summary>
+    /// The game's prefab loader: the framework loader, plus the cats' textures.
+    /// </summary>
+    public class CatPrefabLoader : KoPrefabLoader
+    {
+        public static new CatPrefabLoader Get
+        {
+            get { return KoSingletonManager<KoPrefabLoader>.Get as CatPrefabLoader; }
+        }
+
+        /// <summary>A texture of the cat's skeleton, from Resources/Cats/&lt;actorID&gt;/&lt;name&gt;.</summary>
+        public static Texture2D GetCatTexturePath(CatData data, string textureName)
+        {
+            return Resources.Load<Texture2D>("Cats/" + data.actorID + "/" + textureName);
+        }
+    }
+}

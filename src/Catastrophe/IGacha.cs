@@ -1,0 +1,9 @@
+namespace Catastrophe
+{
+    /// <summary>
+    /// The summoning machine handed to the game at start.
+    /// </summary>
+    public interface IGacha
+    {
+    }
+}

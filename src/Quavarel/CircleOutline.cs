@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Quavarel
+{
+    /// <summary>
+    /// A round outline effect around a UI graphic, shown while enabled.
+    /// </summary>
+    public class CircleOutline : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Quavarel
+{
+    /// <summary>
+    /// Anything KoInventoryManager can hold.
+    /// </summary>
+    public interface IItem
+    {
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+namespace Quavarel.Managers
+{
+    /// <summary>
+    /// The game clock. Network time is asked for at start and on "REQUEST_INTERNET_TIME"; the time
+    /// server is this machine's clock, reachable whenever the engine reports a network. Each answer
+    /// sends "internetTimeCallback" (whether network time is known). Now is network time once
+    /// known, else the device clock; CachedNow is Now as of this frame.
+    /// </summary>
+    public class KoTimeManager : KoSingletonManager<KoTimeManager>, IEventListener
+    {
+        public enum TimeSource
+        {
+            Device,
+            Network
+        }
+
+        public TimeSource defaultSource = TimeSource.Network;
+
+        private TimeSpan mNetworkOffset = TimeSpan.Zero;
+        private static DateTime sCachedNow = DateTime.Now;
+
+        public bool HasInternetTime { get; private set; }
+
+        public static DateTime Now
+        {
+            get { return Exists ? Get.TimeFromSource(Get.defaultSource) : DateTime.Now; }
+        }
+
+        public static DateTime CachedNow
+        {
+            get { return sCachedNow; }
+        }
+
+        public DateTime TimeFromSource(TimeSource source)
+        {
+            return source == TimeSource.Network && HasInternetTime ? DateTime.Now + mNetworkOffset : DateTime.Now;
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            KoEvents.RegisterEventListener("REQUEST_INTERNET_TIME", this, () => { StartCoroutine(RequestNetworkTime()); });
+        }
+
+        protected override void Start()
+        {
+            base.Start();
+            StartCoroutine(RequestNetworkTime());
+        }
+
+        protected override void OnDestroy()
+        {
+            KoEvents.RemoveListener(this);
+            base.OnDestroy();
+        }
+
+        private void Update()
+        {
+            sCachedNow = Now;
+        }
+
+        /// <summary>
+        /// Answers a frame later, as a request would.
+        /// </summary>
+        private IEnumerator RequestNetworkTime()
+        {
+            yield return null;
+            HasInternetTime = Application.internetReachability != NetworkReachability.NotReachable;
+            if (HasInternetTime)
+            {
+                mNetworkOffset = DateTime.UtcNow.ToLocalTime() - DateTime.Now;
+            }
+            sCachedNow = Now;
+            KoEvents.DispatchEvent("internetTimeCallback", HasInternetTime);
+        }
+    }
+}

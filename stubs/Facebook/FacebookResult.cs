@@ -1,0 +1,10 @@
+// Stand-in for the Facebook SDK's result objects (Facebook SDK for Unity): a log-in or refresh answer.
+namespace Facebook.Unity
+{
+	internal class FacebookResult : ILoginResult, IAccessTokenRefreshResult
+	{
+		public AccessToken AccessToken { get; set; }
+		public string Error { get; set; }
+		public bool Cancelled { get; set; }
+	}
+}

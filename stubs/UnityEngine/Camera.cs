@@ -1,0 +1,51 @@
+// Stand-in for UnityEngine.Camera (headless engine): an orthographic camera; screen/world conversions as plain arithmetic, nothing rendered.
+using System.Linq;
+using UnityEngine.Headless;
+
+namespace UnityEngine
+{
+	public sealed class Camera : Behaviour
+	{
+		[SerializeField] float m_OrthographicSize = 5f;
+		[SerializeField] bool m_Orthographic = true;
+		[SerializeField] float m_Aspect = -1f;
+		[SerializeField] Color m_BackgroundColor = Color.black;
+		[SerializeField] float m_Depth;
+
+		/// <summary>The first enabled camera on an active object tagged "MainCamera" or named "Main Camera".</summary>
+		public static Camera main
+		{
+			get
+			{
+				return Loop.AllLiveObjects().Where(go => go.activeInHierarchy && (go.tag == "MainCamera" || go.name == "Main Camera"))
+					.Select(go => go.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
+			}
+		}
+
+		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
+		public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
+		public float aspect { get { return m_Aspect > 0f ? m_Aspect : (float)Screen.width / Screen.height; } set { m_Aspect = value; } }
+		public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
+		public float depth { get { return m_Depth; } set { m_Depth = value; } }
+		public RenderTexture targetTexture { get; set; }
+		public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
+		public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
+
+		/// <summary>Nothing is drawn headless.</summary>
+		public void Render() { }
+
+		float UnitsPerPixel { get { return 2f * m_OrthographicSize / pixelHeight; } }
+		public Vector3 ScreenToWorldPoint(Vector3 position)
+		{
+			Vector3 c = transform.position;
+			float u = UnitsPerPixel;
+			return new Vector3(c.x + (position.x - pixelWidth / 2f) * u, c.y + (position.y - pixelHeight / 2f) * u, c.z + position.z);
+		}
+		public Vector3 WorldToScreenPoint(Vector3 position)
+		{
+			Vector3 c = transform.position;
+			float u = UnitsPerPixel;
+			return new Vector3((position.x - c.x) / u + pixelWidth / 2f, (position.y - c.y) / u + pixelHeight / 2f, position.z - c.z);
+		}
+	}
+}
