@@ -4,7 +4,7 @@ namespace Catastrophe
 {
     /// <summary>
     /// Debug record of the gold earned per quest and location: how long the player stayed, what
-    /// dropped, at what DPS. Save writes the location's totals to the log.
+    /// dropped, at what DPS. Save writes the location's totals to the log once per new drop.
     /// </summary>
     public class DebugGoldLogger
     {
@@ -15,6 +15,7 @@ namespace Catastrophe
             public int drops;
             public double lastDPS;
             public float minutesPlayed;
+            public int savedDrops;
         }
 
         private static DebugGoldLogger sInstance;
@@ -59,6 +60,11 @@ namespace Catastrophe
         public void Save(string questID, int location)
         {
             Entry entry = Find(questID, location);
+            if (entry.drops == entry.savedDrops)
+            {
+                return;
+            }
+            entry.savedDrops = entry.drops;
             KoLogger.Debug("GoldLog", string.Format("{0} location {1}: {2} gold from {3} drops in {4:0.0} s, dps {5}, {6:0.0} min played",
                 questID, location, entry.gold, entry.drops, entry.seconds, entry.lastDPS, entry.minutesPlayed));
         }

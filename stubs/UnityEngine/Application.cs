@@ -41,8 +41,12 @@ namespace UnityEngine
 			Headless.HeadlessEngine.sOpenedUrls.Add(url);
 			Debug.Log("[Application] OpenURL (not opened): " + url);
 		}
-		/// <summary>There is no advertising identifier on this platform (as Unity outside iOS/Android).</summary>
-		public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod) { return false; }
+		/// <summary>The device's advertising id is its fixed device id, with ad tracking limited.</summary>
+		public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod)
+		{
+			delegateMethod(SystemInfo.deviceUniqueIdentifier, false, null);
+			return true;
+		}
 
 		internal static void SetPaths(string persistent, string streaming, string data)
 		{

@@ -48,6 +48,7 @@ namespace UnityEngine
 			{
 				string text = sTextExtensions.Select(e => file + e).FirstOrDefault(File.Exists);
 				if (text != null) return new TextAsset(File.ReadAllBytes(text)) { name = Path.GetFileName(path) };
+				if (type == typeof(TextAsset)) return null;
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type))
 			{

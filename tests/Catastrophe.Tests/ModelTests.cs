@@ -25,7 +25,13 @@ namespace Catastrophe.Tests
                 HeadlessEngine.Frame();
             }
             Assert.True(MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, "the arena never came up");
-            return MainGameBehaviour.Get.mMainGame;
+            MainGame game = MainGameBehaviour.Get.mMainGame;
+            // The slots are laid out once the tabs are up.
+            for (int i = 0; i < 600 && game.CatSlotUpdaterCount == 0 && game.TickerCount == 0; i++)
+            {
+                HeadlessEngine.Frame();
+            }
+            return game;
         }
 
         /// <summary>What one normal hit of the cat does, worked out from its data and modifiers.</summary>

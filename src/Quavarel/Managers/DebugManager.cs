@@ -13,9 +13,9 @@ namespace Quavarel.Managers
     public class DebugManager : KoSingletonManager<DebugManager>
     {
         /// <summary>
-        /// Extra damage the debug tools put on the cat cards (0 = none).
+        /// The damage the last cat card showed, for the deploy-time damage check (-1 = none shown).
         /// </summary>
-        public static int DamageValueOnCard = 0;
+        public static int DamageValueOnCard = -1;
 
         private class MultiSelect
         {
