@@ -501,8 +501,9 @@ public class CatAds : KoLoadableManager<CatAds>, ILoadable // Manages rewarded v
     {
         yield return new WaitUntil(() =>
         {
-            // Waits until the wallet exists so the credit is not lost while data is still loading.
-            return (PlayerInfo.Exists && PlayerInfo.Get.IsLoaded && PlayerInfo.Get.SecureWallet != null);
+            // Waits until the wallet exists so the credit is not lost while data is still loading,
+            // and for the UI that shows the summary.
+            return (PlayerInfo.Exists && PlayerInfo.Get.IsLoaded && PlayerInfo.Get.SecureWallet != null && GlobalUI.Exists);
         });
 
         // Credits locally first, then spends the same amount on Tapjoy so the next balance check

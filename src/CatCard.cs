@@ -452,7 +452,7 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener
 		{
 			if(gObject != null)
 			{
-				MeshRenderer renderer = gObject.GetComponentInChildren<MeshRenderer>();
+				MeshRenderer renderer = gObject.GetComponentInChildren<MeshRenderer>(true);
 				SpineTools.SaturateSkeletonMaterial(renderer, !desaturated);
 			}
 		}

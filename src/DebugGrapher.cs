@@ -55,7 +55,9 @@ public class DebugGrapher {
 
     public void ShutDown() {
         // Not null-checked. Outside play mode, or on a second call, this throws; after it runs,
-        // AddValue throws because mValues is null.
+        // AddValue throws because mValues is null. Hidden first, so the graph's OnGUI stops before
+        // the delayed Destroy.
+        Show(false);
         GameObject.Destroy(mGraphics.gameObject);
         mGraphics = null;
 

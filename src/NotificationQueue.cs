@@ -54,5 +54,7 @@ public class NotificationQueue : KoSingletonManager<NotificationQueue>
 
 	public void Enqueue(string message, float duration = 3.0f)
 	{
+		messageQueue.Enqueue(message);
+		messageDuration.Enqueue(duration);
 	}
 }

@@ -216,7 +216,7 @@ public class QuestData
         }
         for (int i = 0; i < requirements.Count; i++)
         {
-            if (!requirements[i].completionLimit.HasValue && !requirements[i].IsMet(this))
+            if (!string.IsNullOrEmpty(requirements[i].questID) && !KoSingletonManager<CatQuestManager>.Get.HasCompletedQuest(requirements[i].questID))
             {
                 return State.Locked;
             }

@@ -65,7 +65,7 @@ public class ShowcaseController : MonoBehaviour, IEventListener
         // shows no offer.
         if (showcaseButton)
         {
-            Destroy(showcaseButton);
+            Destroy(showcaseButton.gameObject);
             showcaseButton = null;
         }
 

@@ -21,13 +21,15 @@ namespace Catastrophe
         public void SetData(CatBonus bonus, bool owned, bool showLevel = true)
         {
             Dictionary<string, double> numbers = new Dictionary<string, double> { { "value", bonus.value }, { "level", bonus.level } };
+            Dictionary<string, string> amounts = new Dictionary<string, string>();
+            CatLocalizationManager.AddAmountReplacements(bonus.value, ref amounts);
             if (title)
             {
-                title.text = CatLocalizationManager.Get.Translate(bonus.titleID, null, numbers);
+                title.text = CatLocalizationManager.Get.Translate(bonus.titleID, amounts, numbers);
             }
             if (description)
             {
-                description.text = CatLocalizationManager.Get.Translate(bonus.descID, null, numbers);
+                description.text = CatLocalizationManager.Get.Translate(bonus.descID, amounts, numbers);
             }
             if (level)
             {

@@ -302,9 +302,10 @@ namespace Catastrophe
             get { return health < 0 ? TotalHealth : Math.Min(health, TotalHealth); }
         }
 
+        /// <summary>Read from the stored health alone: the maximum's Health modifier asks the abilities, which ask this.</summary>
         public bool IsAlive
         {
-            get { return CurrentHealth > 0; }
+            get { return health != 0; }
         }
 
         /// <summary>Support cats heal (where enemies fight back); the others crit.</summary>

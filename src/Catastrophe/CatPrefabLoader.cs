@@ -1,3 +1,4 @@
+using Quavarel;
 using Quavarel.Managers;
 using UnityEngine;
 
@@ -11,6 +12,16 @@ namespace Catastrophe
         public static new CatPrefabLoader Get
         {
             get { return KoSingletonManager<KoPrefabLoader>.Get as CatPrefabLoader; }
+        }
+
+        /// <summary>Fills the managed assets (id and Resources path) from StaticData/ManagedAssets, then streams the atlases.</summary>
+        public override void Initialize()
+        {
+            foreach (KoManagedAssetData data in KoAssetLoader.LoadJSONList<KoManagedAssetData>("StaticData/ManagedAssets"))
+            {
+                managedAssetDataLookupTable[data.id] = data;
+            }
+            base.Initialize();
         }
 
         /// <summary>A texture of the cat's skeleton, from Resources/Cats/&lt;actorID&gt;/&lt;name&gt;.</summary>

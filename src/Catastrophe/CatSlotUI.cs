@@ -5,8 +5,8 @@ using UnityEngine.UI;
 namespace Catastrophe
 {
     /// <summary>
-    /// An empty arena slot on screen: its price, its buy button (which keeps the slot for the next
-    /// summoned cat) and whether it is already owned.
+    /// An empty arena slot on screen: its price, its buy button (which opens the collection to pick
+    /// a cat for the slot) and whether it is already owned.
     /// </summary>
     public class CatSlotUI : KoBaseMonoBehaviour, ICatSlotUI
     {

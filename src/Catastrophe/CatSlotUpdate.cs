@@ -10,6 +10,8 @@ namespace Catastrophe
     /// </summary>
     public class CatSlotUpdate
     {
+        private const int CATABASE_TAB = 1;
+
         private ICatSlotUI mUI;
         private readonly MainGame mGame;
         private readonly IGlobalUI mGlobalUI;
@@ -89,10 +91,11 @@ namespace Catastrophe
             Update(KoSingletonManager<PlayerInfo>.Get.SoftCurrency);
         }
 
-        /// <summary>A tap on the empty slot keeps it for the next summoned cat.</summary>
+        /// <summary>A tap on the empty slot keeps it for the next cat and opens the collection to pick one for it.</summary>
         public void Clicked()
         {
             mGame.LatchNextCatToFillCatSlot(this);
+            NavigationMenuManager.Get.ForceChangeTabs(CATABASE_TAB, this);
         }
 
         public void RemoveSlotUI()

@@ -2333,8 +2333,8 @@ namespace Catastrophe
       this.shardWallet.text = CatLocalizationManager.Get.Translate("shards_currency", new Dictionary<string, string>() { { "amount", suffix }, { "scale", friendlyNum } });
 
       // In merge mode, if the card's cat can no longer merge at any star, the first list entry
-      // opens instead.
-      if (KoSingletonManager<MainGameBehaviour>.Get.mMainGame.isPlayerInMerge && !CanMergeAnyStar(catCard.Cat.data) && this.catabaseEntries.Count > 0)
+      // opens instead (unless it is the card's own cat, which would reopen it forever).
+      if (KoSingletonManager<MainGameBehaviour>.Get.mMainGame.isPlayerInMerge && !CanMergeAnyStar(catCard.Cat.data) && this.catabaseEntries.Count > 0 && this.catabaseEntries[0].Instance != catCard.Cat)
       {
         catabaseEntries[0].OpenCard();
       }

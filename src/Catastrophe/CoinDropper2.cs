@@ -208,6 +208,7 @@ namespace Catastrophe
 			else
 			{
 				GOTweaker.ClearAllTweaks(data.go, true);
+				data.go.SetActive(true);
 
 				if (!data.go.name.Contains("CoinDrop"))
 				{

@@ -52,9 +52,13 @@ namespace Catastrophe
             }
         }
 
-        /// <summary>Plays the death animation, then leaves.</summary>
+        /// <summary>Plays the death animation, then leaves (once; a group keeps its dead enemies' UIs until the next wave).</summary>
         public void DespawnDeath()
         {
+            if (!mInArena)
+            {
+                return;
+            }
             mInArena = false;
             SpineTools.TriggerAnim(gameObject, deathAnimation, false, null, null, false);
             GOTweaker.DestroyInSeconds(gameObject, deathSeconds);

@@ -15,7 +15,7 @@ namespace Catastrophe
     /// purchase scale, location and wave, boss timer, health bars, duel bars). Its HUD buttons
     /// forward to the game's button handler.
     /// </summary>
-    public class GlobalUI : KoSingletonManager<GlobalUI>, IGlobalUI
+    public class GlobalUI : KoSingletonManager<GlobalUI>, IGlobalUI, IEventListener
     {
         /// <summary>Navigation bar tab indices.</summary>
         public enum MenuTabs
@@ -75,6 +75,10 @@ namespace Catastrophe
         private GameObject noInternetIndicator;
         [SerializeField]
         private GameObject offlineEarningsButton;
+        [SerializeField]
+        private ToolTipDown goldTooltip;
+        [SerializeField]
+        private ToolTipDown dpsTooltip;
 
         [Header("Duel")]
         [SerializeField]
@@ -268,13 +272,15 @@ namespace Catastrophe
         #region Screens
         /// <summary>
         /// Spawns the welcome back popup with the chest that the time away fills, the time away
-        /// and the gold earned offline.
+        /// and the gold earned offline, then pays that gold (the popup only shows it, an ad
+        /// doubles it, closing it clears the offline balance).
         /// </summary>
         public void OpenWelcomeBackScreen()
         {
             float fullness = Mathf.Clamp01((float)(SecondsAway / (mGame.CalcChestHours() * 3600.0)));
             fullscreenUI.Spawn("ui_popup_welcome_back", mGame.CalcChestIndex(fullness), fullness, SecondsAway,
                 PlayerInfo.Get.GetCurrency(CurrencyType.OfflineSoft));
+            mGame.DeliverOfflineCurrency();
         }
 
         /// <summary>
@@ -371,10 +377,37 @@ namespace Catastrophe
         }
         #endregion
 
+        #region Reports
+        protected override void Start()
+        {
+            base.Start();
+            // The HUD tooltips ask MainGame for its reports (GOLD_/DPS_TOOLTIP_PRESSED); these bring them back.
+            KoEvents.RegisterEventListener("SET_GLOBAL_GOLD_HINT", this, epi => SetHint(goldTooltip, epi));
+            KoEvents.RegisterEventListener("SET_GLOBAL_DPS_HINT", this, epi => SetHint(dpsTooltip, epi));
+        }
+
+        protected override void OnDestroy()
+        {
+            KoEvents.RemoveListener(this);
+            base.OnDestroy();
+        }
+
+        /// <summary>One report entry per tooltip column.</summary>
+        private static void SetHint(ToolTipDown tooltip, EventParamsInfo epi)
+        {
+            List<string> lines = epi.GetParameter<List<string>>(0);
+            for (int i = 0; tooltip && i < lines.Count; i++)
+            {
+                tooltip.SetText(lines[i], i);
+            }
+        }
+        #endregion
+
         #region Helpers
         private void ShowWave()
         {
-            SetText(waveText, mDogCount > 0 ? string.Format("{0}/{1}", mDogNumber, mDogCount) : mDogNumber.ToString());
+            // Without a boss wave the count is int.MaxValue: only the wave number shows.
+            SetText(waveText, mDogCount > 0 && mDogCount < int.MaxValue ? string.Format("{0}/{1}", mDogNumber, mDogCount) : mDogNumber.ToString());
         }
 
         private static string Friendly(double value)

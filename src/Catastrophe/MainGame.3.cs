@@ -108,6 +108,7 @@ namespace Catastrophe {
                     tapOffsetVal = 0;
                 }
                 damageDone += tapOffsetVal;
+                if (tapOffsetVal > 0) Quavarel.Managers.KoSingletonManager<PlayerInfo>.Get.DealDamage(tapOffsetVal);
 
                 ProfilerRef.Begin("Last Part 1");
                 // Relies on enum order: every state from DuelExtended upward latches. The first

@@ -529,14 +529,9 @@ namespace Catastrophe{
             mCatSlotUpdaters.RemoveAt(index);
         }
 
-        /// <summary>
-        /// After this, mCatSlotUpdaters is null. Calling AddCatSlotUpdater before it is created
-        /// again will throw.
-        /// </summary>
         void RemoveAllCatSlotUpdaters()
         {
             mCatSlotUpdaters.Clear();
-            mCatSlotUpdaters = null;
         }
 
         void AddTicker(Ticker ticker)

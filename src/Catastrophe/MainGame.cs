@@ -291,7 +291,7 @@ namespace Catastrophe
             KoEvents.RegisterEventListener("CAT_DPS_TOOLTIP_PRESSED", this, OnCatDPSTooltipPressed);
             KoEvents.RegisterEventListener("CAT_INSTANCE_ON_CARD", this, OnCatInstanceOnCard);
 
-            KoEvents.DispatchEvent(TOGGLE_ANIMS, KoSingletonManager<PlayerInfo>.Get.settings.critToggle);
+            KoEvents.DispatchEvent(TOGGLE_ANIMS, KoSingletonManager<PlayerInfo>.Get.settings.animToggle);
             KoEvents.DispatchEvent(TOGGLE_CRITS, KoSingletonManager<PlayerInfo>.Get.settings.critToggle);
 
             mAllowAwayTimeCheck = true;

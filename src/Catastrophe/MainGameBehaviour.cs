@@ -118,6 +118,7 @@ namespace Catastrophe {
 			KoEvents.RegisterEventListener("equipCat", this, OnDialogueEquipCat);
 			KoEvents.RegisterEventListener("LocationMoved", this, OnLocationMoved);
 			KoEvents.RegisterEventListener("ALL_TABS_SPAWNED", this, OnAllTabsSpawned);
+			StartCoroutine(NavigationMenuManager.Get.LoadAllTabs());
 
 			if(KoSingletonManager<Quavarel.Utils.KoPlayFabManager>.Exists)
 			{
@@ -449,10 +450,10 @@ namespace Catastrophe {
 				if(KoSingletonManager<Quavarel.Utils.KoPlayFabManager>.Exists && CatPlayFabManager.Get.userData.TryGetValue("HighestVersion", out highestVersion))
 				{
 					Quavarel.Version version = new Quavarel.Version(highestVersion);
-					// The popup appears only when the cloud's highest recorded version is newer
-					// than this build. With no PlayFab or no record, this counts as the same
-					// version.
-					isSameVersion = BuildConstants.buildVersion >= version;
+					// The popup appears only when this build is newer than the highest version
+					// whose change log was recorded as seen. With no PlayFab or no record, this
+					// counts as the same version.
+					isSameVersion = BuildConstants.buildVersion <= version;
 				}
 				else
 				{

@@ -59,11 +59,11 @@ namespace Catastrophe
         }
 
         /// <summary>
-        /// The player has reached the quest's last location.
+        /// The player has moved on past the quest's last location (beaten its boss).
         /// </summary>
         public bool IsEventComplete()
         {
-            return Data != null && KoSingletonManager<PlayerInfo>.Get.location >= Data.endLocation;
+            return Data != null && KoSingletonManager<PlayerInfo>.Get.location > Data.endLocation;
         }
 
         /// <summary>

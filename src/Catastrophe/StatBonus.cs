@@ -16,7 +16,7 @@ namespace Catastrophe
         public string id;
         public string effect;
         public string op;
-        public float value;
+        public double value;
         public ModifierSource source;
         public List<uint> targetHashes = new List<uint>();
         public ActorTrait targetTrait;

@@ -106,8 +106,8 @@ namespace Catastrophe
         }
 
         /// <summary>
-        /// Buys the item; a real-money purchase shows a wait popup meanwhile, and a failure says
-        /// why. The callback runs after that.
+        /// Buys the item; a real-money purchase shows a wait popup meanwhile, a failure says why and
+        /// a success shows the result. The callback runs after that.
         /// </summary>
         public void StartPurchase(ShopItemData shopItem, KoPurchaseItem item, double purchaseScaler = 1, KoPurchaseManager.PurchaseCompleteCallback callback = null)
         {
@@ -133,9 +133,17 @@ namespace Catastrophe
                     Manager.Spawn("ui_popup_simple_okay", CatLocalizationManager.Get.Translate("shop_result"),
                         CatLocalizationManager.Get.Translate(key, null, new Dictionary<string, double> { { "resultCode", result.resultCode } }));
                 }
-                else if (result.IsSuccessful && ShouldReconstructBuffsAndAbilitiesOnPurchase)
+                if (purchased != null)
                 {
-                    CatInventoryManager.Get.ReconstructBuffsAndAbilities(null);
+                    KoEvents.DispatchEvent(result.IsSuccessful ? "shopEntryItemPurchased" : "shopEntryItemFailedToPurchase", purchased.FirstItem, purchased.ID, purchased.UnmodifiedCost.iapID, result.currencySpent);
+                }
+                if (result.IsSuccessful)
+                {
+                    ShowResult(shopItem, purchased);
+                    if (ShouldReconstructBuffsAndAbilitiesOnPurchase)
+                    {
+                        CatInventoryManager.Get.ReconstructBuffsAndAbilities(null);
+                    }
                 }
 
                 if (callback != null)
@@ -143,6 +151,33 @@ namespace Catastrophe
                     callback(purchased, location, result, scalar);
                 }
             }, purchaseScaler);
+        }
+
+        /// <summary>
+        /// The purchase result popup: the diamonds bought, the gold rained, the buff gained, or a
+        /// plain success.
+        /// </summary>
+        protected void ShowResult(ShopItemData shopItem, KoPurchaseItem item)
+        {
+            Dictionary<string, string> replacements = new Dictionary<string, string>();
+            string category = item.Rewards.Count > 0 ? item.Rewards[0].Category.ToString() : null;
+            string message = "shop_successful";
+            if (shopItem.category == ShopCategory.Hard)
+            {
+                message = "shop_purchased_item";
+            }
+            else if (category == "RainGold")
+            {
+                replacements["amount"] = CatLocalizationManager.Get.FormatNumber(ModifierManager.Get.GetCurveValue("RainGold", LocationManager.Get.LocationNumber) * item.Rewards[0].Quantity, "N0");
+                message = "shop_purchased_item_soft";
+            }
+            else if (category == "PermanentBuff" && CatLocalizationManager.Get.HasKey(item.ID.Replace("shop_buff_", string.Empty)))
+            {
+                message = item.ID.Replace("shop_buff_", string.Empty);
+            }
+            message = CatLocalizationManager.Get.Translate(message, replacements, CatRewardManager.GetNumberTableFromRewards(item.Rewards));
+            Sprite sprite = string.IsNullOrEmpty(shopItem.purchaseAtlasID) ? KoAssetLoader.LoadSpriteFromAtlas(shopItem.atlasID, shopItem.spriteID) : KoAssetLoader.LoadSpriteFromAtlas(shopItem.purchaseAtlasID, shopItem.purchaseSpriteID);
+            Manager.Spawn("ui_popup_purchase_result", message.ToUpper(), sprite, CatLocalizationManager.Get.Translate("ui_shop_title"));
         }
 
         /// <summary>

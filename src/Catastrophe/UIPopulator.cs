@@ -40,7 +40,7 @@ namespace Catastrophe
         #region Cat list
         public ICatUI AddCat(ActorID actorID, int slotIndex, bool needsPlatform, bool startDead)
         {
-            CatUI card = AddToCatList(catCardPrefab, slotIndex).GetComponent<CatUI>();
+            CatUI card = AddToCatList(catCardPrefab, slotIndex, "Cat").GetComponent<CatUI>();
             card.SetActorID(actorID);
             card.StartDead(startDead);
             return card;
@@ -48,7 +48,7 @@ namespace Catastrophe
 
         public ICatSlotUI AddCatSlot(int slotIndex)
         {
-            return AddToCatList(catSlotPrefab, slotIndex).GetComponent<ICatSlotUI>();
+            return AddToCatList(catSlotPrefab, slotIndex, "Slot").GetComponent<ICatSlotUI>();
         }
 
         public ICatSlotUI InsertCatSlot(int slotIndex)
@@ -56,11 +56,13 @@ namespace Catastrophe
             return AddCatSlot(slotIndex);
         }
 
-        private GameObject AddToCatList(GameObject prefab, int index)
+        /// <summary>An entry named after its slot (Cat1, Slot2, ...) so each one has its own path.</summary>
+        private GameObject AddToCatList(GameObject prefab, int index, string kind)
         {
             GameObject entry = Instantiate(prefab, panels[CAT_LIST], false);
             if (index >= 0)
             {
+                entry.name = kind + (index + 1);
                 entry.transform.SetSiblingIndex(index);
             }
             IWidgetUI widget = entry.GetComponent<IWidgetUI>();

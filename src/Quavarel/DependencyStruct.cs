@@ -24,7 +24,8 @@ namespace Quavarel
         {
             if (mDirty && mCompute != null)
             {
-                ForceRebuild();
+                mValue = mCompute(mDependencies);
+                mDirty = false;
             }
             return mValue;
         }
@@ -41,15 +42,19 @@ namespace Quavarel
             }
         }
 
-        /// <summary>Recomputes now (a leaf without a function keeps its value).</summary>
+        /// <summary>Makes this value and every value it is computed from recompute on their next read.</summary>
         public void ForceRebuild()
         {
-            if (mCompute != null)
+            MarkForRebuild();
+        }
+
+        internal override void MarkForRebuild()
+        {
+            foreach (DependencyValue dependency in mDependencies)
             {
-                mValue = mCompute(mDependencies);
+                dependency.MarkForRebuild();
             }
-            mDirty = false;
-            DirtyDependants();
+            Dirty();
         }
     }
 }

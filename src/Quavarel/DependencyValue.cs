@@ -32,6 +32,12 @@ namespace Quavarel
             DirtyDependants();
         }
 
+        /// <summary>Dirties this node (a computed one also the nodes it is computed from) and its dependants.</summary>
+        internal virtual void MarkForRebuild()
+        {
+            Dirty();
+        }
+
         protected void DirtyDependants()
         {
             for (int i = 0; i < mDependants.Count; i++)

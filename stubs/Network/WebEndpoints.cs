@@ -1,6 +1,7 @@
 // Stand-in for the internet (System.Net web requests, and the URL mapping the engine's WWW may
 // use): no request leaves this machine. An http(s) URL is answered from a local file: by default
-// persistentDataPath/web/<host>/<path> (the query is dropped); the setting file
+// persistentDataPath/web/<host>/<path>, else the file this stand-in ships next to the program under
+// web/<host>/<path> (the query is dropped); the setting file
 // persistentDataPath/services/endpoints.json ({"<url prefix>": "<local directory>"}) points a
 // prefix elsewhere. Registered for every http/https WebRequest when this assembly loads.
 using System;
@@ -39,7 +40,9 @@ namespace HeadlessServices
 				string directory = ServiceFiles.Load<Dictionary<string, string>>(FILE_NAME)[bestPrefix];
 				return Path.Combine(directory, withoutQuery.Substring(bestPrefix.Length).TrimStart('/'));
 			}
-			return Path.Combine(Application.persistentDataPath, "web", uri.Host, uri.AbsolutePath.TrimStart('/'));
+			string local = Path.Combine(Application.persistentDataPath, "web", uri.Host, uri.AbsolutePath.TrimStart('/'));
+			string shipped = Path.Combine(AppContext.BaseDirectory, "web", uri.Host, uri.AbsolutePath.TrimStart('/'));
+			return File.Exists(local) || !File.Exists(shipped) ? local : shipped;
 		}
 
 		[ModuleInitializer]

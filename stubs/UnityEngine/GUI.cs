@@ -1,4 +1,6 @@
-// Stand-in for Unity's immediate-mode GUI (headless engine): GUI, GUILayout, styles; calls are accepted, nothing is drawn or clicked.
+// Stand-in for Unity's immediate-mode GUI (headless engine): GUI, GUILayout, styles; labels, buttons and text fields are recorded for the host's screen, a button answers the host's click, a text field its typing.
+using UnityEngine.Headless;
+
 namespace UnityEngine
 {
 	public enum TextAnchor { UpperLeft = 0, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
@@ -35,9 +37,8 @@ namespace UnityEngine
 	{
 		public static GUISkin skin { get; set; } = new GUISkin();
 		public static bool enabled { get; set; } = true;
-		public static void Label(Rect position, string text, GUIStyle style) { }
-		/// <summary>Never clicked: there is no pointer headless.</summary>
-		public static bool Button(Rect position, string text) { return false; }
+		public static void Label(Rect position, string text, GUIStyle style) { GuiPass.Draw(text, false); }
+		public static bool Button(Rect position, string text) { return GuiPass.Draw(text, true); }
 	}
 
 	public static class GUILayout
@@ -46,12 +47,12 @@ namespace UnityEngine
 		public static void EndHorizontal() { }
 		public static void BeginVertical(params GUILayoutOption[] options) { }
 		public static void EndVertical() { }
-		public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { GuiPass.Draw(text, false); }
 		public static void Box(Texture image, params GUILayoutOption[] options) { }
-		public static void Label(string text, params GUILayoutOption[] options) { }
-		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
-		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
+		public static void Label(string text, params GUILayoutOption[] options) { GuiPass.Draw(text, false); }
+		public static bool Button(string text, params GUILayoutOption[] options) { return GuiPass.Draw(text, true); }
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GuiPass.Draw(text, true); }
+		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return GuiPass.Field(text); }
 		public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption(); }
 		public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption(); }
 	}

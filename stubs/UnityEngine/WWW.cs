@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.WWW (headless engine): reads local files (file:// URLs or plain paths) at once; any other URL fails.
+// Stand-in for UnityEngine.WWW (headless engine): reads local files (file:// URLs or plain paths) at once; an http(s) URL is
+// answered by the local web stand-in (HeadlessServices.WebEndpoints); any other URL fails.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,17 +14,39 @@ namespace UnityEngine
 		Texture2D mTexture;
 
 		public WWW(string url) : this(url, null, null) { }
-		/// <summary>Posting needs a server: there is no network headless, so only local reads succeed.</summary>
+		/// <summary>A post (or an http(s) get) goes to the local web stand-in; a local file can only be read.</summary>
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
 			string path = LocalPath(url);
-			if (path == null || postData != null) error = "Cannot connect to destination host (no network in the headless engine): " + url;
+			if (url != null && (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)))
+			{
+				try { mBytes = Request(url, postData, headers); }
+				catch (System.Net.WebException e) { error = e.Message; }
+			}
+			else if (path == null || postData != null) error = "Cannot connect to destination host (no network in the headless engine): " + url;
 			else if (!File.Exists(path)) error = "Couldn't open file " + path;
 			else mBytes = File.ReadAllBytes(path);
 		}
 		/// <summary>Nothing is cached headless: the bundle is read from the local file each time.</summary>
 		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
+
+		static byte[] Request(string url, byte[] postData, Dictionary<string, string> headers)
+		{
+			System.Net.WebRequest request = System.Net.WebRequest.Create(url);
+			if (headers != null) foreach (KeyValuePair<string, string> h in headers) request.Headers[h.Key] = h.Value;
+			if (postData != null)
+			{
+				request.Method = "POST";
+				request.GetRequestStream().Write(postData, 0, postData.Length);
+			}
+			using (System.Net.WebResponse response = request.GetResponse())
+			using (var body = new MemoryStream())
+			{
+				response.GetResponseStream().CopyTo(body);
+				return body.ToArray();
+			}
+		}
 
 		static string LocalPath(string url)
 		{

@@ -10,30 +10,6 @@ namespace Catastrophe.Tests
     [Collection("engine")]
     public class ModelTests
     {
-        /// <summary>Starts the game as the host does and runs frames until the arena is up.</summary>
-        private static MainGame StartGame()
-        {
-            KoEvents.Shutdown();
-            string data = Path.Combine(Path.GetTempPath(), "model-tests-" + Path.GetRandomFileName());
-            // The host's start (paths, scenes, Bootstrap); found by name so this file builds before
-            // the test project references the host.
-            Type host = Type.GetType("Host.Program, Host");
-            Assert.True(host != null, "the host assembly is not referenced");
-            host.GetMethod("Start").Invoke(null, new object[] { data });
-            for (int i = 0; i < 6000 && !(MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized); i++)
-            {
-                HeadlessEngine.Frame();
-            }
-            Assert.True(MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized, "the arena never came up");
-            MainGame game = MainGameBehaviour.Get.mMainGame;
-            // The slots are laid out once the tabs are up.
-            for (int i = 0; i < 600 && game.CatSlotUpdaterCount == 0 && game.TickerCount == 0; i++)
-            {
-                HeadlessEngine.Frame();
-            }
-            return game;
-        }
-
         /// <summary>What one normal hit of the cat does, worked out from its data and modifiers.</summary>
         private static double ExpectedHit(MainGame game, Ticker ticker, CatSlotInit slot)
         {
@@ -68,7 +44,7 @@ namespace Catastrophe.Tests
         [Fact]
         public void SlottedCatHitsTheEnemyForWhatItsLevelAndModifiersGive()
         {
-            MainGame game = StartGame();
+            MainGame game = Game.Start();
             game.EjectAllCats(true);
             game.FillSlotForFree(CatSlotID.CatSlot01, ActorID.Cat0001, 1);
 

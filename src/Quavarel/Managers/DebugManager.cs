@@ -7,8 +7,8 @@ namespace Quavarel.Managers
 {
     /// <summary>
     /// The debug menu: labels, general buttons and multi-select buttons that the game adds, drawn
-    /// as an on-screen list. A general button's action may return a new text for the button (null
-    /// keeps the text).
+    /// as an on-screen list that the "Debug" button opens and closes. A general button's action may
+    /// return a new text for the button (null keeps the text).
     /// </summary>
     public class DebugManager : KoSingletonManager<DebugManager>
     {
@@ -28,6 +28,7 @@ namespace Quavarel.Managers
         private List<KeyValuePair<string, Func<string>>> mGeneralButtons = new List<KeyValuePair<string, Func<string>>>();
         private List<MultiSelect> mMultiSelects = new List<MultiSelect>();
         private SortedDictionary<string, string> mLabels = new SortedDictionary<string, string>();
+        private bool mOpen;
         #endregion
 
         public void AddGeneralButton(string buttonText, Func<string> action)
@@ -60,7 +61,7 @@ namespace Quavarel.Managers
         public void AddMultiSelectButton(string buttonText, List<string> options, Action<string> onSelect, bool addRandomOption)
         {
             List<string> choices = new List<string>(options);
-            if (addRandomOption)
+            if (addRandomOption && !choices.Contains("Random"))
             {
                 choices.Insert(0, "Random");
             }
@@ -82,6 +83,14 @@ namespace Quavarel.Managers
 
         private void OnGUI()
         {
+            if (GUILayout.Button(mOpen ? "Close Debug" : "Debug"))
+            {
+                mOpen = !mOpen;
+            }
+            if (!mOpen)
+            {
+                return;
+            }
             foreach (KeyValuePair<string, string> label in mLabels)
             {
                 GUILayout.Label(label.Key + ": " + label.Value);

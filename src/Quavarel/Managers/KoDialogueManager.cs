@@ -6,15 +6,15 @@ namespace Quavarel.Managers
     /// <summary>
     /// Runs scripted dialogues. A triggered dialogue waits until the game allows spawning and the
     /// dialogues it requires are completed, then shows its lines one popup at a time; when the
-    /// last one closes it is completed. Completions of this session are kept apart (volatile)
+    /// last one closes it is completed and the game saved. Completions of this session are kept apart (volatile)
     /// until they are merged into the saved list by CheckForCompletedDialogues.
     /// </summary>
     [AutoImport(typeof(KoSerializationManager))]
     public abstract class KoDialogueManager : KoSingletonManager<KoDialogueManager>, ISavableSystem
     {
         public const string LOG_CATEGORY = "Dialogue";
-        public const string DIALOGUE_STARTED = "dialogueStarted";
-        public const string DIALOGUE_COMPLETED = "dialogueCompleted";
+        public const string DIALOGUE_STARTED = "dialogueEntityStarted";
+        public const string DIALOGUE_COMPLETED = "dialogueCompletedAndSaved";
         const string SAVE_KEY_COMPLETED = "KoDialogueManager:completedDialogues";
         const string SAVE_KEY_LAST_COMPLETED = "KoDialogueManager:lastCompletedDialogue";
 
@@ -214,6 +214,7 @@ namespace Quavarel.Managers
                 mActive = null;
                 mActiveHandle = null;
                 Complete(finished);
+                KoSingletonManager<KoSerializationManager>.Get.Save();
                 KoEvents.DispatchEvent(DIALOGUE_COMPLETED, finished.id);
             }
         }

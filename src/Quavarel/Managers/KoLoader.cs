@@ -9,8 +9,8 @@ namespace Quavarel.Managers
     /// Brings the loadables up at start. Each ILoadable registers with a priority (the
     /// KoLoadableManagers from their Awake at LoadPrority, others from their Start); one frame after
     /// the loader's Start, their BeginLoad coroutines run one at a time, lowest priority first, each
-    /// until its GetLoadResponse reports loadComplete. Then the save is applied and
-    /// "loader|LOADING_COMPLETE" is sent. A loadable registered after that loads on its own.
+    /// until its GetLoadResponse reports loadComplete. Then the save is applied, they are marked
+    /// loaded and "loader|LOADING_COMPLETE" is sent. A loadable registered after that loads on its own.
     /// </summary>
     public class KoLoader : KoSingletonManager<KoLoader>
     {
@@ -67,18 +67,28 @@ namespace Quavarel.Managers
             IsLoading = true;
             // Waits a frame so that the loadables registering from their Start are queued too.
             yield return null;
-            yield return LoadQueued();
+            List<ILoadable> loaded = new List<ILoadable>();
+            yield return LoadQueued(loaded);
 
             if (KoSingletonManager<KoSerializationManager>.Exists)
             {
                 KoSingletonManager<KoSerializationManager>.Get.Load();
+            }
+            foreach (ILoadable loadable in loaded)
+            {
+                loadable.IsLoaded = true;
             }
             mComplete = true;
             IsLoading = false;
             KoEvents.DispatchEvent(LOADING_COMPLETE);
         }
 
-        private IEnumerator LoadQueued()
+        /// <summary>
+        /// Loads the queued loadables; those that succeed are put in deferred when given (the
+        /// first batch: they count as loaded once the save is applied, so nothing written into
+        /// them before that is lost), else marked loaded at once.
+        /// </summary>
+        private IEnumerator LoadQueued(List<ILoadable> deferred = null)
         {
             bool wasLoading = IsLoading;
             IsLoading = true;
@@ -94,7 +104,14 @@ namespace Quavarel.Managers
                 }
 
                 LoadResponse response = loadable.GetLoadResponse();
-                loadable.IsLoaded = response.success;
+                if (deferred != null && response.success)
+                {
+                    deferred.Add(loadable);
+                }
+                else
+                {
+                    loadable.IsLoaded = response.success;
+                }
                 if (response.success)
                 {
                     LoadedManagers++;

@@ -21,6 +21,8 @@ namespace Quavarel.Managers
         public TimeSource defaultSource = TimeSource.Network;
 
         private TimeSpan mNetworkOffset = TimeSpan.Zero;
+        // The device clock at the engine's real-time zero: the clock runs on with the frames.
+        private DateTime mDeviceClockStart = DateTime.Now;
         private static DateTime sCachedNow = DateTime.Now;
 
         public bool HasInternetTime { get; private set; }
@@ -37,12 +39,14 @@ namespace Quavarel.Managers
 
         public DateTime TimeFromSource(TimeSource source)
         {
-            return source == TimeSource.Network && HasInternetTime ? DateTime.Now + mNetworkOffset : DateTime.Now;
+            DateTime device = mDeviceClockStart.AddSeconds(Time.realtimeSinceStartup);
+            return source == TimeSource.Network && HasInternetTime ? device + mNetworkOffset : device;
         }
 
         protected override void Awake()
         {
             base.Awake();
+            mDeviceClockStart = DateTime.Now.AddSeconds(-Time.realtimeSinceStartup);
             KoEvents.RegisterEventListener("REQUEST_INTERNET_TIME", this, () => { StartCoroutine(RequestNetworkTime()); });
         }
 

@@ -148,9 +148,12 @@ namespace Quavarel.UI
         #endregion
 
         #region Queries
+        /// <summary>
+        /// Open: spawned and not asleep (a sleeping tab is not open).
+        /// </summary>
         public bool IsIDSpawned(string id)
         {
-            return mHandles.Exists(h => h.prototype.ID == id);
+            return mHandles.Exists(h => h.prototype.ID == id && !(h.entity && h.entity.IsAsleep));
         }
 
         public bool IsCategorySpawned(string category)

@@ -77,6 +77,7 @@ namespace Quavarel.UI
                 {
                     CatAds.Get.AwardAd(data);
                 }
+                KoEvents.DispatchEvent("AdEnded", null, "Rewarded Video", success);
             }, GetType().Name);
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for Spine.Unity.SkeletonRenderer (Spine runtime, spine-unity): the component that
-// holds a skeleton. The skeleton art is not here, so its data is a blank SkeletonData.
+// holds a skeleton. The skeleton art is not here, so its data is a blank SkeletonData and its
+// atlas material a blank one.
 using System;
 using UnityEngine;
 
@@ -14,6 +15,12 @@ namespace Spine.Unity
 			Initialize(false);
 		}
 
+		/// <summary>As when the component is added in the editor (a prefab is built): its renderer comes with it.</summary>
+		public virtual void Reset()
+		{
+			AttachRenderer();
+		}
+
 		/// <summary>Builds the skeleton; overwrite rebuilds one that exists.</summary>
 		public virtual void Initialize(bool overwrite)
 		{
@@ -22,6 +29,21 @@ namespace Spine.Unity
 				return;
 			}
 			skeleton = new Skeleton(new SkeletonData());
+			AttachRenderer();
+		}
+
+		/// <summary>As spine-unity, the skeleton draws through the object's MeshRenderer with its atlas material.</summary>
+		void AttachRenderer()
+		{
+			MeshRenderer mesh = GetComponent<MeshRenderer>();
+			if (mesh == null)
+			{
+				mesh = gameObject.AddComponent<MeshRenderer>();
+			}
+			if (mesh.sharedMaterial == null)
+			{
+				mesh.sharedMaterial = new Material(Shader.Find("Spine/Skeleton")) { name = name, mainTexture = new Texture2D { name = name } };
+			}
 		}
 	}
 }

@@ -30,6 +30,7 @@ namespace UnityEngine.Headless
 		{
 			Loop.Clear();
 			Routines.Clear();
+			GuiPass.Clear();
 			SceneManager.Reset();
 			Resources.Clear();
 			Time.Reset();
@@ -75,6 +76,7 @@ namespace UnityEngine.Headless
 			Loop.Broadcast("Update");
 			Routines.UpdatePass();
 			Loop.Broadcast("LateUpdate");
+			GuiPass.Run();
 			Routines.EndOfFramePass();
 			Loop.FlushDestroys();
 			Input.EndFrame();
@@ -102,11 +104,15 @@ namespace UnityEngine.Headless
 		#endregion
 
 		#region UI by path
-		/// <summary>The path of an object: its names from the root, joined by '/'.</summary>
+		/// <summary>The path of an object: its names from the root, joined by '/'; the n-th (n > 1) of same-named siblings is "name#n".</summary>
 		public static string PathOf(GameObject go)
 		{
 			var names = new List<string>();
-			for (Transform t = go.transform; t != null; t = t.parent) names.Insert(0, t.name);
+			for (Transform t = go.transform; t != null; t = t.parent)
+			{
+				int n = t.parent == null ? 1 : t.parent.mChildren.TakeWhile(c => c != t).Count(c => c.name == t.name) + 1;
+				names.Insert(0, n > 1 ? t.name + "#" + n : t.name);
+			}
 			return string.Join("/", names);
 		}
 
@@ -118,13 +124,20 @@ namespace UnityEngine.Headless
 			foreach (Transform root in Loop.Roots())
 			{
 				if (root.name != parts[0] || root.gameObject.mDestroyed) continue;
-				Transform t = parts.Length == 1 ? root : root.Find(parts[1]);
+				Transform t = root;
+				foreach (string part in parts.Length == 1 ? new string[0] : parts[1].Split('/'))
+				{
+					int hash = part.LastIndexOf('#'), n;
+					if (hash <= 0 || !int.TryParse(part.Substring(hash + 1), out n)) { n = 1; hash = part.Length; }
+					t = t?.mChildren.Where(c => c.name == part.Substring(0, hash)).Skip(n - 1).FirstOrDefault();
+				}
 				if (t != null) return t.gameObject;
 			}
 			return null;
 		}
 
-		/// <summary>One line per active object that shows something: Text, InputField, Toggle, Slider, Button.</summary>
+		/// <summary>One line per active object that shows something: Text, InputField, Toggle, Slider, Button; then the OnGUI
+		/// labels (at their behaviour's object) and buttons (at object path/button text) of the last frame.</summary>
 		public static string Screen()
 		{
 			var sb = new StringBuilder();
@@ -137,6 +150,7 @@ namespace UnityEngine.Headless
 					if (shown != null) sb.Append(PathOf(go)).Append(": ").Append(shown).Append('\n');
 				}
 			}
+			GuiPass.Append(sb);
 			return sb.ToString();
 		}
 		/// <summary>Not drawn: under a disabled Canvas or a CanvasGroup whose alpha (times its parents') is zero.</summary>
@@ -169,9 +183,12 @@ namespace UnityEngine.Headless
 			}
 		}
 
-		/// <summary>Clicks the object: the nearest pointer-click handler at or above it gets the click (Button, Toggle, game handlers).</summary>
+		/// <summary>Clicks the object: the nearest pointer-click handler at or above it gets the click (Button, Toggle, game handlers);
+		/// a path that is no object but an OnGUI button of the last frame is clicked in the next frame's OnGUI.</summary>
 		public static bool Click(string path)
 		{
+			bool? gui = Find(path) == null ? GuiPass.Click(path) : null;
+			if (gui != null) return gui.Value || Fail("click", path, "not interactable");
 			GameObject go = Target(path, "click");
 			if (go == null) return false;
 			GameObject handler = Handler<IPointerClickHandler>(go);
@@ -195,9 +212,12 @@ namespace UnityEngine.Headless
 			return true;
 		}
 
-		/// <summary>Sets an InputField's text (firing onValueChanged) and ends the edit (onEndEdit).</summary>
+		/// <summary>Sets an InputField's text (firing onValueChanged) and ends the edit (onEndEdit); a path that is no object but
+		/// an OnGUI text field of the last frame gets the text in the next frame's OnGUI.</summary>
 		public static bool Type(string path, string text)
 		{
+			bool? gui = Find(path) == null ? GuiPass.Type(path, text) : null;
+			if (gui != null) return gui.Value || Fail("type", path, "not interactable");
 			GameObject go = Target(path, "type");
 			if (go == null) return false;
 			InputField field = go.GetComponent<InputField>();

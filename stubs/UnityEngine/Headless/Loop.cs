@@ -121,10 +121,14 @@ namespace UnityEngine.Headless
 				}
 			}
 		}
-		internal static void Broadcast(string message)
+		internal static void Broadcast(string message, Action<MonoBehaviour> before = null)
 		{
 			foreach (MonoBehaviour b in sBehaviours.ToArray())
-				if (b.mOn && b.mStarted && !b.mDestroyed) Messages.Send(b, message);
+				if (b.mOn && b.mStarted && !b.mDestroyed && (before == null || Messages.Find(b.GetType(), message, 0) != null))
+				{
+					before?.Invoke(b);
+					Messages.Send(b, message);
+				}
 		}
 		internal static void BroadcastAll(string message, object arg)
 		{
