@@ -89,19 +89,12 @@ namespace Quavarel.UI
         {
         }
 
-        /// <summary>
-        /// Between OnSleep and the next OnReInitialize the entity stays spawned but is not open.
-        /// </summary>
-        public bool IsAsleep { get; private set; }
-
         public virtual void OnReInitialize(object[] args)
         {
-            IsAsleep = false;
         }
 
         public virtual void OnSleep()
         {
-            IsAsleep = true;
         }
 
         /// <summary>

@@ -149,11 +149,17 @@ namespace Quavarel.UI
 
         #region Queries
         /// <summary>
-        /// Open: spawned and not asleep (a sleeping tab is not open).
+        /// Spawned and not hidden by its canvas group (a tab put away stays spawned, hidden).
         /// </summary>
         public bool IsIDSpawned(string id)
         {
-            return mHandles.Exists(h => h.prototype.ID == id && !(h.entity && h.entity.IsAsleep));
+            return mHandles.Exists(h => h.prototype.ID == id && !IsHidden(h.entity));
+        }
+
+        private static bool IsHidden(UIEntityBase entity)
+        {
+            CanvasGroup group = entity ? entity.GetComponent<CanvasGroup>() : null;
+            return group != null && group.alpha <= 0 && !group.interactable;
         }
 
         public bool IsCategorySpawned(string category)
