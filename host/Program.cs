@@ -51,9 +51,8 @@ namespace Host
                 case "tap": ok = HeadlessEngine.Tap(arg); HeadlessEngine.Frame(); break;
                 case "type":
                     // A path with spaces is written in quotes: type "A B/Field" text
-                    int end = arg.StartsWith("\"") ? arg.IndexOf('"', 1) : arg.IndexOf(' ');
-                    string path = end < 0 ? arg : arg.Substring(arg.StartsWith("\"") ? 1 : 0, end - (arg.StartsWith("\"") ? 1 : 0));
-                    ok = HeadlessEngine.Type(path, end < 0 ? "" : arg.Substring(end + 1).Trim());
+                    string[] parts = arg.StartsWith("\"") ? arg.Substring(1).Split('"', 2) : arg.Split(' ', 2);
+                    ok = HeadlessEngine.Type(parts[0], parts.Length > 1 ? parts[1].Trim() : "");
                     HeadlessEngine.Frame();
                     break;
                 case "key": HeadlessEngine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); HeadlessEngine.Frames(2); break;

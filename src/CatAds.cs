@@ -414,7 +414,7 @@ public class CatAds : KoLoadableManager<CatAds>, ILoadable // Manages rewarded v
                 abilityInstance.lastTriggeredTime = MainGame.GameNow;
 
                 // Reconstruct the BuffAndAbilityList so the buff it empowers is active immediately.
-                CatInventoryManager.Get.ReconstructBuffsAndAbilities();
+                CatInventoryManager.Get.ReconstructBuffsAndAbilities(null);
             }
 
             // Set even when the award failed, so the cooldown starts either way.

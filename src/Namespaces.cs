@@ -17,12 +17,12 @@ namespace Quavarel.Gacha { }
 namespace Quavarel.IO { }
 namespace Quavarel.KDebugging { }
 namespace Quavarel.KoEditorHelpers { }
-namespace Quavarel.Notifications { }
 namespace Quavarel.Packaging { }
 namespace Quavarel.Profiles { }
 namespace Quavarel.Security { }
+namespace Quavarel.TabPopup { }
+namespace Quavarel.Tabs { }
 namespace Quavarel.Tweaks { }
-namespace Quavarel.Unity.Ads { }
 namespace Quavarel.UnityProfiling { }
 namespace Quavarel.Utils.Threading { }
 namespace Quavarel.View { }

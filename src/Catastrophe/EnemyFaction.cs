@@ -9,7 +9,5 @@ namespace Catastrophe
         Dog,
         Rat,
         Bird,
-        Bear,
-        Reptile,
     }
 }

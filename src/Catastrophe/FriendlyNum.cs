@@ -9,7 +9,6 @@ namespace Catastrophe
         private readonly bool mFloor;
         private bool mHasValue;
         private double mValue;
-        private string mText;
 
         /// <param name="floor">Whole numbers with a scale ("1 K") instead of two decimals.</param>
         public FriendlyNum(bool floor)
@@ -40,8 +39,7 @@ namespace Catastrophe
             }
             mHasValue = true;
             mValue = value;
-            mText = string.IsNullOrEmpty(scale) ? number : number + " " + scale;
-            return mText;
+            return string.IsNullOrEmpty(scale) ? number : number + " " + scale;
         }
     }
 }

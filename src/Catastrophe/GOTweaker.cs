@@ -66,7 +66,6 @@ namespace Catastrophe
             private readonly Vector3 mStart, mEnd;
             private readonly bool mLocal;
             private readonly MoveStyle mStyle;
-            public readonly string name;
 
             public GOTweakerMove(Vector3 start, Vector3 end, float duration, bool local, MoveStyle style, string name, int tweakID = 0)
                 : base(duration, tweakID)
@@ -75,7 +74,6 @@ namespace Catastrophe
                 mEnd = end;
                 mLocal = local;
                 mStyle = style;
-                this.name = name;
             }
 
             public override void Apply(GameObject go, float progress)

@@ -22,17 +22,7 @@ namespace Catastrophe
         /// </summary>
         public static string PrefabForRewardType(RewardCategory category)
         {
-            switch (category)
-            {
-                case RewardCategory.CatTier1:
-                case RewardCategory.CatTier2:
-                case RewardCategory.CatTier3:
-                case RewardCategory.CatTier4:
-                case RewardCategory.CatTier5:
-                    return PREFAB_PATH + "QuestRewardCat";
-                default:
-                    return PREFAB_PATH + "QuestRewardItem";
-            }
+            return PREFAB_PATH + (category <= RewardCategory.CatTier5 ? "QuestRewardCat" : "QuestRewardItem");
         }
     }
 }

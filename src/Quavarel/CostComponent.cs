@@ -16,8 +16,6 @@ namespace Quavarel
         /// <summary>Shown while the cost is in prestige currency.</summary>
         public GameObject prestigeCurrencyIcon;
 
-        public CurrencyType Currency { get; private set; }
-
         /// <summary>Shows the item's cost for this many items, after the store's discounts.</summary>
         public void SetCost(KoPurchaseItem item, int scalar)
         {
@@ -39,7 +37,6 @@ namespace Quavarel
         /// <summary>Shows the amount (or the given text instead) in the currency; 0 when free.</summary>
         public void SetCost(double amount, string text, CurrencyType currency, bool isFree)
         {
-            Currency = currency;
             if (prestigeCurrencyIcon != null)
             {
                 prestigeCurrencyIcon.SetActive(currency == CurrencyType.Prestige);

@@ -12,11 +12,8 @@ namespace Quavarel
         private readonly List<object> mUnnamed = new List<object>();
         private readonly Dictionary<string, object> mNamed = new Dictionary<string, object>();
 
-        public string EventName { get; private set; }
-
-        public EventParamsInfo(string eventName, object[] parameters)
+        public EventParamsInfo(object[] parameters)
         {
-            EventName = eventName;
             foreach (object parameter in parameters ?? new object[] { null })
             {
                 Dictionary<string, object> named = parameter as Dictionary<string, object>;

@@ -64,7 +64,7 @@ namespace Quavarel
                 return;
             }
 
-            EventParamsInfo epi = new EventParamsInfo(eventName, parameters);
+            EventParamsInfo epi = new EventParamsInfo(parameters);
             foreach (Registration registration in list.ToArray())
             {
                 UnityEngine.Object unityObject = registration.listener as UnityEngine.Object;

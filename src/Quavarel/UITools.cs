@@ -52,11 +52,7 @@ namespace Quavarel
         /// <summary>Puts every renderer under go on the sorting layer at the order.</summary>
         public static void SetSpriteLayer(GameObject go, string sortingLayerName, int sortingOrder)
         {
-            foreach (Renderer renderer in go.GetComponentsInChildren<Renderer>(true))
-            {
-                renderer.sortingLayerName = sortingLayerName;
-                renderer.sortingOrder = sortingOrder;
-            }
+            KoRenderTools.SetRenderLayerAndOrder(go.GetComponentsInChildren<Renderer>(true), sortingLayerName, sortingOrder);
         }
 
         /// <summary>Sets the label's text; a missing label is reported with its owner's name.</summary>

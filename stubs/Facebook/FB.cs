@@ -28,24 +28,13 @@ namespace Facebook.Unity
 			IsInitialized = true;
 		}
 
-		/// <summary>
-		/// Signs the local user in with a new token, or answers cancelled when the host set the user
-		/// to decline.
-		/// </summary>
+		/// <summary>Signs the local user in with a new token (the local user always accepts).</summary>
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
 		{
 			FacebookLocalUser user = FacebookLocalUser.Load();
-			FacebookResult result = new FacebookResult();
-			if (user.DeclineLogin)
-			{
-				result.Cancelled = true;
-			}
-			else
-			{
-				user.SignIn();
-				user.Save();
-				result.AccessToken = AccessToken.CurrentAccessToken = user.ToToken();
-			}
+			user.SignIn();
+			user.Save();
+			FacebookResult result = new FacebookResult { AccessToken = AccessToken.CurrentAccessToken = user.ToToken() };
 			callback?.Invoke(result);
 		}
 

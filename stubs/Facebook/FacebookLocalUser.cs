@@ -1,7 +1,7 @@
 // Stand-in for the Facebook account on this device (Facebook SDK for Unity and Facebook's
 // servers): the local user and their token, kept in persistentDataPath/services/facebook.json.
-// The host or a test sets UserId (default: derived from the device id) or DeclineLogin there or
-// through Load/Save; the backend stand-in checks tokens with UserIdForToken.
+// UserId defaults to one derived from the device id; the backend stand-in checks tokens with
+// UserIdForToken.
 using System;
 using HeadlessServices;
 using UnityEngine;
@@ -11,10 +11,9 @@ namespace Facebook.Unity
 	public class FacebookLocalUser
 	{
 		public const string FILE_NAME = "facebook";
-		public static readonly TimeSpan TokenLifetime = TimeSpan.FromDays(60);
+		private static readonly TimeSpan TokenLifetime = TimeSpan.FromDays(60);
 
 		public string UserId;
-		public bool DeclineLogin;
 		/// <summary>The token handed out at the last log-in; null when signed out.</summary>
 		public string TokenString;
 		public DateTime ExpirationTime;

@@ -5,6 +5,7 @@ namespace Facebook.Unity
 	{
 		public AccessToken AccessToken { get; set; }
 		public string Error { get; set; }
-		public bool Cancelled { get; set; }
+		/// <summary>Never set: the local user does not cancel.</summary>
+		public bool Cancelled { get; }
 	}
 }

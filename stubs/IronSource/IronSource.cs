@@ -1,6 +1,6 @@
 // Stand-in for IronSource (ironSource mediation SDK for Unity, the rewarded-video network the
 // framework's KoIronSourceAPI wraps): a rewarded video is always available, and a shown one plays
-// to the end: opened, rewarded, closed.
+// to the end: rewarded, closed.
 public class IronSource
 {
 	private static readonly IronSource sAgent = new IronSource();

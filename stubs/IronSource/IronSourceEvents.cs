@@ -3,14 +3,12 @@ using System;
 
 public static class IronSourceEvents
 {
-	public static event Action onRewardedVideoAdOpenedEvent;
 	public static event Action<IronSourcePlacement> onRewardedVideoAdRewardedEvent;
 	public static event Action onRewardedVideoAdClosedEvent;
 
-	/// <summary>A video played to its end: opened, reward granted, closed.</summary>
+	/// <summary>A video played to its end: reward granted, closed.</summary>
 	internal static void Raise(string placementName)
 	{
-		onRewardedVideoAdOpenedEvent?.Invoke();
 		onRewardedVideoAdRewardedEvent?.Invoke(new IronSourcePlacement(placementName));
 		onRewardedVideoAdClosedEvent?.Invoke();
 	}

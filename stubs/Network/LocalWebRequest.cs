@@ -1,13 +1,14 @@
 // Stand-in for an http(s) System.Net.WebRequest (the internet, see WebEndpoints): the request
-// body is kept in <local file>.request and the answer is the local file; with no file the request
-// fails as a 404 would.
+// body is kept in persistentDataPath/web/<host>/<path>.request and the answer is the local file;
+// with no file the request fails as a 404 would.
 using System;
 using System.IO;
 using System.Net;
+using UnityEngine;
 
 namespace HeadlessServices
 {
-	public class LocalWebRequest : WebRequest
+	internal class LocalWebRequest : WebRequest
 	{
 		internal class Creator : IWebRequestCreate
 		{
@@ -27,17 +28,10 @@ namespace HeadlessServices
 			Method = "GET";
 		}
 
-		public override Uri RequestUri { get { return mUri; } }
 		public override string Method { get; set; }
 		public override string ContentType { get; set; }
 		public override long ContentLength { get; set; }
 		public override WebHeaderCollection Headers { get { return mHeaders; } set { mHeaders = value; } }
-
-		/// <summary>The local file that answers this request.</summary>
-		public string LocalPath
-		{
-			get { return WebEndpoints.Resolve(mUri.AbsoluteUri); }
-		}
 
 		public override Stream GetRequestStream()
 		{
@@ -47,14 +41,15 @@ namespace HeadlessServices
 
 		public override WebResponse GetResponse()
 		{
-			string path = LocalPath;
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllBytes(path + ".request", mBody.ToArray());
-			if (!File.Exists(path))
+			string local = WebEndpoints.PathOf(Application.persistentDataPath, mUri);
+			Directory.CreateDirectory(Path.GetDirectoryName(local));
+			File.WriteAllBytes(local + ".request", mBody.ToArray());
+			string answer = File.Exists(local) ? local : WebEndpoints.PathOf(AppContext.BaseDirectory, mUri);
+			if (!File.Exists(answer))
 			{
-				throw new WebException("404 Not Found: no local answer at " + path, WebExceptionStatus.ProtocolError);
+				throw new WebException("404 Not Found: no local answer at " + local, WebExceptionStatus.ProtocolError);
 			}
-			return new LocalWebResponse(mUri, File.ReadAllBytes(path));
+			return new LocalWebResponse(File.ReadAllBytes(answer));
 		}
 	}
 }

@@ -1,8 +1,6 @@
 // Stand-in for Unity.Notifications.Android.AndroidNotificationCenter (Unity Mobile Notifications,
 // Android): the phone's notification center. Scheduled notifications are kept, with their channel
-// and fire time, in persistentDataPath/services/notifications.json, where the host or a test can
-// read them; nothing is shown.
-using System;
+// and fire time, in persistentDataPath/services/notifications.json; nothing is shown.
 using System.Collections.Generic;
 using HeadlessServices;
 
@@ -51,8 +49,7 @@ namespace Unity.Notifications.Android
 			ServiceFiles.Save(FILE_NAME, new List<Scheduled>());
 		}
 
-		/// <summary>The notifications scheduled and not cancelled (for the host and tests).</summary>
-		public static List<Scheduled> GetScheduled()
+		private static List<Scheduled> GetScheduled()
 		{
 			return ServiceFiles.Load<List<Scheduled>>(FILE_NAME);
 		}

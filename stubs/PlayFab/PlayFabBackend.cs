@@ -1,10 +1,8 @@
 // Stand-in for the PlayFab title backend (servers and CloudScript): an in-process store of accounts,
 // generic ids, user data, friends and title data, kept in persistentDataPath/services/playfab.json
 // (read before and written after every call, so the host may edit it between calls).
-// This class is also the host's and the tests' handle on it: ban an account, set title data,
-// read an account, end the session.
+// This class is also the tests' handle on it: read an account, ban it, end the session.
 using System;
-using System.Collections.Generic;
 using HeadlessServices;
 
 namespace PlayFab
@@ -16,11 +14,6 @@ namespace PlayFab
 		/// <summary>The account this client is logged in as; null before a log-in.</summary>
 		public static string SessionPlayFabId { get; internal set; }
 
-		public static string FilePath
-		{
-			get { return ServiceFiles.PathOf(FILE_NAME); }
-		}
-
 		public static PlayFabStore Load()
 		{
 			return ServiceFiles.Load<PlayFabStore>(FILE_NAME);
@@ -31,7 +24,7 @@ namespace PlayFab
 			ServiceFiles.Save(FILE_NAME, store);
 		}
 
-		#region Host and test controls
+		#region Test controls
 		/// <summary>The stored account, or null.</summary>
 		public static PlayFabAccount GetAccount(string playFabId)
 		{
@@ -42,23 +35,9 @@ namespace PlayFab
 
 		public static void SetBanned(string playFabId, bool banned)
 		{
-			Change(store => store.Accounts[playFabId].Banned = banned);
-		}
-
-		/// <summary>Sets (or with null removes) a title data value, e.g. "Compensations".</summary>
-		public static void SetTitleData(string key, string value)
-		{
-			Change(store =>
-			{
-				if (value == null)
-				{
-					store.TitleData.Remove(key);
-				}
-				else
-				{
-					store.TitleData[key] = value;
-				}
-			});
+			PlayFabStore store = Load();
+			store.Accounts[playFabId].Banned = banned;
+			Save(store);
 		}
 
 		/// <summary>Ends this client's session, as closing the app does.</summary>
@@ -67,13 +46,6 @@ namespace PlayFab
 			SessionPlayFabId = null;
 		}
 		#endregion
-
-		internal static void Change(Action<PlayFabStore> change)
-		{
-			PlayFabStore store = Load();
-			change(store);
-			Save(store);
-		}
 
 		internal static PlayFabAccount CreateAccount(PlayFabStore store)
 		{

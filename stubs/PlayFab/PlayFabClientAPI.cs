@@ -166,7 +166,7 @@ namespace PlayFab
 			}, resultCallback, errorCallback);
 		}
 
-		/// <summary>A null value removes its key, as do KeysToRemove.</summary>
+		/// <summary>A null value removes its key.</summary>
 		public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
 		{
 			Call<UpdateUserDataResult>(true, (store, me) =>
@@ -184,10 +184,6 @@ namespace PlayFab
 							me.UserData[pair.Key] = new UserDataRecord { Value = pair.Value };
 						}
 					}
-				}
-				if (request.KeysToRemove != null)
-				{
-					request.KeysToRemove.ForEach(key => me.UserData.Remove(key));
 				}
 				return new UpdateUserDataResult();
 			}, resultCallback, errorCallback);

@@ -9,7 +9,7 @@ namespace Prime31
 {
 	public static class EtceteraAndroid
 	{
-		public static string OutboxPath
+		private static string OutboxPath
 		{
 			get { return Path.Combine(Application.persistentDataPath, "outbox"); }
 		}

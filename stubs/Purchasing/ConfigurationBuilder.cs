@@ -55,11 +55,6 @@ namespace UnityEngine.Purchasing
             return new ConfigurationBuilder { storeName = module != null ? module.storeName : null };
         }
 
-        public ConfigurationBuilder AddProduct(string id, ProductType type)
-        {
-            return AddProduct(id, type, null);
-        }
-
         /// <summary>
         /// The store-specific id is the one given for this store, otherwise the product id.
         /// </summary>

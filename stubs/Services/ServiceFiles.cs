@@ -7,14 +7,14 @@ using UnityEngine;
 
 namespace HeadlessServices
 {
-	public static class ServiceFiles
+	internal static class ServiceFiles
 	{
-		public static string Directory
+		private static string Directory
 		{
 			get { return Path.Combine(Application.persistentDataPath, "services"); }
 		}
 
-		public static string PathOf(string name)
+		private static string PathOf(string name)
 		{
 			return Path.Combine(Directory, name + ".json");
 		}

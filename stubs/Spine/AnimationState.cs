@@ -61,7 +61,7 @@ namespace Spine
 			return entry;
 		}
 
-		public void ClearTrack(int trackIndex)
+		private void ClearTrack(int trackIndex)
 		{
 			if (GetCurrent(trackIndex) == null)
 			{

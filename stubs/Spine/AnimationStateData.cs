@@ -6,7 +6,6 @@ namespace Spine
 	public class AnimationStateData
 	{
 		public SkeletonData skeletonData;
-		public float defaultMix;
 		private readonly Dictionary<KeyValuePair<string, string>, float> mMixes = new Dictionary<KeyValuePair<string, string>, float>();
 
 		public AnimationStateData(SkeletonData skeletonData)
@@ -22,7 +21,7 @@ namespace Spine
 		public float GetMix(Animation from, Animation to)
 		{
 			float duration;
-			return mMixes.TryGetValue(new KeyValuePair<string, string>(from.name, to.name), out duration) ? duration : defaultMix;
+			return mMixes.TryGetValue(new KeyValuePair<string, string>(from.name, to.name), out duration) ? duration : 0f;
 		}
 	}
 }

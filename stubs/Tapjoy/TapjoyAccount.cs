@@ -1,6 +1,6 @@
 // Stand-in for the user's Tapjoy offerwall account on Tapjoy's servers (Tapjoy Unity plugin):
 // the currency balance, kept in persistentDataPath/services/tapjoy.json. The host or a test sets
-// it there or with SetBalance/Credit (as completing offers would); the game credits whatever
+// it there or with SetBalance (as completing offers would); the game credits whatever
 // balance it finds and spends it back to zero.
 using HeadlessServices;
 
@@ -29,14 +29,6 @@ namespace TapjoyUnity
 		{
 			TapjoyAccount account = Load();
 			account.Balance = balance;
-			account.Save();
-		}
-
-		/// <summary>Adds currency, as completing an offer does.</summary>
-		public static void Credit(int amount)
-		{
-			TapjoyAccount account = Load();
-			account.Balance += amount;
 			account.Save();
 		}
 	}

@@ -5,13 +5,8 @@ using System.IO;
 namespace UnityEngine
 {
 	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-	public enum SystemLanguage
-	{
-		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German,
-		Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian,
-		Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
-	}
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+	public enum SystemLanguage { English = 10 }
+	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
 	public static class Application
 	{
@@ -22,13 +17,11 @@ namespace UnityEngine
 		public static event LogCallback logMessageReceived;
 		internal static void RaiseLog(string condition, string stackTrace, LogType type) { logMessageReceived?.Invoke(condition, stackTrace, type); }
 
-		internal static string sPersistent, sStreaming, sData, sCache;
+		internal static string sPersistent, sStreaming;
 		internal static NetworkReachability sReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static string persistentDataPath { get { return sPersistent; } }
 		public static string streamingAssetsPath { get { return sStreaming; } }
-		public static string dataPath { get { return sData; } }
-		public static string temporaryCachePath { get { return sCache; } }
 		public static bool isPlaying { get { return true; } }
 		public static bool isEditor { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
@@ -48,15 +41,12 @@ namespace UnityEngine
 			return true;
 		}
 
-		internal static void SetPaths(string persistent, string streaming, string data)
+		internal static void SetPaths(string persistent, string streaming)
 		{
 			sPersistent = Path.GetFullPath(persistent);
-			sData = Path.GetFullPath(data ?? AppContext.BaseDirectory);
-			sStreaming = Path.GetFullPath(streaming ?? Path.Combine(sData, "StreamingAssets"));
-			sCache = Path.Combine(sPersistent, "Cache");
+			sStreaming = Path.GetFullPath(streaming ?? Path.Combine(AppContext.BaseDirectory, "StreamingAssets"));
 			Directory.CreateDirectory(sPersistent);
-			Directory.CreateDirectory(sCache);
 		}
-		static Application() { SetPaths(Path.Combine(Path.GetTempPath(), "headless-unity", "persistent"), null, null); }
+		static Application() { SetPaths(Path.Combine(Path.GetTempPath(), "headless-unity", "persistent"), null); }
 	}
 }

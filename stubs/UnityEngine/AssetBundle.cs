@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AssetBundle, AssetBundleRequest and Caching (headless engine): a bundle file is JSON naming assets under ResourcesRoot.
+// Stand-in for UnityEngine.AssetBundle, AssetBundleRequest and Caching (headless engine): a bundle file is JSON naming assets under Resources/.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,10 +36,6 @@ namespace UnityEngine
 				Debug.LogError("The AssetBundle '" + source + "' can't be loaded: " + e.Message);
 				return null;
 			}
-		}
-		public static AssetBundle LoadFromFile(string path)
-		{
-			return File.Exists(path) ? FromBytes(File.ReadAllBytes(path), path) : null;
 		}
 
 		public string[] GetAllAssetNames() { return mAssets.Keys.ToArray(); }

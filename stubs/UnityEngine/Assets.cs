@@ -1,7 +1,6 @@
 // Stand-in for Unity's asset classes (headless engine): TextAsset, Texture/Texture2D/RenderTexture, Sprite, Shader, Material, ScriptableObject.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using UnityEngine.Headless;
 
@@ -10,8 +9,6 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		readonly byte[] mBytes;
-		public TextAsset() : this("") { }
-		public TextAsset(string text) { mBytes = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes) { mBytes = bytes; }
 		public byte[] bytes { get { return mBytes; } }
 		public string text { get { return new UTF8Encoding(false).GetString(mBytes).TrimStart('\uFEFF'); } }
@@ -34,12 +31,10 @@ namespace UnityEngine
 
 		public Color[] GetPixels() { return (Color[])mPixels.Clone(); }
 		public void SetPixels(Color[] colors) { Array.Copy(colors, mPixels, Math.Min(colors.Length, mPixels.Length)); }
-		public Color GetPixel(int x, int y) { return mPixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)]; }
-		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) mPixels[y * width + x] = color; }
 		public void ReadPixels(Rect source, int destX, int destY)
 		{
-			for (int y = 0; y < (int)source.height; y++)
-				for (int x = 0; x < (int)source.width; x++) SetPixel(destX + x, destY + y, Color.clear);
+			for (int y = Math.Max(0, destY); y < Math.Min(height, destY + (int)source.height); y++)
+				for (int x = Math.Max(0, destX); x < Math.Min(width, destX + (int)source.width); x++) mPixels[y * width + x] = Color.clear;
 		}
 		public void Apply() { }
 		/// <summary>Takes the size from a PNG header; the pixels stay blank.</summary>
@@ -56,20 +51,16 @@ namespace UnityEngine
 	public class RenderTexture : Texture
 	{
 		public static RenderTexture active { get; set; }
-		public int depth { get; set; }
 		internal RenderTexture() { }
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
+		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
 	}
 
 	public class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; } = 100f;
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
+		/// <summary>A sprite named after its texture (nothing is drawn).</summary>
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
 		{
-			return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+			return new Sprite { name = texture != null ? texture.name : "" };
 		}
 	}
 
@@ -79,11 +70,8 @@ namespace UnityEngine
 		/// <summary>Every shader name resolves to a blank placeholder (one per name).</summary>
 		public static Shader Find(string name)
 		{
-			lock (sShaders)
-			{
-				if (!sShaders.TryGetValue(name, out Shader s) || !s) sShaders[name] = s = new Shader { name = name };
-				return s;
-			}
+			if (!sShaders.TryGetValue(name, out Shader s) || !s) sShaders[name] = s = new Shader { name = name };
+			return s;
 		}
 	}
 
@@ -99,18 +87,10 @@ namespace UnityEngine
 			mProps = new Dictionary<string, object>(source.mProps);
 		}
 		public Shader shader { get; set; }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Color color { get { return mProps.TryGetValue("_Color", out object c) ? (Color)c : Color.white; } set { mProps["_Color"] = value; } }
+		public Texture mainTexture { get { return mProps.TryGetValue("_MainTex", out object v) ? v as Texture : null; } set { mProps["_MainTex"] = value; } }
 		public bool HasProperty(string name) { return mProps.ContainsKey(name); }
 		public void SetInt(string name, int value) { mProps[name] = value; }
-		public int GetInt(string name) { return mProps.TryGetValue(name, out object v) ? Convert.ToInt32(v) : 0; }
-		public void SetFloat(string name, float value) { mProps[name] = value; }
-		public float GetFloat(string name) { return mProps.TryGetValue(name, out object v) ? Convert.ToSingle(v) : 0f; }
 		public void SetVector(string name, Vector4 value) { mProps[name] = value; }
-		public Vector4 GetVector(string name) { return mProps.TryGetValue(name, out object v) ? (Vector4)v : Vector4.zero; }
-		public void SetColor(string name, Color value) { mProps[name] = value; }
-		public void SetTexture(string name, Texture value) { mProps[name] = value; }
-		public Texture GetTexture(string name) { return mProps.TryGetValue(name, out object v) ? v as Texture : null; }
 		internal override Object CloneAsset() { return new Material(this); }
 	}
 

@@ -7,10 +7,6 @@ namespace UnityEngine
 	public sealed class Camera : Behaviour
 	{
 		[SerializeField] float m_OrthographicSize = 5f;
-		[SerializeField] bool m_Orthographic = true;
-		[SerializeField] float m_Aspect = -1f;
-		[SerializeField] Color m_BackgroundColor = Color.black;
-		[SerializeField] float m_Depth;
 
 		/// <summary>The first enabled camera on an active object tagged "MainCamera" or named "Main Camera".</summary>
 		public static Camera main
@@ -22,14 +18,10 @@ namespace UnityEngine
 			}
 		}
 
-		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-		public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
-		public float aspect { get { return m_Aspect > 0f ? m_Aspect : (float)Screen.width / Screen.height; } set { m_Aspect = value; } }
-		public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
-		public float depth { get { return m_Depth; } set { m_Depth = value; } }
+		public float aspect { get { return (float)Screen.width / Screen.height; } }
 		public RenderTexture targetTexture { get; set; }
-		public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
-		public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
+		int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
+		int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
 
 		/// <summary>Nothing is drawn headless.</summary>
 		public void Render() { }

@@ -1,18 +1,12 @@
 // Stand-in for UnityEngine.Canvas and CanvasGroup (headless engine): plain data; CanvasGroup gates interaction of its children.
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
 	public sealed class Canvas : Behaviour
 	{
 		[SerializeField] string m_SortingLayerName = "Default";
 		[SerializeField] int m_SortingOrder;
-		[SerializeField] bool m_OverrideSorting;
-		[SerializeField] RenderMode m_RenderMode;
 		public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
 		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
-		public bool overrideSorting { get { return m_OverrideSorting; } set { m_OverrideSorting = value; } }
-		public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
 	}
 
 	public sealed class CanvasGroup : Behaviour

@@ -6,27 +6,16 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		static readonly object sLock = new object();
 		internal static int sErrors;
 
-		public static bool isDebugBuild { get { return true; } }
-
 		public static void Log(object message) { Write(LogType.Log, message); }
-		public static void Log(object message, Object context) { Write(LogType.Log, message); }
 		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
-		public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
 		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
-		public static void LogWarningFormat(Object context, string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
 		public static void LogError(object message) { Write(LogType.Error, message); }
-		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
 		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
-		public static void LogErrorFormat(Object context, string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
 		public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
-		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
 
 		static void Write(LogType type, object message)
 		{
@@ -39,12 +28,9 @@ namespace UnityEngine
 				case LogType.Exception: line = message.ToString(); break;
 				default: line = type + ": " + text; break;
 			}
-			lock (sLock)
-			{
-				if (type == LogType.Log) Console.Out.WriteLine(line);
-				else Console.Error.WriteLine(line);
-				if (type != LogType.Log && type != LogType.Warning) sErrors++;
-			}
+			if (type == LogType.Log) Console.Out.WriteLine(line);
+			else Console.Error.WriteLine(line);
+			if (type != LogType.Log && type != LogType.Warning) sErrors++;
 			HeadlessEngine.RaiseLogged(line);
 			Application.RaiseLog(text, message is Exception e ? e.StackTrace ?? "" : "", type);
 		}

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Headless;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -13,16 +12,13 @@ namespace UnityEngine
 		[NonSerialized] internal bool mActiveSelf = true;
 		/// <summary>Live objects are in a scene and get messages; assets (loaded prefabs) are not.</summary>
 		[NonSerialized] internal bool mLive;
-		[NonSerialized] internal SceneData mScene;
+		/// <summary>Kept when a scene loads (DontDestroyOnLoad).</summary>
+		[NonSerialized] internal bool mDontDestroy;
 		[NonSerialized] internal bool mDying;
 		[NonSerialized] Transform mTransform;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, true) { }
-		public GameObject(string name, params Type[] components) : this(name, true)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 		internal GameObject(string name, bool live, bool rect = false)
 		{
 			this.name = name;
@@ -36,8 +32,6 @@ namespace UnityEngine
 		public Transform transform { get { return mTransform; } }
 		public GameObject gameObject { get { return this; } }
 		public string tag { get; set; } = "Untagged";
-		public int layer { get; set; }
-		public Scene scene { get { return new Scene(transform.root.gameObject.mScene); } }
 		public bool activeSelf { get { return mActiveSelf; } }
 		public bool activeInHierarchy
 		{
@@ -54,7 +48,6 @@ namespace UnityEngine
 			mActiveSelf = value;
 			Loop.RefreshActive(this);
 		}
-		public bool CompareTag(string t) { return tag == t; }
 
 		/// <summary>Swaps the plain Transform for a RectTransform (used by the prefab loader).</summary>
 		internal void UseRectTransform()
@@ -82,9 +75,8 @@ namespace UnityEngine
 				Debug.LogError("AddComponent: cannot add a component of type " + componentType);
 				return null;
 			}
-			foreach (object a in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type req in ((RequireComponent)a).Types())
-					if (GetComponent(req) == null) AddComponent(req);
+			foreach (RequireComponent a in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+				if (GetComponent(a.m_Type0) == null) AddComponent(a.m_Type0);
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			Attach(c);
 			if (mLive && c is MonoBehaviour b) Loop.RefreshBehaviour(b);
@@ -103,16 +95,11 @@ namespace UnityEngine
 			foreach (Component c in mComponents) if (type.IsInstanceOfType(c) && !c.mDestroyed) return c;
 			return null;
 		}
-		public Component GetComponent(string type)
-		{
-			return mComponents.FirstOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type);
-		}
 		public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
 		public Component[] GetComponents(Type type) { return mComponents.Where(c => type.IsInstanceOfType(c) && !c.mDestroyed).ToArray(); }
 
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 		public Component GetComponentInChildren(Type type, bool includeInactive) { return Collect(type, includeInactive, true).FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Collect(typeof(T), includeInactive, false).Cast<T>().ToArray(); }
@@ -120,7 +107,6 @@ namespace UnityEngine
 
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
 		public Component GetComponentInParent(Type type) { return Parents(type).FirstOrDefault(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return Parents(typeof(T), includeInactive).Cast<T>().ToArray(); }
 
 		IEnumerable<Component> Collect(Type type, bool includeInactive, bool firstOnly)
 		{
@@ -134,11 +120,11 @@ namespace UnityEngine
 					if (firstOnly) yield break;
 				}
 		}
-		IEnumerable<Component> Parents(Type type, bool includeInactive = false)
+		IEnumerable<Component> Parents(Type type)
 		{
 			for (Transform t = mTransform; t != null; t = t.mParent)
 			{
-				if (!includeInactive && !t.mGameObject.activeInHierarchy) continue;
+				if (!t.mGameObject.activeInHierarchy) continue;
 				foreach (Component c in t.mGameObject.mComponents.ToArray())
 					if (type.IsInstanceOfType(c) && !c.mDestroyed) yield return c;
 			}
@@ -165,12 +151,6 @@ namespace UnityEngine
 				return null;
 			}
 			return Loop.AllLiveObjects().FirstOrDefault(go => go.name == name && go.activeInHierarchy);
-		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return Loop.AllLiveObjects().Where(go => go.tag == tag && go.activeInHierarchy).ToArray();
 		}
 		#endregion
 	}

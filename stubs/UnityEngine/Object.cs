@@ -10,11 +10,8 @@ namespace UnityEngine
 	{
 		[NonSerialized] string mName = "";
 		[NonSerialized] internal bool mDestroyed;
-		[NonSerialized] static int sNextId;
-		[NonSerialized] int mId = System.Threading.Interlocked.Increment(ref sNextId);
 
 		public virtual string name { get { return mName; } set { mName = value ?? ""; } }
-		public int GetInstanceID() { return mId; }
 
 		static bool IsNull(Object o) { return o is null || o.mDestroyed; }
 		public static implicit operator bool(Object o) { return !IsNull(o); }
@@ -26,41 +23,31 @@ namespace UnityEngine
 		}
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public override bool Equals(object other) { return other is Object o ? this == o : (other == null && IsNull(this)); }
-		public override int GetHashCode() { return mId; }
+		public override int GetHashCode() { return base.GetHashCode(); }
 		public override string ToString() { return IsNull(this) ? "null" : name + " (" + GetType().FullName + ")"; }
 
 		/// <summary>Copy of a non-scene object (asset) for Instantiate.</summary>
-		internal virtual Object CloneAsset()
-		{
-			var copy = (Object)MemberwiseClone();
-			copy.mId = System.Threading.Interlocked.Increment(ref sNextId);
-			return copy;
-		}
+		internal virtual Object CloneAsset() { return (Object)MemberwiseClone(); }
 
 		#region Instantiate
 		public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null, false, null, null); }
 		public static Object Instantiate(Object original, Transform parent) { return Cloner.Instantiate(original, parent, false, null, null); }
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Instantiate(original, null, true, position, rotation); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Cloner.Instantiate(original, parent, true, position, rotation); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
+		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Cloner.Instantiate(original, parent, worldPositionStays, null, null); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Cloner.Instantiate(original, null, true, position, rotation); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Cloner.Instantiate(original, parent, true, position, rotation); }
 		#endregion
 
 		#region Destroy
 		/// <summary>Destroys at the end of the frame (or after <paramref name="t"/> seconds of game time).</summary>
 		public static void Destroy(Object obj, float t = 0f) { if (!IsNull(obj)) Loop.QueueDestroy(obj, t); }
 		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Loop.DestroyNow(obj); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
 		public static void DontDestroyOnLoad(Object target) { Loop.DontDestroyOnLoad(target); }
 		#endregion
 
 		#region Find
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
+		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectsOfType(typeof(T)).FirstOrDefault(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 		public static Object[] FindObjectsOfType(Type type)
 		{

@@ -9,8 +9,6 @@ namespace UnityEngine
 
 	public class BoxCollider2D : Collider2D
 	{
-		[SerializeField] Vector2 m_Size = Vector2.one;
-		public Vector2 size { get { return m_Size; } set { m_Size = value; } }
 	}
 
 	public sealed class Rigidbody2D : Component

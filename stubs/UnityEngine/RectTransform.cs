@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.RectTransform (headless engine): UI rectangle data; anchoredPosition is localPosition's x/y.
-using UnityEngine.Headless;
 
 namespace UnityEngine
 {
@@ -27,16 +26,6 @@ namespace UnityEngine
 				Vector2 offset = value - offsetMin;
 				m_SizeDelta -= offset;
 				anchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
-			}
-		}
-		public Vector2 offsetMax
-		{
-			get { return anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot); }
-			set
-			{
-				Vector2 offset = value - offsetMax;
-				m_SizeDelta += offset;
-				anchoredPosition += Vector2.Scale(offset, m_Pivot);
 			}
 		}
 		public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }

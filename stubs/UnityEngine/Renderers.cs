@@ -10,7 +10,6 @@ namespace UnityEngine
 		[System.NonSerialized] Material mInstance;
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-		public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
 		public Material sharedMaterial { get { return m_Material; } set { m_Material = value; mInstance = null; } }
 		/// <summary>The first read makes this renderer's own copy of the shared material, as Unity.</summary>
 		public Material material
@@ -40,7 +39,6 @@ namespace UnityEngine
 			set { System.Array.Resize(ref m_Positions, value); }
 		}
 		public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-		public Vector3 GetPosition(int index) { return m_Positions[index]; }
 		public Color startColor { get { return m_StartColor; } set { m_StartColor = value; } }
 		public Color endColor { get { return m_EndColor; } set { m_EndColor = value; } }
 		public float startWidth { get { return m_StartWidth; } set { m_StartWidth = value; } }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources (headless engine): text assets and prefab files under ResourcesRoot, blank placeholders for art.
+// Stand-in for UnityEngine.Resources (headless engine): text assets and prefab files under the program folder's Resources/, blank placeholders for art.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,9 +12,8 @@ namespace UnityEngine
 	{
 		static readonly string[] sTextExtensions = { ".json", ".txt", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml" };
 		static readonly Dictionary<(string, Type), Object> sCache = new Dictionary<(string, Type), Object>();
-		internal static string sRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
+		static readonly string sRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
 		/// <summary>
@@ -24,13 +23,10 @@ namespace UnityEngine
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			if (path == null) return null;
-			lock (sCache)
-			{
-				if (sCache.TryGetValue((path, systemTypeInstance), out Object cached) && cached) return cached;
-				Object found = Find(path, systemTypeInstance);
-				if (found) sCache[(path, systemTypeInstance)] = found;
-				return found;
-			}
+			if (sCache.TryGetValue((path, systemTypeInstance), out Object cached) && cached) return cached;
+			Object found = Find(path, systemTypeInstance);
+			if (found) sCache[(path, systemTypeInstance)] = found;
+			return found;
 		}
 
 		static Object Find(string path, Type type)
@@ -66,8 +62,7 @@ namespace UnityEngine
 
 		public static void UnloadAsset(Object assetToUnload)
 		{
-			lock (sCache)
-				foreach (var key in sCache.Where(p => ReferenceEquals(p.Value, assetToUnload)).Select(p => p.Key).ToList()) sCache.Remove(key);
+			foreach (var key in sCache.Where(p => ReferenceEquals(p.Value, assetToUnload)).Select(p => p.Key).ToList()) sCache.Remove(key);
 		}
 		/// <summary>Loaded assets stay cached (they are small); the operation is done at once.</summary>
 		public static AsyncOperation UnloadUnusedAssets()
@@ -76,6 +71,6 @@ namespace UnityEngine
 			op.Complete();
 			return op;
 		}
-		internal static void Clear() { lock (sCache) sCache.Clear(); }
+		internal static void Clear() { sCache.Clear(); }
 	}
 }

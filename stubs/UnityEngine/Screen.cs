@@ -5,7 +5,6 @@ namespace UnityEngine
 	{
 		public int width { get; set; }
 		public int height { get; set; }
-		public int refreshRate { get; set; }
 	}
 
 	public static class SleepTimeout
@@ -19,14 +18,9 @@ namespace UnityEngine
 		internal const int DefaultWidth = 1080, DefaultHeight = 1920;
 		public static int width { get; private set; } = DefaultWidth;
 		public static int height { get; private set; } = DefaultHeight;
-		public static float dpi { get; set; } = 440f;
-		public static bool fullScreen { get; set; } = true;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			Screen.width = width; Screen.height = height; fullScreen = fullscreen;
-		}
-		internal static void Reset() { SetResolution(DefaultWidth, DefaultHeight, true); dpi = 440f; sleepTimeout = SleepTimeout.SystemSetting; }
+		public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
+		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
+		internal static void Reset() { SetResolution(DefaultWidth, DefaultHeight, true); sleepTimeout = SleepTimeout.SystemSetting; }
 	}
 }

@@ -9,10 +9,8 @@ namespace UnityEngine
 
 		public static float time { get { return sInFixed ? sFixedTime : sTime; } }
 		public static float deltaTime { get { return sInFixed ? fixedDeltaTime : sDelta; } }
-		public static float unscaledTime { get { return sUnscaledTime; } }
 		public static float unscaledDeltaTime { get { return sUnscaledDelta; } }
 		public static float realtimeSinceStartup { get { return sRealtime; } }
-		public static float fixedTime { get { return sFixedTime; } }
 		public static float timeSinceLevelLoad { get { return sTime - sLevelLoadTime; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;

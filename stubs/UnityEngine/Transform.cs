@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Headless;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -20,6 +19,8 @@ namespace UnityEngine
 		{
 			m_LocalPosition = other.m_LocalPosition; m_LocalRotation = other.m_LocalRotation; m_LocalScale = other.m_LocalScale;
 		}
+		public void Rotate(Vector3 eulers) { m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers); }
+		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
 		#region Hierarchy
 		public Transform parent { get { return mParent; } set { SetParent(value); } }
@@ -36,10 +37,10 @@ namespace UnityEngine
 			if (p == mParent) return;
 			if (p != null && p.IsChildOf(this)) { Debug.LogError("SetParent: cannot parent '" + name + "' under its own child"); return; }
 			Vector3 pos = position, scale = lossyScale; Quaternion rot = rotation;
-			SceneData scene = root.gameObject.mScene;
+			bool dontDestroy = root.gameObject.mDontDestroy;
 			Siblings().Remove(this);
 			mParent = p;
-			if (p == null) { gameObject.mScene = scene; if (gameObject.mLive) Loop.AddRoot(gameObject); }
+			if (p == null) { gameObject.mDontDestroy = dontDestroy; if (gameObject.mLive) Loop.AddRoot(gameObject); }
 			else p.mChildren.Add(this);
 			if (worldPositionStays)
 			{
@@ -57,7 +58,6 @@ namespace UnityEngine
 			s.Remove(this);
 			s.Insert(Math.Max(0, Math.Min(index, s.Count)), this);
 		}
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
 		/// <summary>Finds a descendant by relative path ("A/B"), inactive ones included.</summary>
@@ -78,7 +78,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
 		public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
 		public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
-		public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
 		public Vector3 position
 		{
 			get { return mParent == null ? m_LocalPosition : mParent.TransformPoint(m_LocalPosition); }
@@ -89,7 +88,6 @@ namespace UnityEngine
 			get { return mParent == null ? m_LocalRotation : mParent.rotation * m_LocalRotation; }
 			set { m_LocalRotation = mParent == null ? value : Quaternion.Inverse(mParent.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return mParent == null ? m_LocalScale : Vector3.Scale(mParent.lossyScale, m_LocalScale); } }
 
 		public Vector3 TransformPoint(Vector3 p)
@@ -97,16 +95,12 @@ namespace UnityEngine
 			Vector3 local = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, p);
 			return mParent == null ? local : mParent.TransformPoint(local);
 		}
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 local = (mParent == null ? p : mParent.InverseTransformPoint(p)) - m_LocalPosition;
 			local = Quaternion.Inverse(m_LocalRotation) * local;
 			return new Vector3(Div(local.x, m_LocalScale.x), Div(local.y, m_LocalScale.y), Div(local.z, m_LocalScale.z));
 		}
-		public void Rotate(Vector3 eulers) { m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers); }
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-		public void Translate(Vector3 translation) { position += rotation * translation; }
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 		#endregion
 	}

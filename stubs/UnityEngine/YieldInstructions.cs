@@ -12,9 +12,7 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour mOwner;
-		internal readonly IEnumerator mRoot;
 		internal readonly Stack<IEnumerator> mStack = new Stack<IEnumerator>();
-		internal string mMethodName;
 		internal bool mDone;
 		internal Routines.Wait mWait;
 		internal object mWaitFor;
@@ -23,7 +21,7 @@ namespace UnityEngine
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator root)
 		{
-			mOwner = owner; mRoot = root;
+			mOwner = owner;
 			mStack.Push(root);
 		}
 	}
@@ -45,13 +43,6 @@ namespace UnityEngine
 		public virtual void Reset() { }
 	}
 
-	/// <summary>Waits the given seconds of unscaled (simulated real) time.</summary>
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float mUntil;
-		public WaitForSecondsRealtime(float time) { mUntil = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < mUntil; } }
-	}
 	public sealed class WaitUntil : CustomYieldInstruction
 	{
 		readonly Func<bool> mPredicate;
@@ -73,7 +64,6 @@ namespace UnityEngine
 		public bool isDone { get { return mDone; } }
 		public float progress { get { return mProgress; } }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 		internal void Complete() { mDone = true; mProgress = 1f; }
 	}
 }

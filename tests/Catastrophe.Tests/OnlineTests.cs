@@ -2,15 +2,19 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using PlayFab;
+using PlayFab.ClientModels;
 using Quavarel;
 using Quavarel.Managers;
 using Quavarel.Newtonsoft.Json;
 using Quavarel.Sideloading;
+using Quavarel.Utils;
 using UnityEngine.Headless;
 using Xunit;
+using static Catastrophe.Tests.Game;
 
 namespace Catastrophe.Tests
 {
+    /// <summary>Jobs 23-28: save and load, cloud save, redeem codes, sign-in and friends, side-loading, support ticket and versions.</summary>
     [Collection("engine")]
     public class OnlineTests
     {
@@ -21,17 +25,6 @@ namespace Catastrophe.Tests
             KoEvents.Shutdown();
             Host.Program.Start(data);
             Assert.True(Game.Frames(6000, () => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized), "main never came up");
-        }
-
-        static void Click(string path)
-        {
-            Assert.True(HeadlessEngine.Click(path), path);
-            HeadlessEngine.Frames(30);
-        }
-
-        static string Shown(string path)
-        {
-            return HeadlessEngine.Find(path).GetComponent<UnityEngine.UI.Text>().text;
         }
 
         static Dictionary<string, string> Decode(string saved)
@@ -49,11 +42,20 @@ namespace Catastrophe.Tests
             return Decode(File.ReadAllText(path));
         }
 
+        /// <summary>A fresh data folder whose backend stand-in holds this title data.</summary>
+        static string WithTitleData(object titleData)
+        {
+            string data = NewDataDir();
+            Directory.CreateDirectory(data + "/services");
+            File.WriteAllText(data + "/services/playfab.json", JsonConvert.SerializeObject(new { TitleData = titleData }));
+            return data;
+        }
+
         /// <summary>The account's cloud save: its groups put together.</summary>
         static Dictionary<string, string> ReadCloud(string account)
         {
             var save = new Dictionary<string, string>();
-            foreach (KeyValuePair<string, PlayFab.ClientModels.UserDataRecord> group in PlayFabBackend.GetAccount(account).UserData)
+            foreach (KeyValuePair<string, UserDataRecord> group in PlayFabBackend.GetAccount(account).UserData)
             {
                 if (!group.Key.StartsWith("group")) continue;
                 foreach (KeyValuePair<string, string> pair in Decode(group.Value.Value)) save[pair.Key] = pair.Value;
@@ -69,7 +71,7 @@ namespace Catastrophe.Tests
         [Fact]
         public void SaveButtonAndAutosaveWriteTheSaveThatTheNextStartComesBackTo()
         {
-            string data = Game.NewDataDir();
+            string data = NewDataDir();
             Game.Start(data);
             string path = data + "/save-v110.dat";
             int saveNumber = int.Parse(ReadSave(path)["saveNumber"]);
@@ -79,7 +81,7 @@ namespace Catastrophe.Tests
             PlayerInfo.Get.AddCurrency(CurrencyType.Soft, 1234);
             PlayerInfo.Get.location = 7;
             CatInventoryManager.Get.AddItem(new CatInstance(CharacterManager.Get.GetCatData(ActorID.Cat0001)), false);
-            Click("GlobalUI/HUD/Save");
+            Click(HUD + "Save", 30);
             Assert.Equal("Your game was saved.", Shown("GlobalUI/MainUI/PopupSimpleOkay(Clone)/Description"));
             Assert.Equal("7", ReadSave(path)["location"]);
             Assert.True(File.Exists(path + ".bak1"));
@@ -92,13 +94,15 @@ namespace Catastrophe.Tests
             Assert.Equal(soft, PlayerInfo.Get.GetCurrency(CurrencyType.Soft));
             Assert.Equal(7, LocationManager.Get.LocationNumber);
             Assert.Equal(cats, Cats());
+            // A primary save that loads refreshes both backups.
+            Assert.True(File.Exists(path + ".bak2"));
             Assert.Equal(0, HeadlessEngine.ErrorCount);
         }
 
         [Fact]
         public void ASaveFromANewerBuildIsRefusedAndAnOldSaveFileMigrates()
         {
-            string data = Game.NewDataDir();
+            string data = NewDataDir();
             Game.Start(data);
             PlayerInfo.Get.AddCurrency(CurrencyType.Soft, 500);
             HeadlessEngine.Quit();
@@ -114,7 +118,7 @@ namespace Catastrophe.Tests
             HeadlessEngine.Wait(3);
             Assert.True(CatSerializationManager.Get.IsFirstRun);
             Assert.True(PlayerInfo.Get.GetCurrency(CurrencyType.Soft) < 500);
-            Assert.Equal("Update needed", Shown("GlobalUI/FullscreenUI/PopupSimpleOkay(Clone)/Title"));
+            Assert.Equal("Update needed", Shown(Popups + "PopupSimpleOkay(Clone)/Title"));
             HeadlessEngine.Quit();
             Assert.Equal(newerFile, File.ReadAllText(path));
 
@@ -135,29 +139,27 @@ namespace Catastrophe.Tests
         [Fact]
         public void ARedeemCodeIsClaimedOnceAndACompensationIsGivenOnceWithItsPopup()
         {
-            string data = Game.NewDataDir();
-            Directory.CreateDirectory(data + "/services");
             string code = "[{\"codeHash\": " + HashedString.StringToUInt("WELCOME100") + ", \"rewards\": [{\"Category\": \"Currency\", \"Item\": \"Hard\", \"Value\": \"100\"}], \"TitleID\": \"ui_redeem_code_title\", \"DescriptionID\": \"ui_redeem_code_gift\"}]";
             string compensation = "[{\"guid\": 7001, \"rewards\": [{\"Category\": \"Currency\", \"Item\": \"Hard\", \"Value\": \"50\"}]}]";
-            File.WriteAllText(data + "/services/playfab.json", JsonConvert.SerializeObject(new { TitleData = new { RedeemCodes = code, Compensations = compensation } }));
-            const string okay = "GlobalUI/FullscreenUI/PopupSimpleOkay(Clone)";
-            const string redeem = "GlobalUI/FullscreenUI/PopupRedeemCode(Clone)";
+            string data = WithTitleData(new { RedeemCodes = code, Compensations = compensation });
+            const string okay = Popups + "PopupSimpleOkay(Clone)";
+            const string redeem = Popups + "PopupRedeemCode(Clone)";
 
             Game.Start(data);
             CatDialogueManager.Get.MarkAllDialoguesAsComplete();
             Assert.True(Game.Frames(600, () => HeadlessEngine.Find(okay) != null), "no compensation popup");
             Assert.Equal("A gift for you", Shown(okay + "/Title"));
             Assert.Equal(50, PlayerInfo.Get.HardCurrency);
-            Click(okay + "/OkayButton");
+            Click(okay + "/OkayButton", 30);
 
-            Click("GlobalUI/HUD/Settings");
-            Click("GlobalUI/FullscreenUI/SettingsPopup(Clone)/Redeem");
+            Click(HUD + "Settings", 30);
+            Click(Popups + "SettingsPopup(Clone)/Redeem", 30);
             foreach (string typed in new[] { "welcome 100", "Welcome100", "NOSUCHCODE" })
             {
                 Assert.True(HeadlessEngine.Type(redeem + "/Code", typed));
-                Click(redeem + "/ClaimButton");
+                Click(redeem + "/ClaimButton", 30);
                 string said = Shown(okay + "/Description");
-                Click(okay + "/OkayButton");
+                Click(okay + "/OkayButton", 30);
                 Assert.Equal(typed == "welcome 100" ? "You received 100 diamonds." : typed == "Welcome100" ? "This code has already been claimed." : "No internet connection.", said);
             }
             Assert.Equal(150, PlayerInfo.Get.HardCurrency);
@@ -174,31 +176,31 @@ namespace Catastrophe.Tests
         [Fact]
         public void FacebookLogInMovesTheSaveToItsAccountAndLogOutBringsItBack()
         {
-            Game.Start(Game.NewDataDir());
+            Game.Start(NewDataDir());
             CatDialogueManager.Get.MarkAllDialoguesAsComplete();
             string device = CatPlayFabManager.Get.playfabID;
             string deviceUUID = PlayerInfo.UUID;
             // The share code was registered to this player on the backend while loading.
-            string shareId = KoSingletonManager<Quavarel.Utils.KoPlayFabFriendRequests>.Get.ShareId;
+            string shareId = KoSingletonManager<KoPlayFabFriendRequests>.Get.ShareId;
             Assert.Contains(PlayFabBackend.GetAccount(device).GenericIds, id => id.UserId == shareId);
 
-            const string connect = "GlobalUI/FullscreenUI/PopupFacebookConnect(Clone)";
-            Click("GlobalUI/HUD/Settings");
-            Click("GlobalUI/FullscreenUI/SettingsPopup(Clone)/Facebook");
+            const string connect = Popups + "PopupFacebookConnect(Clone)";
+            Click(HUD + "Settings", 30);
+            Click(Popups + "SettingsPopup(Clone)/Facebook", 30);
             Assert.Equal("Log in", Shown(connect + "/buttonLabel"));
-            Click(connect + "/FacebookButton");
+            Click(connect + "/FacebookButton", 30);
             Game.Frames(300, () => !CatSerializationManager.Get.SaveLock.IsLocked);
             Assert.Equal("Log out", Shown(connect + "/buttonLabel"));
             Assert.NotEqual(deviceUUID, PlayerInfo.UUID);
             string facebook = CatPlayFabManager.Get.playfabID;
             Assert.Equal(Facebook.Unity.FacebookLocalUser.Load().UserId, PlayFabBackend.GetAccount(facebook).FacebookId);
-            Click("GlobalUI/HUD/Save");
+            Click(HUD + "Save", 30);
             Assert.True(PlayFabBackend.GetAccount(facebook).UserData.ContainsKey("groupMisc"));
 
             // Logging out goes back to the device's account, whose cloud save now differs: keep this one.
-            Click(connect + "/FacebookButton");
-            Assert.True(Game.Frames(300, () => HeadlessEngine.Find("GlobalUI/FullscreenUI/PopupCloudConflict(Clone)") != null), "no conflict");
-            Click("GlobalUI/FullscreenUI/PopupCloudConflict(Clone)/Local");
+            Click(connect + "/FacebookButton", 30);
+            Assert.True(Game.Frames(300, () => HeadlessEngine.Find(Popups + "PopupCloudConflict(Clone)") != null), "no conflict");
+            Click(Popups + "PopupCloudConflict(Clone)/Local", 30);
             Assert.Equal(device, CatPlayFabManager.Get.playfabID);
             Assert.Equal(deviceUUID, PlayerInfo.UUID);
             Assert.Equal("Log in", Shown(connect + "/buttonLabel"));
@@ -207,30 +209,68 @@ namespace Catastrophe.Tests
         }
 
         [Fact]
+        public void FriendRequestReachesTheOtherAccountThroughTheBackend()
+        {
+            Game.Start();
+            CatPlayFabManager playFab = CatPlayFabManager.Get;
+            KoPlayFabFriendRequests friends = KoSingletonManager<KoPlayFabFriendRequests>.Get;
+            string device = playFab.playfabID, shareCode = friends.ShareId;
+            Assert.Equal(5, shareCode.Length);
+
+            // Another player finds this device's player by the share code and asks to be friends.
+            playFab.StartCoroutine(playFab.ClientAPI.LoginWithCustomID("another-player"));
+            HeadlessEngine.Frames(2);
+            string other = playFab.playfabID;
+            Assert.NotEqual(device, other);
+            FriendInfo found = null;
+            friends.SearchByShareIdFullInfo(shareCode, info => found = info, error => Assert.Fail(error.ErrorMessage));
+            HeadlessEngine.Frames(2);
+            Assert.Equal(device, found.FriendPlayFabId);
+            bool sent = false;
+            friends.SendFriendRequestByPlayFabId(other, found.FriendPlayFabId, () => sent = true, error => Assert.Fail(error.ErrorMessage));
+            HeadlessEngine.Frames(2);
+            Assert.True(sent);
+
+            // Back on this device: the request is in the list, and approving it makes them friends.
+            playFab.StartCoroutine(playFab.PlatformSpecificLogin());
+            HeadlessEngine.Frames(2);
+            Assert.Equal(device, playFab.playfabID);
+            List<FriendInfo> requests = null;
+            friends.PullFriendRequestList(list => requests = list, error => Assert.Fail(error.ErrorMessage));
+            HeadlessEngine.Frames(2);
+            Assert.Equal(new[] { other }, requests.ConvertAll(r => r.FriendPlayFabId).ToArray());
+            friends.ApproveFriendRequest(device, other, () => { }, error => Assert.Fail(error.ErrorMessage));
+            List<FriendInfo> friendList = null;
+            friends.GetFriendsList(result => friendList = result.Friends, error => Assert.Fail(error.ErrorMessage));
+            HeadlessEngine.Frames(2);
+            Assert.Equal(other, Assert.Single(friendList).FriendPlayFabId);
+            Assert.Contains(device, PlayFabBackend.GetAccount(other).Friends);
+            Assert.Empty(PlayFabBackend.GetAccount(device).FriendRequests);
+        }
+
+        [Fact]
         public void TicketGoesToTheLocalAddressAndTheVersionPopupsShow()
         {
-            string data = Game.NewDataDir();
-            Directory.CreateDirectory(data + "/services");
             string minimum = "{\"version\": \"2.18.0\", \"required\": false, \"message\": \"ui_update_required_desc\"}";
-            File.WriteAllText(data + "/services/playfab.json", JsonConvert.SerializeObject(new { TitleData = new { ServerMinimumVersion = minimum } }));
-            const string update = "GlobalUI/FullscreenUI/PopupUpdateRequired(Clone)";
-            const string ticket = "GlobalUI/FullscreenUI/TicketSubmissionPopup(Clone)";
+            string data = WithTitleData(new { ServerMinimumVersion = minimum });
+            const string update = Popups + "PopupUpdateRequired(Clone)";
+            const string ticket = Popups + "TicketSubmissionPopup(Clone)";
 
             Game.Start(data);
             CatDialogueManager.Get.MarkAllDialoguesAsComplete();
             Assert.True(Game.Frames(60, () => HeadlessEngine.Find(update) != null), "no update popup");
             Assert.Equal("A new version is out. Please update to keep playing.", Shown(update + "/Description"));
-            Click(update + "/UpdateButton");
+            Click(update + "/UpdateButton", 30);
             Assert.Contains("market://details?id=com.sollenex.mobile.cats.google", HeadlessEngine.OpenedUrls);
-            Click(update + "/CloseButton");
+            Click(update + "/CloseButton", 30);
 
-            Click("GlobalUI/HUD/Settings");
-            Click("GlobalUI/FullscreenUI/SettingsPopup(Clone)/TicketForm");
+            Click(HUD + "Settings", 30);
+            Click(Popups + "SettingsPopup(Clone)/TicketForm", 30);
             foreach (string field in new[] { "Name", "Email", "Subject", "Ticket" })
             {
                 Assert.True(HeadlessEngine.Type(ticket + "/" + field, field == "Email" ? "ann@example.org" : "Lost \"cats\""));
             }
-            Click(ticket + "/SubmitButton");
+            Click(ticket + "/SubmitButton", 30);
             Assert.Null(HeadlessEngine.Find(ticket));
             string posted = File.ReadAllText(data + "/web/support.example/api/v2/tickets.json.request");
             Assert.Contains("\"email\": \"ann@example.org\"", posted);
@@ -243,9 +283,9 @@ namespace Catastrophe.Tests
             save["gameVersion"] = "2.16.0";
             File.WriteAllText(data + "/save-v110.dat", Encode(save));
             Game.Start(data);
-            Assert.True(Game.Frames(60, () => HeadlessEngine.Find("GlobalUI/FullscreenUI/PopupVersion(Clone)") != null), "no change log");
-            Assert.Equal("Version 2.17.0: bug fixes and improvements.", Shown("GlobalUI/FullscreenUI/PopupVersion(Clone)/Changelog"));
-            Click("GlobalUI/FullscreenUI/PopupVersion(Clone)/CloseButton");
+            Assert.True(Game.Frames(60, () => HeadlessEngine.Find(Popups + "PopupVersion(Clone)") != null), "no change log");
+            Assert.Equal("Version 2.17.0: bug fixes and improvements.", Shown(Popups + "PopupVersion(Clone)/Changelog"));
+            Click(Popups + "PopupVersion(Clone)/CloseButton", 30);
             Assert.Equal("2.17.0", PlayFabBackend.GetAccount(CatPlayFabManager.Get.playfabID).UserData["HighestVersion"].Value);
             Assert.Equal(0, HeadlessEngine.ErrorCount);
         }
@@ -253,7 +293,7 @@ namespace Catastrophe.Tests
         [Fact]
         public void TheCatalogueFileIsSideloadedWhileTheBarFillsAndShownInTheCacheView()
         {
-            string data = Game.NewDataDir();
+            string data = NewDataDir();
             KoEvents.Shutdown();
             Host.Program.Start(data);
             var bar = new List<float>();
@@ -269,10 +309,10 @@ namespace Catastrophe.Tests
 
             // The cache's debug view lists it and reads it back.
             const string view = "DebugMenu/SideloadingCacheView";
-            Click("DebugMenu/SideloadingCache");
+            Click("DebugMenu/SideloadingCache", 30);
             Assert.Contains(view + ": \"Cached Files\\nnews : Text\\n\"", HeadlessEngine.Screen());
             Assert.True(HeadlessEngine.Type(view + "/field3", "news"));
-            Click(view + "/Request Asset");
+            Click(view + "/Request Asset", 30);
             Assert.Contains(view + "/field4: [gui field \"New cats are waiting in the summon boxes this week.\"]", HeadlessEngine.Screen());
 
             // A managed asset in a bundle comes from the streaming assets.
@@ -295,7 +335,7 @@ namespace Catastrophe.Tests
         static void SaveFromAnotherDevice(Dictionary<string, string> changes)
         {
             var upload = new Dictionary<string, string>();
-            foreach (KeyValuePair<string, PlayFab.ClientModels.UserDataRecord> group in PlayFabBackend.GetAccount(PlayFabBackend.SessionPlayFabId).UserData)
+            foreach (KeyValuePair<string, UserDataRecord> group in PlayFabBackend.GetAccount(PlayFabBackend.SessionPlayFabId).UserData)
             {
                 if (!group.Key.StartsWith("group")) continue;
                 Dictionary<string, string> values = Decode(group.Value.Value);
@@ -305,13 +345,13 @@ namespace Catastrophe.Tests
                 }
                 upload[group.Key] = Encode(values);
             }
-            PlayFabClientAPI.UpdateUserData(new PlayFab.ClientModels.UpdateUserDataRequest { Data = upload }, null, e => Assert.Fail(e.ErrorMessage));
+            PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = upload }, null, e => Assert.Fail(e.ErrorMessage));
         }
 
         [Fact]
         public void ANewerCloudSaveAsksWhichToKeepAndTheCloudOneRestartsThroughCobble()
         {
-            string data = Game.NewDataDir();
+            string data = NewDataDir();
             Game.Start(data);
             Assert.True(CatSerializationManager.Get.SaveLocalAndCloud());
             double soft = PlayerInfo.Get.GetCurrency(CurrencyType.Soft);
@@ -322,8 +362,8 @@ namespace Catastrophe.Tests
             HeadlessEngine.Focus(false);
             HeadlessEngine.Focus(true);
             HeadlessEngine.Frames(30);
-            Click("GlobalUI/FullscreenUI/PopupCloudConflict(Clone)/Local");
-            Assert.Null(HeadlessEngine.Find("GlobalUI/FullscreenUI/PopupCloudConflict(Clone)"));
+            Click(Popups + "PopupCloudConflict(Clone)/Local", 30);
+            Assert.Null(HeadlessEngine.Find(Popups + "PopupCloudConflict(Clone)"));
             Assert.False(CatSerializationManager.Get.SaveLock.IsLocked);
             Assert.Equal(soft, PlayerInfo.Get.GetCurrency(CurrencyType.Soft));
 
@@ -333,11 +373,28 @@ namespace Catastrophe.Tests
             HeadlessEngine.Focus(false);
             HeadlessEngine.Focus(true);
             HeadlessEngine.Frames(30);
-            Click("GlobalUI/FullscreenUI/PopupCloudConflict(Clone)/Cloud");
+            Click(Popups + "PopupCloudConflict(Clone)/Cloud", 30);
             Assert.True(Game.Frames(600, () => HeadlessEngine.Find("Cobble") != null), "no Cobble");
             Assert.True(Game.Frames(6000, () => MainGameBehaviour.Exists && MainGameBehaviour.Get.IsInitialized), "main never came back");
             Assert.Equal(4321, PlayerInfo.Get.GetCurrency(CurrencyType.Soft));
             Assert.Equal(0, HeadlessEngine.ErrorCount);
+        }
+
+        [Fact]
+        public void ACloudSaveComesBackOnADeviceWithoutTheSaveFile()
+        {
+            string data = NewDataDir();
+            Game.Start(data);
+            PlayerInfo.Get.AddCurrency(CurrencyType.Soft, 1500.5);
+            PlayerInfo.Get.SetCatSlotLevel(CatSlotID.CatSlot02, 4);
+            Assert.True(CatSerializationManager.Get.SaveLocalAndCloud());
+            double soft = PlayerInfo.Get.GetCurrency(CurrencyType.Soft);
+            foreach (string file in Directory.GetFiles(data, "save-v110.dat*")) File.Delete(file);
+
+            Restart(data, false);
+            Assert.False(CatSerializationManager.Get.IsFirstRun);
+            Assert.Equal(soft, PlayerInfo.Get.GetCurrency(CurrencyType.Soft));
+            Assert.Equal(4, PlayerInfo.Get.GetCatSlotLevel(CatSlotID.CatSlot02));
         }
     }
 }

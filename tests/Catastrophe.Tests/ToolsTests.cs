@@ -4,42 +4,36 @@ using Quavarel.Managers;
 using Quavarel.Utils;
 using UnityEngine;
 using UnityEngine.Headless;
-using UnityEngine.UI;
 using Xunit;
+using static Catastrophe.Tests.Game;
 
 namespace Catastrophe.Tests
 {
+    /// <summary>Jobs 29 (debug menu) and 30 (goal trackers).</summary>
     [Collection("engine")]
     public class ToolsTests
     {
-        /// <summary>Clicks a debug menu button (an OnGUI button under Managers) and runs the frame that answers it.</summary>
-        static void Click(string button)
-        {
-            Assert.True(HeadlessEngine.Click("Managers/" + button), button);
-            HeadlessEngine.Frame();
-        }
-
         [Fact]
         public void DebugMenuButtonsDoWhatTheirLabelsSay()
         {
             Game.Start();
             Assert.DoesNotContain("Managers/Set Gold to 1.57M", HeadlessEngine.Screen());
-            Click("Debug");
-            Click("Set Gold to 1.57M");
+            Click("Managers/Debug");
+            Click("Managers/Set Gold to 1.57M");
             Assert.Equal(1.57e6, PlayerInfo.Get.SoftCurrency);
-            Click("Add 1000% soft currency");
+            Click("Managers/Add 1000% soft currency");
             Assert.Equal(1.57e7 + 10, PlayerInfo.Get.SoftCurrency);
             // A button whose action returns a text is renamed.
-            Click("Block offline earnings");
+            Click("Managers/Block offline earnings");
             Assert.Contains("Managers/Unblock offline earnings: [gui button]", HeadlessEngine.Screen());
 
-            Click("Toggle Graphs");
+            Click("Managers/Toggle Graphs");
             HeadlessEngine.Wait(2f);
             string screen = HeadlessEngine.Screen();
             Assert.Matches("DebugGrapher: \"[0-9.]+ ?[KMB]?DPS\"", screen);
-            Assert.StartsWith("FPS: 60 ", HeadlessEngine.Find("DebugMenu/FPS").GetComponent<Text>().text);
+            Assert.StartsWith("FPS: 60 ", Shown("DebugMenu/FPS"));
             Assert.Contains("Managers: \"FPS: 60\"", screen);
-            Click("Toggle Graphs");
+            Click("Managers/Toggle Graphs");
             HeadlessEngine.Frame();
             Assert.Null(GameObject.Find("DebugGrapher"));
             Assert.Equal(0, HeadlessEngine.ErrorCount);
@@ -49,18 +43,18 @@ namespace Catastrophe.Tests
         public void DebugCatButtonsFillAndEmptyTheSlots()
         {
             MainGame game = Game.Start();
-            Click("Debug");
+            Click("Managers/Debug");
             // The DPS report reads each cat's hint report, rebuilt with its base damage.
-            Click("Log DPS hint");
+            Click("Managers/Log DPS hint");
             // A cat with an ability: its health reads the abilities, which ask whether it is alive.
-            Click("0006 midas");
-            Click("Get Next Cat");
+            Click("Managers/0006 midas");
+            Click("Managers/Get Next Cat");
             TickerSave midas = PlayerInfo.Get.FindTickerSave(CatSlotID.CatSlot02);
             Assert.Equal(ActorID.Cat0006, midas.CatID);
             Assert.True(midas.catInstance.IsAlive);
             // No cat from 200 up: every slot is empty, twice over.
-            Click("Get Halloween Cats");
-            Click("Get Halloween Cats");
+            Click("Managers/Get Halloween Cats");
+            Click("Managers/Get Halloween Cats");
             Assert.Equal(0, game.TickerCount);
             Assert.True(game.CatSlotUpdaterCount > 1);
             Assert.Equal(0, HeadlessEngine.ErrorCount);

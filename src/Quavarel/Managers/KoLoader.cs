@@ -6,11 +6,8 @@ using UnityEngine;
 namespace Quavarel.Managers
 {
     /// <summary>
-    /// Brings the loadables up at start. Each ILoadable registers with a priority (the
-    /// KoLoadableManagers from their Awake at LoadPrority, others from their Start); one frame after
-    /// the loader's Start, their BeginLoad coroutines run one at a time, lowest priority first, each
-    /// until its GetLoadResponse reports loadComplete. Then the save is applied, they are marked
-    /// loaded and "loader|LOADING_COMPLETE" is sent. A loadable registered after that loads on its own.
+    /// Runs the registered loadables one at a time, lowest priority first, then applies the save
+    /// and sends LOADING_COMPLETE. A loadable registered later loads on its own.
     /// </summary>
     public class KoLoader : KoSingletonManager<KoLoader>
     {

@@ -8,11 +8,8 @@ using UnityEngine;
 namespace Quavarel.Managers
 {
     /// <summary>
-    /// Translates keys with the string table of Resources/StaticData/Languages: the table named
-    /// after the device language, else the first. In a text, {name} is replaced by
-    /// replacements[name], or by numbers[name] formatted N0 ({name:F1} gives the format); other
-    /// placeholders stay. Each modifier m picks the variant key "key_m" where the table has it. An
-    /// unknown key translates to itself.
+    /// Translates keys with the device language's table of StaticData/Languages (else the first);
+    /// {name} or {name:format} placeholders take replacements or numbers; unknown keys stay as they are.
     /// </summary>
     public class KoLocalizationManager : KoLoadableManager<KoLocalizationManager>, ILoadable, ILocalizer
     {

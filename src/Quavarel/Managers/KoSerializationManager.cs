@@ -8,17 +8,8 @@ using Quavarel.Newtonsoft.Json;
 namespace Quavarel.Managers
 {
     /// <summary>
-    /// Saves and loads every ISavableSystem as one key/value save.
-    /// <para>Systems: those given to RegisterSystem (in that order), then the live instances of the
-    /// classes marked [AutoImport(typeof(KoSerializationManager))] or of a subclass (by class
-    /// name). Both Save and Load walk them in that order.</para>
-    /// <para>As a loadable, BeginLoad runs Initialize (cipher and cloud source). Once every loadable
-    /// is up, KoLoader calls Load(): the primary save, else the first backup depth that loads, else
-    /// an empty save with IsFirstRun set. A depth is read from its local file, or from the cloud when
-    /// there is no local save.</para>
-    /// <para>The save: JSON of the key/value dictionary, zipped (KoTextTools.Zip) and encrypted
-    /// (Encryptor), written to SavePath(depth). In the cloud each save group is stored the same
-    /// way under its group name.</para>
+    /// Saves and loads the registered and [AutoImport]ed ISavableSystems as one key/value save:
+    /// encrypt(zip(JSON)) at SavePath(depth), and per save group in the cloud.
     /// </summary>
     public class KoSerializationManager : KoLoadableManager<KoSerializationManager>, ILoadable, IEventListener
     {
@@ -167,11 +158,8 @@ namespace Quavarel.Managers
         }
 
         /// <summary>
-        /// Loads every system from the save at this depth; false when there is no save there or it
-        /// could not be read or applied. When the primary save (depth 0) does not load, the backup
-        /// depths are tried in turn (the result stays false), and with none an empty save is loaded
-        /// and IsFirstRun set. A system that reports ErrorOccuredClearSave makes every system start
-        /// over from an empty save (the file is left as it is).
+        /// Loads every system from the save at this depth; false when it could not. A failed
+        /// primary save falls back to the backups, then to an empty save (IsFirstRun).
         /// </summary>
         public virtual bool Load(int redundantDepth = 0)
         {
@@ -320,10 +308,8 @@ namespace Quavarel.Managers
 
         #region Saving
         /// <summary>
-        /// Writes every system to the save at this depth (and to the cloud: backups always, the
-        /// primary save once CloudSaveDelaySeconds have passed since its last upload). False when
-        /// nothing was written: no save loaded yet, SaveLock held, CheckOkayToSaveCallback said no,
-        /// or the file would not write.
+        /// Writes every system to the save at this depth and to the cloud (the primary save at most
+        /// every CloudSaveDelaySeconds); false when nothing was written.
         /// </summary>
         public virtual bool Save(int redundantDepth = 0)
         {

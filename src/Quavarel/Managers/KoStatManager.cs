@@ -6,11 +6,8 @@ using UnityEngine;
 namespace Quavarel.Managers
 {
     /// <summary>
-    /// Counts named stats in sessions. "lifetime" (kept) and "game" (this run) always exist; other
-    /// sessions are begun and ended by name. IncrementStat and the "INCREMENT_STAT" event (stat,
-    /// amount) add to the stat in every open session; "SET_STAT_IF" (operator, stat, value) sets it
-    /// in every session where it is missing or the operator holds for (value, current). Persistent
-    /// sessions are kept in PlayerPrefs.
+    /// Counts named stats in sessions ("lifetime" kept in PlayerPrefs, "game" this run, others by
+    /// name), through IncrementStat and the INCREMENT_STAT / SET_STAT_IF events.
     /// </summary>
     public class KoStatManager : KoSingletonManager<KoStatManager>, IEventListener
     {

@@ -7,8 +7,7 @@ namespace Quavarel.Managers
     /// <summary>
     /// The game clock. Network time is asked for at start and on "REQUEST_INTERNET_TIME"; the time
     /// server is this machine's clock, reachable whenever the engine reports a network. Each answer
-    /// sends "internetTimeCallback" (whether network time is known). Now is network time once
-    /// known, else the device clock; CachedNow is Now as of this frame.
+    /// sends "internetTimeCallback" (whether network time is known). CachedNow is Now as of this frame.
     /// </summary>
     public class KoTimeManager : KoSingletonManager<KoTimeManager>, IEventListener
     {
@@ -20,7 +19,6 @@ namespace Quavarel.Managers
 
         public TimeSource defaultSource = TimeSource.Network;
 
-        private TimeSpan mNetworkOffset = TimeSpan.Zero;
         // The device clock at the engine's real-time zero: the clock runs on with the frames.
         private DateTime mDeviceClockStart = DateTime.Now;
         private static DateTime sCachedNow = DateTime.Now;
@@ -39,8 +37,8 @@ namespace Quavarel.Managers
 
         public DateTime TimeFromSource(TimeSource source)
         {
-            DateTime device = mDeviceClockStart.AddSeconds(Time.realtimeSinceStartup);
-            return source == TimeSource.Network && HasInternetTime ? device + mNetworkOffset : device;
+            // Network and device time both come from this machine's clock.
+            return mDeviceClockStart.AddSeconds(Time.realtimeSinceStartup);
         }
 
         protected override void Awake()
@@ -74,10 +72,6 @@ namespace Quavarel.Managers
         {
             yield return null;
             HasInternetTime = Application.internetReachability != NetworkReachability.NotReachable;
-            if (HasInternetTime)
-            {
-                mNetworkOffset = DateTime.UtcNow.ToLocalTime() - DateTime.Now;
-            }
             sCachedNow = Now;
             KoEvents.DispatchEvent("internetTimeCallback", HasInternetTime);
         }

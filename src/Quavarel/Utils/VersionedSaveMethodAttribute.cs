@@ -15,10 +15,5 @@ namespace Quavarel.Utils
         {
             Version = new Version(version);
         }
-
-        public VersionedSaveMethodAttribute(string version)
-        {
-            Version = new Version(version);
-        }
     }
 }

@@ -6,6 +6,5 @@ namespace PlayFab.ClientModels
 	public class UpdateUserDataRequest
 	{
 		public Dictionary<string, string> Data;
-		public List<string> KeysToRemove;
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems (headless engine): UIBehaviour, pointer handler interfaces and event data.
+// Stand-in for UnityEngine.EventSystems (headless engine): UIBehaviour, the pointer handler interfaces and their event data.
 namespace UnityEngine.EventSystems
 {
 	public abstract class UIBehaviour : MonoBehaviour
@@ -10,22 +10,7 @@ namespace UnityEngine.EventSystems
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
 
-	public class BaseEventData
-	{
-		public bool used { get; private set; }
-		public void Use() { used = true; }
-	}
-
-	public class PointerEventData : BaseEventData
-	{
-		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-		public InputButton button { get; set; }
-		public Vector2 position { get; set; }
-		public GameObject pointerPress { get; set; }
-		public int clickCount { get; set; }
-		public int pointerId { get; set; }
-	}
+	/// <summary>The host's pointer carries no data the handlers read.</summary>
+	public class PointerEventData { }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 	/// <summary>A listener set in a prefab: a method on an object, with a fixed argument or the event's own.</summary>
 	[Serializable]
@@ -45,8 +44,6 @@ namespace UnityEngine.Events
 	{
 		[SerializeField] internal List<PersistentCall> mPersistent = new List<PersistentCall>();
 
-		public int GetPersistentEventCount() { return mPersistent.Count; }
-		public abstract void RemoveAllListeners();
 		/// <summary>Persistent calls first, then runtime listeners, as Unity; an exception goes to the caller.</summary>
 		internal void InvokePersistent(object arg, bool hasArg)
 		{
@@ -60,7 +57,6 @@ namespace UnityEngine.Events
 		[NonSerialized] readonly List<UnityAction> mCalls = new List<UnityAction>();
 		public void AddListener(UnityAction call) { mCalls.Add(call); }
 		public void RemoveListener(UnityAction call) { mCalls.Remove(call); }
-		public override void RemoveAllListeners() { mCalls.Clear(); }
 		public void Invoke()
 		{
 			InvokePersistent(null, false);
@@ -74,7 +70,6 @@ namespace UnityEngine.Events
 		[NonSerialized] readonly List<UnityAction<T0>> mCalls = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) { mCalls.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { mCalls.Remove(call); }
-		public override void RemoveAllListeners() { mCalls.Clear(); }
 		public void Invoke(T0 arg0)
 		{
 			InvokePersistent(arg0, true);

@@ -36,7 +36,7 @@ namespace UnityEngine.Headless
 		{
 			var go = new GameObject(source.name, false, source.transform is RectTransform)
 			{
-				mActiveSelf = source.mActiveSelf, tag = source.tag, layer = source.layer
+				mActiveSelf = source.mActiveSelf, tag = source.tag
 			};
 			map[source] = go;
 			map[source.transform] = go.transform;

@@ -43,12 +43,10 @@ namespace UnityEngine.Headless
 			Debug.sErrors = 0;
 			Logged = null;
 		}
-		/// <summary>Application paths; the data path defaults to the program's folder, streaming assets to dataPath/StreamingAssets,
-		/// the resources root to &lt;program folder&gt;/Resources.</summary>
-		public static void SetPaths(string persistentDataPath, string streamingAssetsPath = null, string dataPath = null, string resourcesRoot = null)
+		/// <summary>Application paths; streaming assets default to &lt;program folder&gt;/StreamingAssets.</summary>
+		public static void SetPaths(string persistentDataPath, string streamingAssetsPath = null)
 		{
-			Application.SetPaths(persistentDataPath, streamingAssetsPath, dataPath);
-			Resources.sRoot = resourcesRoot ?? System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
+			Application.SetPaths(persistentDataPath, streamingAssetsPath);
 			Resources.Clear();
 			PlayerPrefs.Forget();
 		}
@@ -90,8 +88,6 @@ namespace UnityEngine.Headless
 		}
 		/// <summary>Sends OnApplicationQuit to every behaviour.</summary>
 		public static void Quit() { Loop.BroadcastAll("OnApplicationQuit", null); }
-		/// <summary>Sends OnApplicationPause(paused) to every behaviour.</summary>
-		public static void Pause(bool paused) { Loop.BroadcastAll("OnApplicationPause", paused); }
 		/// <summary>Sends OnApplicationFocus(focused) to every behaviour.</summary>
 		public static void Focus(bool focused) { Loop.BroadcastAll("OnApplicationFocus", focused); }
 		#endregion
@@ -99,8 +95,6 @@ namespace UnityEngine.Headless
 		#region Input
 		/// <summary>The key is down in the next frame and up in the frame after.</summary>
 		public static void PressKey(KeyCode key) { Input.Press(key); }
-		/// <summary>The key goes down (or up) at the next frame and stays so.</summary>
-		public static void HoldKey(KeyCode key, bool down) { Input.Hold(key, down); }
 		#endregion
 
 		#region UI by path
@@ -212,8 +206,8 @@ namespace UnityEngine.Headless
 			return true;
 		}
 
-		/// <summary>Sets an InputField's text (firing onValueChanged) and ends the edit (onEndEdit); a path that is no object but
-		/// an OnGUI text field of the last frame gets the text in the next frame's OnGUI.</summary>
+		/// <summary>Sets an InputField's text; a path that is no object but an OnGUI text field of the last frame gets the text
+		/// in the next frame's OnGUI.</summary>
 		public static bool Type(string path, string text)
 		{
 			bool? gui = Find(path) == null ? GuiPass.Type(path, text) : null;
@@ -224,7 +218,6 @@ namespace UnityEngine.Headless
 			if (field == null || !field.enabled) return Fail("type", path, "no InputField");
 			if (!field.IsInteractable()) return Fail("type", path, "not interactable");
 			field.text = text;
-			field.onEndEdit.Invoke(field.text);
 			return true;
 		}
 
@@ -249,7 +242,7 @@ namespace UnityEngine.Headless
 		}
 		static void Send<T>(GameObject go, Action<T, PointerEventData> call)
 		{
-			var data = new PointerEventData { pointerPress = go, clickCount = 1 };
+			var data = new PointerEventData();
 			foreach (Component c in go.mComponents.ToArray())
 			{
 				if (!(c is T h) || (c is Behaviour b && !b.isActiveAndEnabled)) continue;

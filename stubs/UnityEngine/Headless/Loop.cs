@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine.Headless
 {
@@ -26,7 +25,6 @@ namespace UnityEngine.Headless
 		#region Registry
 		internal static void AddRoot(GameObject go)
 		{
-			if (go.mScene == null) go.mScene = SceneManager.TargetScene;
 			if (!sRoots.Contains(go.transform)) sRoots.Add(go.transform);
 		}
 		internal static List<Transform> RootList(GameObject go) { return go.mLive ? sRoots : new List<Transform>(); }
@@ -215,7 +213,7 @@ namespace UnityEngine.Headless
 				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
 				return;
 			}
-			go.mScene = SceneManager.sDontDestroy;
+			go.mDontDestroy = true;
 		}
 		#endregion
 	}

@@ -15,18 +15,15 @@ namespace UnityEngine.Headless
 		/// with <paramref name="args"/> -1 it may take no or one parameter.</summary>
 		internal static MethodInfo Find(Type type, string name, int args = -1)
 		{
-			lock (sCache)
-			{
-				if (sCache.TryGetValue((type, name, args), out MethodInfo found)) return found;
-				for (Type t = type; t != null && found == null; t = t.BaseType)
-					foreach (MethodInfo m in t.GetMethods(Flags))
-					{
-						int n = m.GetParameters().Length;
-						if (m.Name == name && (args < 0 ? n <= 1 : n == args) && !m.IsGenericMethodDefinition) { found = m; break; }
-					}
-				sCache[(type, name, args)] = found;
-				return found;
-			}
+			if (sCache.TryGetValue((type, name, args), out MethodInfo found)) return found;
+			for (Type t = type; t != null && found == null; t = t.BaseType)
+				foreach (MethodInfo m in t.GetMethods(Flags))
+				{
+					int n = m.GetParameters().Length;
+					if (m.Name == name && (args < 0 ? n <= 1 : n == args) && !m.IsGenericMethodDefinition) { found = m; break; }
+				}
+			sCache[(type, name, args)] = found;
+			return found;
 		}
 
 		/// <summary>Calls the message if the behaviour has it; an exception is logged and the loop goes on.</summary>

@@ -1,4 +1,4 @@
-// Stand-in engine internals (headless engine): reads prefab files (<ResourcesRoot>/<path>.prefab.json) into asset hierarchies.
+// Stand-in engine internals (headless engine): reads prefab files (Resources/<path>.prefab.json) into asset hierarchies.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +13,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.Headless
 {
 	/// <summary>
-	/// Format: {"name": "...", "active": true, "tag": "...", "layer": 0, "components": {"TypeName": {"field": value}},
+	/// Format: {"name": "...", "active": true, "components": {"TypeName": {"field": value}},
 	/// "children": [ ... ]}. A component entry may be an array of field objects for several components of one type.
 	/// A GameObject/Component field holds a path inside the prefab ("" = root, "A/B"), or "res:Path" for another prefab;
 	/// other asset fields hold a Resources path; UnityEvent fields hold "path:Component.Method(arg)" calls.
@@ -49,7 +49,7 @@ namespace UnityEngine.Headless
 			bool rect = parent is RectTransform || components.Any(c => c.Key == typeof(RectTransform) || IsUi(c.Key));
 			var go = new GameObject((string)json["name"] ?? "GameObject", false, rect)
 			{
-				mActiveSelf = (bool?)json["active"] ?? true, tag = (string)json["tag"] ?? "Untagged", layer = (int?)json["layer"] ?? 0
+				mActiveSelf = (bool?)json["active"] ?? true
 			};
 			if (parent != null) { go.transform.mParent = parent; parent.mChildren.Add(go.transform); }
 			foreach (var c in components)
@@ -161,19 +161,16 @@ namespace UnityEngine.Headless
 		/// <summary>A type by full or simple name over all loaded assemblies.</summary>
 		internal static Type FindType(string name)
 		{
-			lock (sTypes)
+			if (sTypes.TryGetValue(name, out Type found) && found != null) return found;
+			foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
 			{
-				if (sTypes.TryGetValue(name, out Type found) && found != null) return found;
-				foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
-				{
-					if (asm.IsDynamic) continue;
-					Type[] types;
-					try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(x => x != null).ToArray(); }
-					found = types.FirstOrDefault(x => x.FullName == name) ?? found ?? types.FirstOrDefault(x => x.Name == name && typeof(Object).IsAssignableFrom(x));
-					if (found != null && found.FullName == name) break;
-				}
-				return sTypes[name] = found;
+				if (asm.IsDynamic) continue;
+				Type[] types;
+				try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(x => x != null).ToArray(); }
+				found = types.FirstOrDefault(x => x.FullName == name) ?? found ?? types.FirstOrDefault(x => x.Name == name && typeof(Object).IsAssignableFrom(x));
+				if (found != null && found.FullName == name) break;
 			}
+			return sTypes[name] = found;
 		}
 	}
 }

@@ -18,9 +18,9 @@ namespace UnityEngine.Headless
 
 		internal static void Clear() { sAll.Clear(); sInvokes.Clear(); sFixedSteps = 0; sEndOfFrames = 0; }
 
-		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
 		{
-			var c = new Coroutine(owner, routine) { mMethodName = methodName };
+			var c = new Coroutine(owner, routine);
 			owner.mRoutines.Add(c);
 			sAll.Add(c);
 			Step(c);
@@ -140,10 +140,6 @@ namespace UnityEngine.Headless
 		internal static void CancelInvoke(MonoBehaviour owner, string method)
 		{
 			sInvokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-		}
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return sInvokes.Exists(i => i.owner == (object)owner && i.method == method);
 		}
 		#endregion
 	}

@@ -13,16 +13,13 @@ namespace UnityEngine.Headless
 		/// <summary>Public or [SerializeField] instance fields of a serializable type, inherited private ones included.</summary>
 		internal static FieldInfo[] Fields(Type type)
 		{
-			lock (sFields)
-			{
-				if (sFields.TryGetValue(type, out FieldInfo[] found)) return found;
-				var list = new List<FieldInfo>();
-				for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
-					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && IsSerializable(f.FieldType))
-							list.Add(f);
-				return sFields[type] = list.ToArray();
-			}
+			if (sFields.TryGetValue(type, out FieldInfo[] found)) return found;
+			var list = new List<FieldInfo>();
+			for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && IsSerializable(f.FieldType))
+						list.Add(f);
+			return sFields[type] = list.ToArray();
 		}
 		internal static FieldInfo Field(Type type, string name) { return Fields(type).FirstOrDefault(f => f.Name == name); }
 

@@ -3,7 +3,7 @@ namespace UnityEngine.Profiling
 {
 	public static class Profiler
 	{
-		[System.ThreadStatic] static int sDepth;
+		static int sDepth;
 		public static void BeginSample(string name) { sDepth++; }
 		public static void EndSample()
 		{

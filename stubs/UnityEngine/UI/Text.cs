@@ -6,11 +6,9 @@ namespace UnityEngine.UI
 		[SerializeField] protected string m_Text = "";
 		[SerializeField] int m_FontSize = 14;
 		[SerializeField] TextAnchor m_Alignment;
-		[SerializeField] bool m_RichText = true;
 
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 		public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
 		public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; } }
-		public bool supportRichText { get { return m_RichText; } set { m_RichText = value; } }
 	}
 }

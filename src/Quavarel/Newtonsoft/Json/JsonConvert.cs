@@ -1,4 +1,4 @@
-// The maker's copy of NJ.NET under its own namespace, bridged to the Newtonsoft.Json package.
+// The maker's copy of Json.NET under its own namespace, bridged to the Newtonsoft.Json package.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +14,7 @@ namespace Quavarel.Newtonsoft.Json
         public static string SerializeObject(object value, Formatting formatting) => NJ.JsonConvert.SerializeObject(value, (NJ.Formatting)formatting);
         public static T DeserializeObject<T>(string value) => NJ.JsonConvert.DeserializeObject<T>(value);
 
-        /// <summary>Makes every NJ.NET call in this assembly honour this namespace's attributes.</summary>
+        /// <summary>Makes every Json.NET call in this assembly honour this namespace's attributes.</summary>
         [ModuleInitializer]
         internal static void Bridge() => NJ.JsonConvert.DefaultSettings = () => new NJ.JsonSerializerSettings { ContractResolver = new AttributeResolver() };
 
