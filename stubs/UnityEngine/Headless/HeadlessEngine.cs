@@ -74,6 +74,7 @@ namespace UnityEngine.Headless
 			Loop.Broadcast("Update");
 			Routines.UpdatePass();
 			Loop.Broadcast("LateUpdate");
+			Loop.FlushDestroys(); // as Unity: objects destroyed in the update loop are gone before rendering
 			GuiPass.Run();
 			Routines.EndOfFramePass();
 			Loop.FlushDestroys();
