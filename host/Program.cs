@@ -55,6 +55,10 @@ namespace Host
                     ok = HeadlessEngine.Type(parts[0], parts.Length > 1 ? parts[1].Trim() : "");
                     HeadlessEngine.Frame();
                     break;
+                case "drag":
+                    string[] paths = arg.Split(' ', 2);
+                    ok = HeadlessEngine.Drag(paths[0], paths.Length > 1 ? paths[1].Trim() : "");
+                    break;
                 case "key": HeadlessEngine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); HeadlessEngine.Frames(2); break;
                 case "quit": return false;
                 default: Console.Error.WriteLine("unknown command: " + line); ok = false; break;

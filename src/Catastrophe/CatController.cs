@@ -1,4 +1,5 @@
 using Quavarel;
+using Quavarel.Managers;
 using UnityEngine;
 
 namespace Catastrophe
@@ -30,6 +31,21 @@ namespace Catastrophe
         public static void AddAllCritIcons()
         {
             KoEvents.DispatchEvent(Ticker.DIALOGUE_SHOW_CRIT_ICON);
+        }
+
+        /// <summary>Between drags the figure stands at its cat's place, plus the offset it was let go at.</summary>
+        private void LateUpdate()
+        {
+            if (mDragging || Handler == null)
+            {
+                return;
+            }
+            TickerSave save = KoSingletonManager<PlayerInfo>.Get.tickerSaves.Find(Handler.GetTicker().IsThisYourSave);
+            Transform place = save != null ? CatPosLookup.GetObj(save.actorPos) : null;
+            if (place != null)
+            {
+                transform.position = place.position + new Vector3(save.userOffsetX, save.userOffsetY, 0f);
+            }
         }
 
         public void PerformSelect()

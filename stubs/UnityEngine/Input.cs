@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input (headless engine): keys the host presses; no mouse and no touches.
+// Stand-in for UnityEngine.Input (headless engine): keys the host presses and the mouse (left button) it moves; no touches.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,17 +7,22 @@ namespace UnityEngine
 	{
 		static readonly HashSet<KeyCode> sHeld = new HashSet<KeyCode>(), sDown = new HashSet<KeyCode>();
 		static readonly List<KeyCode> sPressed = new List<KeyCode>(), sRelease = new List<KeyCode>();
+		static Vector3 sMouse, sNextMouse;
+		static bool sButton, sNextButton, sWasButton;
 
 		public static bool GetKey(KeyCode key) { return sHeld.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return sDown.Contains(key); }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static bool GetMouseButton(int button) { return button == 0 && sButton; }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && sButton && !sWasButton; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && !sButton && sWasButton; }
+		/// <summary>In screen pixels from the bottom left; z is 0.</summary>
+		public static Vector3 mousePosition { get { return sMouse; } }
 		public static int touchCount { get { return 0; } }
 
 		/// <summary>Down in the next frame, up in the frame after.</summary>
 		internal static void Press(KeyCode key) { sPressed.Add(key); }
+		/// <summary>Where the mouse is and whether its left button is held, from the next frame on.</summary>
+		internal static void Mouse(Vector2 position, bool held) { sNextMouse = position; sNextButton = held; }
 
 		internal static void BeginFrame()
 		{
@@ -26,8 +31,13 @@ namespace UnityEngine
 			foreach (KeyCode k in sPressed) if (sHeld.Add(k)) sDown.Add(k);
 			sRelease.AddRange(sPressed);
 			sPressed.Clear();
+			sWasButton = sButton; sButton = sNextButton; sMouse = sNextMouse;
 		}
 		internal static void EndFrame() { sDown.Clear(); }
-		internal static void Reset() { sHeld.Clear(); sDown.Clear(); sPressed.Clear(); sRelease.Clear(); }
+		internal static void Reset()
+		{
+			sHeld.Clear(); sDown.Clear(); sPressed.Clear(); sRelease.Clear();
+			sMouse = sNextMouse = Vector3.zero; sButton = sNextButton = sWasButton = false;
+		}
 	}
 }

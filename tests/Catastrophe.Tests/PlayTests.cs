@@ -297,6 +297,26 @@ namespace Catastrophe.Tests
         }
 
         [Fact]
+        public void ACatDraggedOntoAnotherPlaceMovesThere()
+        {
+            Game.Start();
+            TickerSave save = PlayerInfo.Get.tickerSaves[0];
+            ActorPosition from = save.actorPos;
+            var moves = new Listener();
+            KoEvents.RegisterEventListener(MainGame.CAT_MOVED, moves, e => { if (e.GetParameter<ActorPosition>(0) == from && e.GetParameter<ActorPosition>(1) == ActorPosition.CatPos05) moves.count++; });
+            Func<string, Vector2> at = path => HeadlessEngine.Find(path).transform.position;
+
+            // The figure, at its cat's place from the next frame on, is carried by the mouse onto place 5.
+            HeadlessEngine.Frame();
+            Assert.True(HeadlessEngine.Drag(CAT1 + "Figure", "ArenaPositions/CatPos05"));
+            Assert.Equal(ActorPosition.CatPos05, save.actorPos);
+            Assert.Equal(1, moves.count);
+            HeadlessEngine.Frame();
+            Assert.True((at("ArenaPositions/CatPos05") - at(CAT1 + "Figure")).magnitude < 0.01f);
+            Assert.Equal(0, HeadlessEngine.ErrorCount);
+        }
+
+        [Fact]
         public void EnemiesKillACatAndItsCardRevivesItWithAnAd()
         {
             MainGame game = StartWithTwoCats();

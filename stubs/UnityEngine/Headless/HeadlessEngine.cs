@@ -96,6 +96,21 @@ namespace UnityEngine.Headless
 		#region Input
 		/// <summary>The key is down in the next frame and up in the frame after.</summary>
 		public static void PressKey(KeyCode key) { Input.Press(key); }
+
+		/// <summary>Runs the frames of a mouse drag: the left button goes down over the first object (where Camera.main shows its
+		/// position), moves over `steps` held frames onto the second and is let go there.</summary>
+		public static bool Drag(string fromPath, string toPath, int steps = 5)
+		{
+			GameObject from = Find(fromPath), to = Find(toPath);
+			if (from == null || to == null) return Fail("drag", from == null ? fromPath : toPath, "no such object");
+			Camera camera = Camera.main;
+			if (camera == null) return Fail("drag", fromPath, "no main camera");
+			Vector2 a = camera.WorldToScreenPoint(from.transform.position), b = camera.WorldToScreenPoint(to.transform.position);
+			for (int i = 0; i <= steps; i++) { Input.Mouse(Vector2.Lerp(a, b, (float)i / steps), true); Frame(); }
+			Input.Mouse(b, false);
+			Frame();
+			return true;
+		}
 		#endregion
 
 		#region UI by path
