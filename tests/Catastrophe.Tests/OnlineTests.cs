@@ -97,6 +97,15 @@ namespace Catastrophe.Tests
             // A primary save that loads refreshes both backups.
             Assert.True(File.Exists(path + ".bak2"));
             Assert.Equal(0, HeadlessEngine.ErrorCount);
+
+            // A primary save that no longer reads: the game goes on from the first backup.
+            HeadlessEngine.Quit();
+            File.WriteAllText(path, "garbage");
+            Restart(data, false);
+            Assert.False(CatSerializationManager.Get.IsFirstRun);
+            Assert.Equal(soft, PlayerInfo.Get.GetCurrency(CurrencyType.Soft));
+            Assert.Equal(7, LocationManager.Get.LocationNumber);
+            Assert.Equal(cats, Cats());
         }
 
         [Fact]

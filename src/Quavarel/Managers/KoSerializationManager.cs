@@ -169,7 +169,7 @@ namespace Quavarel.Managers
                 bool backupLoaded = false;
                 for (int depth = 1; depth <= MaximumRedundantDepth && !backupLoaded; depth++)
                 {
-                    backupLoaded = Load(depth);
+                    backupLoaded = LoadDepth(depth);
                 }
                 if (!backupLoaded)
                 {
