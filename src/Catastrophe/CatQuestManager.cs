@@ -91,6 +91,18 @@ namespace Catastrophe
             // at once instead of waiting for the heartbeat.
             KoEvents.RegisterEventListener("LocationMoved", this, m =>
             {
+                // The reached location's rewards for this round, each once as its repeatability
+                // allows (a repeatable one on every visit).
+                if (CurrentQuest)
+                {
+                    foreach (LocationData.LocationReward reward in KoSingletonManager<LocationManager>.Get.Location.rewards)
+                    {
+                        if (!reward.HasBeenAwardedAlready(CurrentQuest) && CatRewardManager.Get.Award(reward) && reward.Repeatability != LocationData.LocationReward.RepeatType.Repeatable)
+                        {
+                            (reward.Repeatability == LocationData.LocationReward.RepeatType.OneTimePerQuest ? CurrentQuest.claimedLocationRewards : CurrentQuest.claimedLocationRewardsThisPlaythrough).Add(reward.ID);
+                        }
+                    }
+                }
                 RefreshQuestState();
             });
 

@@ -189,13 +189,22 @@ namespace Catastrophe.Tests
             StartCampaignQuest();
             Assert.Equal("The long road", Shown(Quests + "questInfo/title"));
             Assert.Equal("Play", Shown(Quests + "questInfo/startButton/startButtonText"));
+            Assert.True(Active(Quests + "questInfo/infoPanel/nextRewardRoot"));
             Click(Quests + "questInfo/startButton", 60);
             Assert.Equal(0, NavigationMenuManager.Get.currentTab);
             QuestInstance quest = CatQuestManager.Get.CurrentQuest;
             Assert.Equal("quest_location_1_100", quest.Data.id);
 
+            // Location 50 pays its 500 gold once a quest: not again on coming back.
             Click("Managers/Debug", 2);
-            for (int i = 0; i < 10; i++) Click("Managers/Jump 10 levels", 30);
+            for (int i = 0; i < 4; i++) Click("Managers/Jump to before multiple of 10th level");
+            double gold = PlayerInfo.Get.GetCurrency(CurrencyType.Soft);
+            Click("Managers/Jump to before multiple of 10th level");
+            Click("Managers/Jump back 10 levels");
+            Click("Managers/Jump to before multiple of 10th level");
+            Assert.Equal(50, PlayerInfo.Get.location);
+            Assert.Equal(gold + 500, PlayerInfo.Get.GetCurrency(CurrencyType.Soft));
+            for (int i = 0; i < 6; i++) Click("Managers/Jump 10 levels", 30);
             Click("Managers/Close Debug", 2);
             string result = Popups + "PopupEventResult(Clone)/";
             Assert.True(Game.Frames(60 * 20, () =>
@@ -214,6 +223,8 @@ namespace Catastrophe.Tests
             Assert.False(Active(result + "ClaimButton"));
 
             Click("Navigation/Quests", 30);
+            // The claimed location reward is no longer shown as the next one.
+            Assert.False(Active(Quests + "questInfo/infoPanel/nextRewardRoot"));
             Click(Quests + "StatsButton", 10);
             Assert.True(Active(Popups + "WaitingStatPopup(Clone)"));
             Assert.Equal(0, HeadlessEngine.ErrorCount);
