@@ -236,6 +236,8 @@ namespace Catastrophe
             KoEvents.RegisterEventListener("BACKGROUND_CLICKED", this, OnBackgroundClicked);
             KoEvents.RegisterEventListener("questEnded" , this, OnQuestEnded);
             KoEvents.RegisterEventListener(CatSlotUI.SCROLLED_TICKERS, this, UpdateVisibility);
+            KoEvents.RegisterEventListener(MainGame.SCREEN_START_MOVING, this, OnScreenStartMoving);
+            KoEvents.RegisterEventListener(MainGame.SCREEN_FINISHED_MOVING, this, OnScreenFinishedMoving);
             KoEvents.RegisterEventListener(SET_TICKER_MODE, this, SetTickerMode);
 
             if (cornerIndex != null)

@@ -156,18 +156,21 @@ public partial class MainGame : IGame, IGlobalButtonHandler, IEventListener, IDi
 		mTickerSelectIsAllowed = false;
 		mScreenScrollPos = 2;
 		SelectTickerAsActive( null );
+		MoveTickerStrip( SCROLL_FULL_TICKERS );
 	}
 
 	private void OnScreenScrolledPartTickers( EventParamsInfo epi )
 	{
 		mTickerSelectIsAllowed = GlobalUI.Get.SmallTickersAlwaysShow;
 		mScreenScrollPos = 1;
+		MoveTickerStrip( SCROLL_PART_TICKERS );
 	}
 
 	private void OnScreenScrolledNoTickers( EventParamsInfo epi )
 	{
 		mTickerSelectIsAllowed = true;
 		mScreenScrollPos = 0;
+		MoveTickerStrip( SCROLL_NO_TICKERS );
 	}
 
 	/// <summary>
@@ -191,6 +194,17 @@ public partial class MainGame : IGame, IGlobalButtonHandler, IEventListener, IDi
 	private void OnScreenStartMoving( EventParamsInfo epi )
 	{
 		mTickerSelectIsAllowed = false;
+	}
+
+	/// <summary>
+	/// The strip moves at once: its start, the scrolled tickers and its end are sent, the start and
+	/// end with the scroll event's name.
+	/// </summary>
+	private void MoveTickerStrip( string scrollEvent )
+	{
+		KoEvents.DispatchEvent( SCREEN_START_MOVING, scrollEvent );
+		KoEvents.DispatchEvent( CatSlotUI.SCROLLED_TICKERS );
+		KoEvents.DispatchEvent( SCREEN_FINISHED_MOVING, scrollEvent );
 	}
 
 	/// <summary>

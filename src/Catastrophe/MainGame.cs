@@ -281,6 +281,8 @@ namespace Catastrophe
             KoEvents.RegisterEventListener(SCROLL_FULL_TICKERS, this, OnScreenScrolledFullTickers);
             KoEvents.RegisterEventListener(SCROLL_PART_TICKERS, this, OnScreenScrolledPartTickers);
             KoEvents.RegisterEventListener(SCROLL_NO_TICKERS, this, OnScreenScrolledNoTickers);
+            KoEvents.RegisterEventListener(SCREEN_START_MOVING, this, OnScreenStartMoving);
+            KoEvents.RegisterEventListener(SCREEN_FINISHED_MOVING, this, OnScreenFinishedMoving);
             KoEvents.RegisterEventListener("questStarted", this, (epi) => { RefreshSlotUI(); });
             KoEvents.RegisterEventListener("questStarted", this, OnEventHasChanged);
             KoEvents.RegisterEventListener("questEnded", this, OnEventHasChanged);

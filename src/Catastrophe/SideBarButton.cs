@@ -21,6 +21,7 @@ namespace Catastrophe
         protected override void Awake()
         {
             base.Awake();
+            KoEvents.RegisterEventListener(MainGame.SCREEN_FINISHED_MOVING, this, OnScreenFinishedMoving);
         }
         #endregion
 

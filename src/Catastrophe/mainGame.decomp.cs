@@ -52,6 +52,8 @@ namespace Catastrophe
         public const string SCROLL_NO_TICKERS = "SCROLL_NO_TICKERS";
         public const string SCROLL_PART_TICKERS = "SCROLL_PART_TICKERS";
         public const string SCROLL_FULL_TICKERS = "SCROLL_FULL_TICKERS";
+        public const string SCREEN_START_MOVING = "SCREEN_START_MOVING";
+        public const string SCREEN_FINISHED_MOVING = "SCREEN_FINISHED_MOVING";
         public const string CAT_MOVED = "CAT_MOVED";
         public const string UNLOCK_NUMBERS_UPDATED = "UNLOCK_NUMBERS_UPDATED";
         public const string cResourcesKey = "Resources";

@@ -352,7 +352,7 @@ namespace Catastrophe.Tests
         [Fact]
         public void TabsWalletBuyMoreAndBackActionNavigate()
         {
-            StartWith(7);
+            MainGame game = StartWith(7);
             Click("Navigation/Summon", 31);
             Assert.True(NavigationMenuManager.Get.IsIDActive("ui_tab_summon"));
             Assert.Equal("7", Shown(Summon + "Wallet/Hard"));
@@ -375,6 +375,17 @@ namespace Catastrophe.Tests
             Click("Navigation/Combat", 31);
             Assert.Equal(0, NavigationMenuManager.Get.currentTab);
             Assert.False(Active("Navigation/Shop/Braces"));
+
+            // Past location 20 the side bar opens the ticker strip and closes it; Expand opens it fully and back.
+            PlayerInfo.Get.location = 21;
+            Click(HUD + "SideBar");
+            Assert.True(game.AreTickersPartial);
+            Click(HUD + "SideBar");
+            Assert.True(game.AreTickersHidden);
+            Click(HUD + "SideBar/Expand");
+            Assert.True(game.AreTickersFull);
+            Click(HUD + "SideBar/Expand");
+            Assert.True(game.AreTickersPartial);
         }
 
         [Fact]
