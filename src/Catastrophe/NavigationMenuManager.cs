@@ -695,9 +695,10 @@ namespace Catastrophe
 			mTaskTimer -= Time.deltaTime;
 			if (mTaskTimer <= 0.0f)
 			{
-				// Ad readiness is polled once a second, not every frame.
+				// Ad readiness and the free crate icons are polled once a second, not every frame.
 				mTaskTimer = 1.0f;
 				CheckAdNotification();
+				UdpateEverySecond();
 			}
 		}
 
