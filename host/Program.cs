@@ -49,6 +49,11 @@ namespace Host
                 case "screen": Console.Write(HeadlessEngine.Screen()); break;
                 case "click": ok = HeadlessEngine.Click(arg); HeadlessEngine.Frame(); break;
                 case "tap": ok = HeadlessEngine.Tap(arg); HeadlessEngine.Frame(); break;
+                case "hold":
+                    // The pointer is let go after the held frames; the next frame runs without it.
+                    int last = arg.LastIndexOf(' ');
+                    ok = last > 0 && HeadlessEngine.Hold(arg.Substring(0, last), float.Parse(arg.Substring(last + 1), CultureInfo.InvariantCulture));
+                    break;
                 case "type":
                     // A path with spaces is written in quotes: type "A B/Field" text
                     string[] parts = arg.StartsWith("\"") ? arg.Substring(1).Split('"', 2) : arg.Split(' ', 2);

@@ -2,7 +2,6 @@ using System;
 using Quavarel;
 using Quavarel.Managers;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Headless;
 using Xunit;
 using static Catastrophe.Tests.Game;
@@ -177,10 +176,7 @@ namespace Catastrophe.Tests
         /// <summary>Presses the pointer on the object, holds it for the seconds and lets go.</summary>
         static void Hold(string path, float seconds)
         {
-            GameObject go = HeadlessEngine.Find(path);
-            foreach (IPointerDownHandler h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(null);
-            HeadlessEngine.Wait(seconds);
-            foreach (IPointerUpHandler h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(null);
+            Assert.True(HeadlessEngine.Hold(path, seconds), "hold " + path);
             HeadlessEngine.Frame();
         }
 

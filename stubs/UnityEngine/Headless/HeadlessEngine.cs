@@ -210,13 +210,20 @@ namespace UnityEngine.Headless
 		}
 
 		/// <summary>Pointer down, up and click, each to the nearest handler at or above the object.</summary>
-		public static bool Tap(string path)
+		public static bool Tap(string path) { return Press(path, 0f, "tap"); }
+		/// <summary>As Tap, with the seconds of frames run between down and up, while the pointer is held (a touch, as
+		/// Input.touchCount counts it); the touch ends from the next frame on.</summary>
+		public static bool Hold(string path, float seconds) { return Press(path, seconds, "hold"); }
+		static bool Press(string path, float seconds, string action)
 		{
-			GameObject go = Target(path, "tap");
+			GameObject go = Target(path, action);
 			if (go == null) return false;
 			GameObject down = Handler<IPointerDownHandler>(go), up = Handler<IPointerUpHandler>(go), click = Handler<IPointerClickHandler>(go);
-			if (down == null && up == null && click == null) return Fail("tap", path, "no pointer handler");
+			if (down == null && up == null && click == null) return Fail(action, path, "no pointer handler");
 			if (down != null) Send<IPointerDownHandler>(down, (h, e) => h.OnPointerDown(e));
+			Input.Touch(true);
+			Wait(seconds);
+			Input.Touch(false);
 			if (up != null) Send<IPointerUpHandler>(up, (h, e) => h.OnPointerUp(e));
 			if (click != null) Send<IPointerClickHandler>(click, (h, e) => h.OnPointerClick(e));
 			return true;
