@@ -213,7 +213,9 @@ public class LocationManager : KoSingletonManager<LocationManager>, IEventListen
     {
         ModifierManager modifiers = KoSingletonManager<ModifierManager>.Get;
         LocationData location = Location;
-        bool isBoss = location.hasBoss && wave == location.waveCount;
+        // MainGame builds the boss's enemies from the wave before it (it requests the group before
+        // counting the wave) and reads the boss wave's own entry while it fights it.
+        bool isBoss = location.hasBoss && wave >= location.waveCount - 1;
 
         Modifier health = modifiers.GetGlobalModifiers(ModifierManager.ENEMY_HEALTH);
         health.Flat += modifiers.GetCurveValue(WAVE_HEALTH_CURVE, LocationNumber);

@@ -73,7 +73,12 @@ namespace Catastrophe.Tests
             Assert.False(Active(HUD + "BossButton"));
             Assert.True(Until(120, () => InBoss), "no boss wave");
             Assert.Equal(5, PlayerInfo.Get.location);
+            // The boss wave, and no other, has the location's boss multiplier and minion respawn.
+            Func<int, double> waveHealth = location => ModifierManager.Get.GetCurveValue(LocationManager.WAVE_HEALTH_CURVE, location);
+            Assert.Equal(waveHealth(5) * LocationManager.Get.Location.bossHealthMultiplier, PlayerInfo.Get.currentEnemyGroup.TotalHealth, 6);
             HeadlessEngine.Frames(30);
+            Assert.Equal(1, PlayerInfo.Get.waveNumber);
+            Assert.True(PlayerInfo.Get.CurrentWave.doMinionsRespawn);
             Assert.True(Active(HUD + "BossButton"));
             Assert.InRange(float.Parse(Shown(HUD + "BossButton/Time")), 25f, 29.9f);
 
@@ -84,6 +89,8 @@ namespace Catastrophe.Tests
             Assert.True(Until(5, () => !InBoss), "the boss stayed");
             HeadlessEngine.Frame();
             Assert.Equal(4, PlayerInfo.Get.location);
+            Assert.Equal(waveHealth(4), PlayerInfo.Get.currentEnemyGroup.TotalHealth, 6);
+            Assert.False(PlayerInfo.Get.CurrentWave.doMinionsRespawn);
 
             // Fight: straight on to the boss; beating it moves on and leaves its box.
             Func<int> boxes = () => PlayerInfo.Get.TotalFreeGachasAvailable("landing_item_common_box") + PlayerInfo.Get.TotalFreeGachasAvailable("landing_item_uncommon_box");
@@ -423,6 +430,8 @@ namespace Catastrophe.Tests
             Ticker duelCat = game.GetAllCats().Find(t => t.IsDead);
             Assert.True(Game.Frames(20 * 60, () => !game.IsInOneVOne), "the duel never ended");
             Assert.True(duelCat.IsDead);
+            // The boss is too strong for the cat left: the debug kill brings the next wave.
+            DebugButton("Kill current enemy");
             Assert.True(Game.Frames(60 * 60, () => HeadlessEngine.Find(Popups + "PopupRevive(Clone)") != null), "no revive offered");
             Assert.True(duelCat.IsDead);
         }
