@@ -176,7 +176,10 @@ namespace Catastrophe
             }
         }
 
-        /// <summary>Shows a collectable with its amount (in a Text of the prefab, if any).</summary>
+        /// <summary>
+        /// Shows a collectable with its amount (in a Text of the prefab, if any); when its lifetime is
+        /// over it is collected and credits the amount (diamonds hard, pumpkins event, coins soft).
+        /// </summary>
         public void CreateCurrencyObjectAndForget(PrefabID prefab, double amount, ActorPosition position, float lifetime, bool parented, string layerName)
         {
             GameObject go = Create(prefab, position, parented, layerName, 0);
@@ -189,6 +192,8 @@ namespace Catastrophe
                     MathTools.CreateFriendlyNumString(amount, out number, out scale);
                     label.text = number + scale;
                 }
+                CurrencyType currency = prefab == PrefabID.CollectableDiamond ? CurrencyType.Hard : prefab == PrefabID.CollectablePumpkin ? CurrencyType.Event : CurrencyType.Soft;
+                GOTweaker.PerformActionInSeconds(go, lifetime, 0, g => PlayerInfo.Get.AddCurrency(currency, amount));
                 GOTweaker.DestroyInSeconds(go, lifetime);
             }
         }

@@ -164,9 +164,9 @@ namespace Catastrophe.Tests
             }
             Assert.Equal(150, PlayerInfo.Get.HardCurrency);
 
-            // The next start gives neither again.
+            // The next start gives neither again (its cats ejected: no kill drops diamonds meanwhile).
             HeadlessEngine.Quit();
-            Game.Start(data);
+            Game.Start(data).EjectAllCats(false);
             HeadlessEngine.Wait(5);
             Assert.Null(HeadlessEngine.Find(okay));
             Assert.Equal(150, PlayerInfo.Get.HardCurrency);

@@ -95,11 +95,16 @@ namespace Catastrophe.Tests
             // Fight: straight on to the boss; beating it moves on and leaves its box.
             Func<int> boxes = () => PlayerInfo.Get.TotalFreeGachasAvailable("landing_item_common_box") + PlayerInfo.Get.TotalFreeGachasAvailable("landing_item_uncommon_box");
             Assert.Equal(0, boxes());
+            double hard = PlayerInfo.Get.HardCurrency;
             Click(HUD + "BossButton");
             Assert.Equal(5, PlayerInfo.Get.location);
             Assert.True(Until(10, () => InBoss), "no boss wave after fight");
             Assert.True(Until(60, () => PlayerInfo.Get.location == 6), "the boss was not beaten");
             Assert.Equal(1, boxes());
+            // Its diamonds are collected into the wallet: the boss's 1 and bossDiamondAmount 5 for each of its two minions.
+            Assert.True(Until(3, () => PlayerInfo.Get.HardCurrency == hard + 11), "the boss's diamonds were not paid");
+            HeadlessEngine.Frame();
+            Assert.Equal((hard + 11).ToString(), Shown(HUD + "HardFunds"));
 
             // The quest's last location asks for the fight before the boss and pauses until then.
             Assert.True(Until(240, () => PlayerInfo.Get.location == 10 && PlayerInfo.Get.IsGamePaused), "no end boss");
@@ -342,11 +347,12 @@ namespace Catastrophe.Tests
             Tap(card + "Purchase/upgradeButton");
             Assert.Equal("1", Shown(Popups + "PopupRevive(Clone)/BuyButton/Cost"));
             Assert.StartsWith("Back in 00:00:5", Shown(Popups + "PopupRevive(Clone)/Timer"));
+            double hard = PlayerInfo.Get.HardCurrency;
             Click(Popups + "PopupRevive(Clone)/AdButton", 3);
             Assert.False(dead.IsDead);
             Assert.Equal(dead.Cat.TotalHealth, dead.Cat.CurrentHealth);
             Assert.Null(HeadlessEngine.Find(Popups + "PopupRevive(Clone)"));
-            Assert.Equal(0, PlayerInfo.Get.HardCurrency);
+            Assert.Equal(hard, PlayerInfo.Get.HardCurrency);
         }
 
         [Fact]
