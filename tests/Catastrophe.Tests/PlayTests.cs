@@ -72,7 +72,12 @@ namespace Catastrophe.Tests
             Assert.False(Active(HUD + "BossButton"));
             Assert.True(Until(120, () => InBoss), "no boss wave");
             Assert.Equal(5, PlayerInfo.Get.location);
+            // The boss wave, and no other, has the location's boss multiplier and minion respawn.
+            Func<int, double> waveHealth = location => ModifierManager.Get.GetCurveValue(LocationManager.WAVE_HEALTH_CURVE, location);
+            Assert.Equal(waveHealth(5) * LocationManager.Get.Location.bossHealthMultiplier, PlayerInfo.Get.currentEnemyGroup.TotalHealth, 6);
             HeadlessEngine.Frames(30);
+            Assert.Equal(1, PlayerInfo.Get.waveNumber);
+            Assert.True(PlayerInfo.Get.CurrentWave.doMinionsRespawn);
             Assert.True(Active(HUD + "BossButton"));
             Assert.InRange(float.Parse(Shown(HUD + "BossButton/Time")), 25f, 29.9f);
 
@@ -83,15 +88,22 @@ namespace Catastrophe.Tests
             Assert.True(Until(5, () => !InBoss), "the boss stayed");
             HeadlessEngine.Frame();
             Assert.Equal(4, PlayerInfo.Get.location);
+            Assert.Equal(waveHealth(4), PlayerInfo.Get.currentEnemyGroup.TotalHealth, 6);
+            Assert.False(PlayerInfo.Get.CurrentWave.doMinionsRespawn);
 
             // Fight: straight on to the boss; beating it moves on and leaves its box.
             Func<int> boxes = () => PlayerInfo.Get.TotalFreeGachasAvailable("landing_item_common_box") + PlayerInfo.Get.TotalFreeGachasAvailable("landing_item_uncommon_box");
             Assert.Equal(0, boxes());
+            double hard = PlayerInfo.Get.HardCurrency;
             Click(HUD + "BossButton");
             Assert.Equal(5, PlayerInfo.Get.location);
             Assert.True(Until(10, () => InBoss), "no boss wave after fight");
             Assert.True(Until(60, () => PlayerInfo.Get.location == 6), "the boss was not beaten");
             Assert.Equal(1, boxes());
+            // Its diamonds are collected into the wallet: the boss's 1 and bossDiamondAmount 5 for each of its two minions.
+            Assert.True(Until(3, () => PlayerInfo.Get.HardCurrency == hard + 11), "the boss's diamonds were not paid");
+            HeadlessEngine.Frame();
+            Assert.Equal((hard + 11).ToString(), Shown(HUD + "HardFunds"));
 
             // The quest's last location asks for the fight before the boss and pauses until then.
             Assert.True(Until(240, () => PlayerInfo.Get.location == 10 && PlayerInfo.Get.IsGamePaused), "no end boss");
@@ -331,11 +343,12 @@ namespace Catastrophe.Tests
             Tap(card + "Purchase/upgradeButton");
             Assert.Equal("1", Shown(Popups + "PopupRevive(Clone)/BuyButton/Cost"));
             Assert.StartsWith("Back in 00:00:5", Shown(Popups + "PopupRevive(Clone)/Timer"));
+            double hard = PlayerInfo.Get.HardCurrency;
             Click(Popups + "PopupRevive(Clone)/AdButton", 3);
             Assert.False(dead.IsDead);
             Assert.Equal(dead.Cat.TotalHealth, dead.Cat.CurrentHealth);
             Assert.Null(HeadlessEngine.Find(Popups + "PopupRevive(Clone)"));
-            Assert.Equal(0, PlayerInfo.Get.HardCurrency);
+            Assert.Equal(hard, PlayerInfo.Get.HardCurrency);
         }
 
         [Fact]
@@ -419,6 +432,8 @@ namespace Catastrophe.Tests
             Ticker duelCat = game.GetAllCats().Find(t => t.IsDead);
             Assert.True(Game.Frames(20 * 60, () => !game.IsInOneVOne), "the duel never ended");
             Assert.True(duelCat.IsDead);
+            // The boss is too strong for the cat left: the debug kill brings the next wave.
+            DebugButton("Kill current enemy");
             Assert.True(Game.Frames(60 * 60, () => HeadlessEngine.Find(Popups + "PopupRevive(Clone)") != null), "no revive offered");
             Assert.True(duelCat.IsDead);
         }
