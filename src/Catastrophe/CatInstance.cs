@@ -39,8 +39,14 @@ namespace Catastrophe
         public bool WasRecentlySummoned { get; set; }
         /// <summary>Stars lent by modifiers on top of the earned ones; the ticker recomputes them.</summary>
         public int ExtraStars { get; set; }
-        public TickerSave tickerSave { get; set; }
+        /// <summary>Set to null when the cat leaves its slot: what its ticker cached on it goes too.</summary>
+        public TickerSave tickerSave
+        {
+            get { return mTickerSave; }
+            set { mTickerSave = value; if (value == null) mCachedModifiers.Clear(); }
+        }
 
+        private TickerSave mTickerSave;
         private CatData mData;
         private readonly Dictionary<string, CachedModifier> mCachedModifiers = new Dictionary<string, CachedModifier>();
 

@@ -293,6 +293,16 @@ namespace Catastrophe.Tests
             Click(Popups + "PopupSimpleYesNo(Clone)/YesButton", 31);
             Assert.Equal(1, game.TickerCount);
             Assert.Equal(5, PlayerInfo.Get.HardCurrency);
+
+            // Every cat ejected at once, as a quest's end does: the Valkyrie, hired again, has her
+            // full health (her old ticker left nothing on her).
+            Click(slot2, 6);
+            Click(card + "hireButton", 6);
+            game.EjectAllCats(false);
+            Click(slot2, 6);
+            Assert.Equal("Valkyrie", Shown(card + "catName"));
+            Click(card + "hireButton", 6);
+            Assert.Equal("60", Shown(HUD + "TickerList/Content/Cat2/healthText"));
             Assert.Equal(0, HeadlessEngine.ErrorCount);
         }
 
