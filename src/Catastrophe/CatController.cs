@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Quavarel;
 using Quavarel.Managers;
 using UnityEngine;
@@ -6,7 +7,7 @@ namespace Catastrophe
 {
     /// <summary>
     /// The clickable cat figure in the arena. A tap selects the cat and triggers its tap action;
-    /// dragging moves it, and letting go settles it at the nearest cat position.
+    /// dragging moves it, and letting go settles it at the nearest free cat position (or its own).
     /// </summary>
     public class CatController : KoBaseMonoBehaviour
     {
@@ -94,10 +95,14 @@ namespace Catastrophe
             }
             mDragging = false;
 
+            Ticker ticker = Handler.GetTicker();
+            // The free places, and the cat's own.
+            List<ActorPosition> places = new List<ActorPosition>(KoSingletonManager<MainGameBehaviour>.Get.mMainGame.GetAvailableCatPositions());
+            places.Add(KoSingletonManager<PlayerInfo>.Get.tickerSaves.Find(ticker.IsThisYourSave).actorPos);
             ActorPosition nearest = ActorPosition.NotSet;
             float nearestDistance = float.MaxValue;
             Vector3 nearestPosition = Vector3.zero;
-            for (ActorPosition pos = ActorPosition.CatPos01; pos <= ActorPosition.CatPos30; pos++)
+            foreach (ActorPosition pos in places)
             {
                 Transform place = CatPosLookup.GetObj(pos);
                 if (place != null)
@@ -113,7 +118,6 @@ namespace Catastrophe
             }
             if (nearest != ActorPosition.NotSet)
             {
-                Ticker ticker = Handler.GetTicker();
                 ticker.Moved(nearest, transform.position.x - nearestPosition.x, transform.position.y - nearestPosition.y);
                 ticker.DragCompleted();
                 KoEvents.DispatchEvent("stoppedDraggingCat");

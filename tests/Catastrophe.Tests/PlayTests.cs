@@ -309,7 +309,7 @@ namespace Catastrophe.Tests
         [Fact]
         public void ACatDraggedOntoAnotherPlaceMovesThere()
         {
-            Game.Start();
+            MainGame game = Game.Start();
             TickerSave save = PlayerInfo.Get.tickerSaves[0];
             ActorPosition from = save.actorPos;
             var moves = new Listener();
@@ -323,6 +323,13 @@ namespace Catastrophe.Tests
             Assert.Equal(1, moves.count);
             HeadlessEngine.Frame();
             Assert.True((at("ArenaPositions/CatPos05") - at(CAT1 + "Figure")).magnitude < 0.01f);
+
+            // Dropped on a place another cat holds, it lands on the nearest free one: 29, beside 30.
+            game.FillSlotForFree(CatSlotID.CatSlot02, ActorID.Cat0002, 1);
+            HeadlessEngine.Frames(2);
+            Assert.True(HeadlessEngine.Drag(HUD + "TickerList/Content/Cat2/Figure", "ArenaPositions/CatPos30"));
+            Assert.True(HeadlessEngine.Drag(CAT1 + "Figure", "ArenaPositions/CatPos30"));
+            Assert.Equal(ActorPosition.CatPos29, save.actorPos);
             Assert.Equal(0, HeadlessEngine.ErrorCount);
         }
 
