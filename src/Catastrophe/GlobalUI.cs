@@ -202,7 +202,7 @@ namespace Catastrophe
             {
                 mHPMode = value;
                 SetActive(groupHPBar ? groupHPBar.gameObject : null, value != HPBarMode.ManoAMano);
-                SetActive(duelPanel, value == HPBarMode.ManoAMano || mDuelAnimating);
+                SetActive(duelPanel, value == HPBarMode.ManoAMano || mDuelAnimating || mGame.IsInOneVOne);
             }
         }
 

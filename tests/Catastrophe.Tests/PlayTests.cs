@@ -420,6 +420,11 @@ namespace Catastrophe.Tests
             Click(HUD + "Duel");
             Click(HUD + "Duel");
             Assert.True(bar.fillAmount > drained + 0.15f, "taps do not fill the bar");
+            // The boss killed mid-duel: the next location's wave leaves the panel up for the taps.
+            DebugButton("Kill current enemy");
+            HeadlessEngine.Wait(1);
+            Assert.Equal(6, PlayerInfo.Get.location);
+            Assert.True(Active(HUD + "Duel"), "the duel's panel went with the wave");
             for (int i = 0; i < 40 && game.IsInOneVOne; i++)
             {
                 Host.Program.Run("click " + HUD + "Duel");
