@@ -284,15 +284,11 @@ namespace Catastrophe
         }
 
         /// <summary>
-        /// Offers the revive of a cat that died while it could not be shown (in a duel).
+        /// Shows a cat that was trapped while it could not be shown (lost in a duel), to free it.
         /// </summary>
         public void ShowDeadCatDialog(TickerSave deadCat)
         {
-            Ticker ticker = mGame.FindTicker(deadCat.catInstance);
-            if (ticker != null)
-            {
-                fullscreenUI.Spawn("ui_popup_revive", deadCat.ReviveCost, ticker.DeathTime, ticker);
-            }
+            fullscreenUI.Spawn("ui_popup_trapped", deadCat);
         }
 
         /// <summary>

@@ -377,17 +377,6 @@ namespace Catastrophe.Tests
             Assert.False(cat.IsDead);
             Assert.Equal(2, PlayerInfo.Get.HardCurrency);
 
-            // The trapped popup frees the cat for the revive cost rounded up.
-            HeadlessEngine.Wait(4);
-            Kill(cat);
-            GlobalUI.Get.FullscreenUI.Spawn("ui_popup_trapped", PlayerInfo.Get.FindTickerSave(CatSlotID.CatSlot01));
-            HeadlessEngine.Frames(1);
-            Assert.Equal("Orange Scrapper is trapped!", Shown(Popups + "PopupTrapped(Clone)/Body"));
-            Click(Popups + "PopupTrapped(Clone)/BuyButton");
-            Assert.False(cat.IsDead);
-            Assert.Equal(1, PlayerInfo.Get.HardCurrency);
-            Assert.True(Game.Frames(120, () => HeadlessEngine.Find(Popups + "PopupTrapped(Clone)") == null));
-
             // Revive all (debug menu), then a cat left dead comes back when its minute is up.
             HeadlessEngine.Wait(4);
             Kill(cat);
@@ -436,7 +425,7 @@ namespace Catastrophe.Tests
         }
 
         [Fact]
-        public void ADuelLostLeavesItsCatDeadAndOffersTheReviveOnTheNextWave()
+        public void ADuelLostLeavesItsCatTrappedAndTheNextWaveOffersToFreeItForDiamonds()
         {
             MainGame game = StartWithTwoCats();
             ToTheBoss();
@@ -445,8 +434,20 @@ namespace Catastrophe.Tests
             Ticker duelCat = game.GetAllCats().Find(t => t.IsDead);
             Assert.True(Game.Frames(20 * 60, () => !game.IsInOneVOne), "the duel never ended");
             Assert.True(duelCat.IsDead);
-            Assert.True(Game.Frames(60 * 60, () => HeadlessEngine.Find(Popups + "PopupRevive(Clone)") != null), "no revive offered");
+            string trapped = Popups + "PopupTrapped(Clone)";
+            Assert.True(Game.Frames(60 * 60, () => Active(trapped)), "no trapped popup");
+            Assert.Equal(duelCat.Cat.Name + " is trapped!", Shown(trapped + "/Body"));
             Assert.True(duelCat.IsDead);
+
+            // It frees the cat for the revive cost rounded up.
+            PlayerInfo.Get.AddCurrency(CurrencyType.Hard, 3);
+            HeadlessEngine.Frame();
+            Assert.Equal("1", Shown(trapped + "/BuyButton/Cost"));
+            Click(trapped + "/BuyButton");
+            Assert.False(duelCat.IsDead);
+            Assert.Equal(2, PlayerInfo.Get.HardCurrency);
+            Assert.True(Game.Frames(120, () => HeadlessEngine.Find(trapped) == null), "the trapped popup stays");
+            Assert.Equal(0, HeadlessEngine.ErrorCount);
         }
 
         [Fact]
