@@ -301,13 +301,23 @@ namespace Catastrophe.Tests
             Click(Popups + "PopupSimpleYesNo(Clone)/YesButton", 31);
             Assert.Equal(1, game.TickerCount);
             Assert.Equal(5, PlayerInfo.Get.HardCurrency);
+
+            // Every cat ejected at once, as a quest's end does: the Valkyrie, hired again, has her
+            // full health (her old ticker left nothing on her).
+            Click(slot2, 6);
+            Click(card + "hireButton", 6);
+            game.EjectAllCats(false);
+            Click(slot2, 6);
+            Assert.Equal("Valkyrie", Shown(card + "catName"));
+            Click(card + "hireButton", 6);
+            Assert.Equal("60", Shown(HUD + "TickerList/Content/Cat2/healthText"));
             Assert.Equal(0, HeadlessEngine.ErrorCount);
         }
 
         [Fact]
         public void ACatDraggedOntoAnotherPlaceMovesThere()
         {
-            Game.Start();
+            MainGame game = Game.Start();
             TickerSave save = PlayerInfo.Get.tickerSaves[0];
             ActorPosition from = save.actorPos;
             var moves = new Listener();
@@ -321,6 +331,13 @@ namespace Catastrophe.Tests
             Assert.Equal(1, moves.count);
             HeadlessEngine.Frame();
             Assert.True((at("ArenaPositions/CatPos05") - at(CAT1 + "Figure")).magnitude < 0.01f);
+
+            // Dropped on a place another cat holds, it lands on the nearest free one: 29, beside 30.
+            game.FillSlotForFree(CatSlotID.CatSlot02, ActorID.Cat0002, 1);
+            HeadlessEngine.Frames(2);
+            Assert.True(HeadlessEngine.Drag(HUD + "TickerList/Content/Cat2/Figure", "ArenaPositions/CatPos30"));
+            Assert.True(HeadlessEngine.Drag(CAT1 + "Figure", "ArenaPositions/CatPos30"));
+            Assert.Equal(ActorPosition.CatPos29, save.actorPos);
             Assert.Equal(0, HeadlessEngine.ErrorCount);
         }
 
@@ -369,17 +386,6 @@ namespace Catastrophe.Tests
             Assert.False(cat.IsDead);
             Assert.Equal(2, PlayerInfo.Get.HardCurrency);
 
-            // The trapped popup frees the cat for the revive cost rounded up.
-            HeadlessEngine.Wait(4);
-            Kill(cat);
-            GlobalUI.Get.FullscreenUI.Spawn("ui_popup_trapped", PlayerInfo.Get.FindTickerSave(CatSlotID.CatSlot01));
-            HeadlessEngine.Frames(1);
-            Assert.Equal("Orange Scrapper is trapped!", Shown(Popups + "PopupTrapped(Clone)/Body"));
-            Click(Popups + "PopupTrapped(Clone)/BuyButton");
-            Assert.False(cat.IsDead);
-            Assert.Equal(1, PlayerInfo.Get.HardCurrency);
-            Assert.True(Game.Frames(120, () => HeadlessEngine.Find(Popups + "PopupTrapped(Clone)") == null));
-
             // Revive all (debug menu), then a cat left dead comes back when its minute is up.
             HeadlessEngine.Wait(4);
             Kill(cat);
@@ -412,6 +418,11 @@ namespace Catastrophe.Tests
             Click(HUD + "Duel");
             Click(HUD + "Duel");
             Assert.True(bar.fillAmount > drained + 0.15f, "taps do not fill the bar");
+            // The boss killed mid-duel: the next location's wave leaves the panel up for the taps.
+            DebugButton("Kill current enemy");
+            HeadlessEngine.Wait(1);
+            Assert.Equal(6, PlayerInfo.Get.location);
+            Assert.True(Active(HUD + "Duel"), "the duel's panel went with the wave");
             for (int i = 0; i < 40 && game.IsInOneVOne; i++)
             {
                 Host.Program.Run("click " + HUD + "Duel");
@@ -423,7 +434,7 @@ namespace Catastrophe.Tests
         }
 
         [Fact]
-        public void ADuelLostLeavesItsCatDeadAndOffersTheReviveOnTheNextWave()
+        public void ADuelLostLeavesItsCatTrappedAndTheNextWaveOffersToFreeItForDiamonds()
         {
             MainGame game = StartWithTwoCats();
             ToTheBoss();
@@ -434,8 +445,22 @@ namespace Catastrophe.Tests
             Assert.True(duelCat.IsDead);
             // The boss is too strong for the cat left: the debug kill brings the next wave.
             DebugButton("Kill current enemy");
-            Assert.True(Game.Frames(60 * 60, () => HeadlessEngine.Find(Popups + "PopupRevive(Clone)") != null), "no revive offered");
+            string trapped = Popups + "PopupTrapped(Clone)";
+            Assert.True(Game.Frames(60 * 60, () => Active(trapped)), "no trapped popup");
+            Assert.Equal(duelCat.Cat.Name + " is trapped!", Shown(trapped + "/Body"));
             Assert.True(duelCat.IsDead);
+
+            // It frees the cat for the revive cost rounded up.
+            HeadlessEngine.Wait(3);
+            PlayerInfo.Get.AddCurrency(CurrencyType.Hard, 3);
+            double hard = PlayerInfo.Get.HardCurrency;
+            HeadlessEngine.Frame();
+            Assert.Equal("1", Shown(trapped + "/BuyButton/Cost"));
+            Click(trapped + "/BuyButton");
+            Assert.False(duelCat.IsDead);
+            Assert.Equal(hard - 1, PlayerInfo.Get.HardCurrency);
+            Assert.True(Game.Frames(120, () => HeadlessEngine.Find(trapped) == null), "the trapped popup stays");
+            Assert.Equal(0, HeadlessEngine.ErrorCount);
         }
 
         [Fact]
