@@ -4,7 +4,8 @@ namespace Quavarel.Store
 {
     /// <summary>
     /// KoWallet keyed by an enum that can also be reached by the enum's names. A name that is not
-    /// one of the enum's values reads as 0 and refuses changes.
+    /// one of the enum's values reads as 0 and refuses changes. A spend by name (the purchase
+    /// manager's) sends "earnedCurrency", which the HUD and the wallets follow.
     /// </summary>
     public class KoEnumWallet<T> : KoWallet<T>, IEnumWallet where T : struct, Enum
     {
@@ -20,7 +21,12 @@ namespace Quavarel.Store
         bool IEnumWallet.ImposeAddNegativeCurrency(string currency, double amount)
         {
             T key;
-            return Enum.TryParse(currency, out key) && ImposeAddNegativeCurrency(key, amount);
+            bool spent = Enum.TryParse(currency, out key) && ImposeAddNegativeCurrency(key, amount);
+            if (spent)
+            {
+                KoEvents.DispatchEvent("earnedCurrency", key, amount);
+            }
+            return spent;
         }
     }
 }
