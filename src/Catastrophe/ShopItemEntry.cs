@@ -75,7 +75,9 @@ namespace Catastrophe
             }
             if (purchaseButton)
             {
-                purchaseButton.interactable = Data.CalculateAvailability() && !CatPurchaseManager.Get.IsPurchaseInProgress;
+                // A cooldown entry is offered again once its cooldown has passed since its last purchase.
+                purchaseButton.interactable = Data.CalculateAvailability() && !CatPurchaseManager.Get.IsPurchaseInProgress
+                    && (!Data.cooldownHours.HasValue || KoSingletonManager<PlayerInfo>.Get.GetShopItemContext(Data).lastTimePurchased.AddHours(Data.cooldownHours.Value) <= MainGame.GameNow);
             }
         }
 

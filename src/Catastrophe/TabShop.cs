@@ -85,6 +85,7 @@ namespace Catastrophe
             for (int i = 0; i < categories.Count; i++)
             {
                 categories[i].Refresh();
+                categories[i].Entries.ForEach(entry => entry.Refresh());
             }
         }
 
