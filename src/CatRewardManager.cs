@@ -174,8 +174,9 @@ public class CatRewardManager : KoRewardManager
     }
 
     /// <summary>
-    /// The replacement numbers for a list of rewards: "amount" is the first reward's amount, and
-    /// each reward adds to the key of its kind (see AddRewardToNumbers).
+    /// The replacement numbers for a list of rewards: "amount" is the first reward's amount,
+    /// "amount" + index each reward's (amount0, amount1, ...), and each reward adds to the key of
+    /// its kind (see AddRewardToNumbers).
     /// </summary>
     public static Dictionary<string, double> GetNumberTableFromRewards(List<KoReward> rewards)
     {
@@ -186,6 +187,7 @@ public class CatRewardManager : KoRewardManager
             {
                 numbers["amount"] = rewards[i].Quantity;
             }
+            numbers["amount" + i] = rewards[i].Quantity;
             AddRewardToNumbers(numbers, rewards[i].Category, rewards[i].Quantity, rewards[i].Item);
         }
         return numbers;
