@@ -311,6 +311,7 @@ namespace Catastrophe.Tests
             double gold = PlayerInfo.Get.GetCurrency(CurrencyType.Soft);
             Click(Sibling("Gold rain", "BuyButton"));
             Assert.Equal(10, Hard);
+            Assert.Equal("10", Shown(HUD + "HardFunds"));
             Assert.True(PlayerInfo.Get.GetCurrency(CurrencyType.Soft) > gold);
             Assert.Contains("GOLD", Shown(Popups + "PopupPurchaseComplete(Clone)/Description"));
             Click(Popups + "PopupPurchaseComplete(Clone)/OkayButton");
@@ -325,6 +326,18 @@ namespace Catastrophe.Tests
             Click(diamonds, 11);
             Assert.Equal(110, Hard);
             Assert.Contains("100", Shown(Popups + "PopupPurchaseComplete(Clone)/Description"));
+            Click(Popups + "PopupPurchaseComplete(Clone)/OkayButton");
+
+            // The free gift is refused within its 4 hours and bought again after them.
+            string gift = Sibling("Free gift", "BuyButton");
+            Click(gift, 10);
+            Click(Popups + "PopupPurchaseComplete(Clone)/OkayButton");
+            Assert.False(HeadlessEngine.Click(gift));
+            PlayerInfo.Get.GetShopItemContext(CatPurchaseManager.Get.GetShopItemData("shop_cooldown")).lastTimePurchased = MainGame.GameNow.AddHours(-4);
+            Click("Navigation/Combat", 31);
+            Click("Navigation/Shop", 31);
+            Click(gift, 10);
+            Assert.True(Active(Popups + "PopupPurchaseComplete(Clone)"));
         }
 
         [Fact]
