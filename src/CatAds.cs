@@ -25,6 +25,7 @@ public class CatAds : KoLoadableManager<CatAds>, ILoadable // Manages rewarded v
 
     #region Ctors and Data
     protected int offerwallCredittedSinceOpened;
+    private bool offerwallCreditPending;
     /// <summary>
     /// Never assigned in the shown code, so the null checks in the callbacks skip it; ShowAd passes
     /// its callback straight to the video call instead.
@@ -63,6 +64,8 @@ public class CatAds : KoLoadableManager<CatAds>, ILoadable // Manages rewarded v
          Tapjoy.OnGetCurrencyBalanceResponse += TapJoyHandleOnGetCurrencyBalanceSuccess;
          Tapjoy.OnGetCurrencyBalanceResponseFailure += TapJoyHandleOnGetCurrencyBalanceFailure;
          Tapjoy.OnEarnedCurrency += TapJoyHandleOnEarnedCurrency;
+         Tapjoy.OnSpendCurrencyResponse += TapJoyOnSpendCurrencyResponseSuccess;
+         Tapjoy.OnSpendCurrencyResponseFailure += TapJoyOnSpendCurrencyResponseFailure;
          TJPlacement.OnRequestSuccess += TapJoyHandlePlacementRequestSuccess;
          TJPlacement.OnRequestFailure += TapJoyHandlePlacementRequestFailure;
          TJPlacement.OnContentReady += TapJoyHandlePlacementContentReady;
@@ -576,11 +579,15 @@ public class CatAds : KoLoadableManager<CatAds>, ILoadable // Manages rewarded v
     {
         // A nonzero balance means currency not yet moved into the player's wallet; negative values
         // also pass this check.
-        if (balance != 0)
+        if (balance != 0 && offerwallCreditPending)
+        {
+            Debug.Log("[TapJoy] A credit is still waiting for its spend response");
+        }
+        else if (balance != 0)
         {
             Debug.Log("[TapJoy] The user needs to be rewarded " + balance + " " + currencyName);
-            // A second balance response before the first spend lands starts another coroutine for
-            // the same amount.
+            // Further balance responses are ignored until the spend for this credit has responded.
+            offerwallCreditPending = true;
             StartCoroutine(CreditWhenReady(balance));
         }
         else
@@ -602,6 +609,16 @@ public class CatAds : KoLoadableManager<CatAds>, ILoadable // Manages rewarded v
     protected void TapJoyOnAwardCurrencyResponseFailure(string errorMessage)
     {
         Debug.Log("[TapJoy] Currency could not be rewarded because: " + errorMessage);
+    }
+
+    private void TapJoyOnSpendCurrencyResponseSuccess(string currencyName, int balance)
+    {
+        offerwallCreditPending = false;
+    }
+
+    private void TapJoyOnSpendCurrencyResponseFailure(string errorMessage)
+    {
+        offerwallCreditPending = false;
     }
 
     /// <summary>

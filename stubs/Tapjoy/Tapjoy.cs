@@ -9,12 +9,16 @@ namespace TapjoyUnity
 		public delegate void OnGetCurrencyBalanceResponseHandler(string currencyName, int balance);
 		public delegate void OnGetCurrencyBalanceResponseFailureHandler(string errorMessage);
 		public delegate void OnEarnedCurrencyHandler(string currencyName, int amount);
+		public delegate void OnSpendCurrencyResponseHandler(string currencyName, int balance);
+		public delegate void OnSpendCurrencyResponseFailureHandler(string errorMessage);
 
 		public static event OnAwardCurrencyResponseHandler OnAwardCurrencyResponse;
 		public static event OnAwardCurrencyResponseFailureHandler OnAwardCurrencyResponseFailure;
 		public static event OnGetCurrencyBalanceResponseHandler OnGetCurrencyBalanceResponse;
 		public static event OnGetCurrencyBalanceResponseFailureHandler OnGetCurrencyBalanceResponseFailure;
 		public static event OnEarnedCurrencyHandler OnEarnedCurrency;
+		public static event OnSpendCurrencyResponseHandler OnSpendCurrencyResponse;
+		public static event OnSpendCurrencyResponseFailureHandler OnSpendCurrencyResponseFailure;
 
 		/// <summary>
 		/// Answers the balance; a rise since the last answer is first reported as earned currency.
@@ -36,7 +40,7 @@ namespace TapjoyUnity
 			}
 		}
 
-		/// <summary>Takes the amount off the balance when the balance covers it.</summary>
+		/// <summary>Takes the amount off the balance when the balance covers it, and answers either way.</summary>
 		public static void SpendCurrency(int amount)
 		{
 			TapjoyAccount account = TapjoyAccount.Load();
@@ -45,10 +49,12 @@ namespace TapjoyUnity
 				account.Balance -= amount;
 				account.LastReportedBalance = account.Balance;
 				account.Save();
+				OnSpendCurrencyResponse?.Invoke(account.CurrencyName, account.Balance);
 			}
 			else
 			{
 				UnityEngine.Debug.LogWarning(string.Format("[Tapjoy] Cannot spend {0}: balance is {1}", amount, account.Balance));
+				OnSpendCurrencyResponseFailure?.Invoke(string.Format("Cannot spend {0}: balance is {1}", amount, account.Balance));
 			}
 		}
 	}
