@@ -123,9 +123,8 @@ public struct CatBuff : ICloneable
     public bool IsUsable(BuffArguments arguments)
     {
         bool doesContribute = true;
-        // Only negative values are clamped. A 0 star count still reaches index -1 below and
-        // throws.
-        arguments.stars = UnityEngine.Mathf.Max(arguments.stars, 0);
+        // A star count below 1 is treated as 1, so the lookup below starts at index 0.
+        arguments.stars = UnityEngine.Mathf.Max(arguments.stars, 1);
 
         doesContribute &= buffValueAtLevel.Length >= arguments.stars && buffValueAtLevel[arguments.stars - 1].HasValue;
         doesContribute &= Buff != null;
@@ -378,9 +377,9 @@ public struct CatBuff : ICloneable
                     expectedMax = positive ? 20f : 0.99f;
                     break;
                 case "Addition":
-                    expectedMin = positive ? 0.01f : -0.01f;
-                    // For negative addition the bounds swap order: minimum -0.01 and maximum -20.
-                    expectedMax = positive ? 100f : -20f;
+                    expectedMin = positive ? 0.01f : -20f;
+                    // For negative addition the range is -20 to -0.01.
+                    expectedMax = positive ? 100f : -0.01f;
                     break;
                 case "Toggle":
                     // Toggles must be exactly 1.
