@@ -236,6 +236,7 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener
 			mInFocus = inFocus;
 			if (inFocus)
 			{
+				KoEvents.UnregisterEventListener("NEW_PHASE", this, OnNewPhase);
 				RegisterEvents();
 				EnableToolTips(true);
 
@@ -248,6 +249,7 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener
 			else
 			{
 				UnRegisterEvents();
+				KoEvents.RegisterEventListener("NEW_PHASE", this, OnNewPhase);
 				EnableToolTips(false);
 
 				TurnOnCat(false);
@@ -744,7 +746,7 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener
 			int currentLevel = catInstance.tickerSave.level + catInstance.tickerSave.extraLevels;
 			// The level shown is capped at the maximum for the current star count, since extra
 			// levels can push the raw sum past it.
-			if (currentLevel > catInstance.tickerSave.catInstance.data.maxLevelForStar[catInstance.NumberOfBoostedStars - 1])
+			if (currentLevel > catInstance.tickerSave.catInstance.data.maxLevelForStar[Mathf.Max(0, catInstance.NumberOfBoostedStars - 1)])
 			{
 				currentLevel = catInstance.MaxLevel;
 			}
@@ -790,13 +792,13 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener
 			else
 			{
 				catDamage = catInstance.data.InitialNormalDPS(Mathf.Max(starTabOpen, 1));
-				critValue = catInstance.data.damageMultiplier;
+				critValue = catInstance.data.critMultiplier;
 			}
 		}
 		else
 		{
 			catDamage = catInstance.data.InitialNormalDPS(Mathf.Max(starTabOpen, 1));
-			critValue = catInstance.data.damageMultiplier;
+			critValue = catInstance.data.critMultiplier;
 		}
 
 		if (catDamage == 0)

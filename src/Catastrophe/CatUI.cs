@@ -892,9 +892,9 @@ namespace Catastrophe
 
         private static void SetUpgradeButtonPurchaseText( Text upgradeCost, FriendlyNum upgradeCostText, CatData curCat, int mLevel, int Stars, double value)
         {
-            // Stars is used as a 1-based index, so it must be at least 1 when curCat is set. The
-            // cost shows only while the level is within the cap for the current star count.
-            if (curCat == null || mLevel <= curCat.maxLevelForStar[Stars - 1])
+            // Stars is used as a 1-based index; 0 stars reads the first cap. The cost shows only
+            // while the level is within the cap for the current star count.
+            if (curCat == null || mLevel <= curCat.maxLevelForStar[Mathf.Max(0, Stars - 1)])
             {
                 // The FriendlyNum cache skips rebuilding text when the value has not changed.
                 if (!upgradeCostText.IsCached(value))
