@@ -403,10 +403,10 @@ public class CatData {
 		Double retVal = 0;
 		retVal = KoSingletonManager<ModifierManager>.Get.GetCurveValue("CatHealth", level);
 		// star is 1-based into healthModForStar. Star 0 keeps the bare curve value. A star past
-		// the list end is also left unscaled. healthModForStar must be non-null whenever star is
-		// above 0.
-		if (star > 0 && star-1 < healthModForStar.Count) {
-			retVal *= healthModForStar[star-1];
+		// the list end is also left unscaled. A missing list leaves every star unscaled.
+		List<Double> healthMods = healthModForStar;
+		if (star > 0 && healthMods != null && star-1 < healthMods.Count) {
+			retVal *= healthMods[star-1];
 		}
 		return retVal;
 	}
