@@ -151,7 +151,8 @@ public class CatSerializationManager : KoSerializationManager
     /// </summary>
     public override bool Load(int redundantDepth = 0)
     {
-        if (base.Load(redundantDepth) && redundantDepth == 0)
+        bool loaded = base.Load(redundantDepth);
+        if (loaded && redundantDepth == 0)
         {
             if (saveSet != null) saveProfile = saveSet.ActiveSaveProfile;
 
@@ -170,7 +171,7 @@ public class CatSerializationManager : KoSerializationManager
             lastFrequentBackupTime = DateTime.Now;
             return true;
         }
-        return false;
+        return loaded;
     }
 
     /// <summary>
