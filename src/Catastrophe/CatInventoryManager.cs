@@ -530,6 +530,7 @@ namespace Catastrophe
                             if (buff.target == "Global")
                             {
                                 globalBuff = true;
+                                atLeastOneBuffTypeWasFound = true;
                                 // When several Global buffs qualify, the trait of the last one
                                 // wins.
                                 globalBuffTrait = buff.targetTrait;
