@@ -446,7 +446,7 @@ namespace Catastrophe
             UIHandle handle = null;
 
             // Tutorial quests show no result popup and go straight to the waiting state.
-            if (data.eventType != QuestData.QuestType.Tutorial)
+            if (data != null && data.eventType != QuestData.QuestType.Tutorial)
             {
                 toWaiting = false;
                 var ResultPrototype = KoSingletonManager<GlobalUI>.Get.FullscreenUI.GetPrototype("ui_popup_event_result");
@@ -508,7 +508,7 @@ namespace Catastrophe
 
             Resources.UnloadUnusedAssets();
 
-            if (data.eventType == QuestData.QuestType.Tutorial)
+            if (data != null && data.eventType == QuestData.QuestType.Tutorial)
             {
                 CatDialogueManager.Get.TriggerDialogue("dialogue_quest_001");
             }
