@@ -418,6 +418,7 @@ namespace Catastrophe
 
       ClearCatabase();
       LastViewedSorting = 0;
+      this.sortList.Clear();
 
       List<CatInstance> ownedCats = CatInventoryManager.Get.GetItemsOfType<CatInstance>();
       List<CatInstance> favoriteCats = new List<CatInstance>();
@@ -1597,6 +1598,7 @@ namespace Catastrophe
         else
         {
           instanceObject = KoSingletonManager<GlobalUI>.Get.catabaseEntryCacheRoot.GetChild(0).gameObject;
+          entry = instanceObject.GetComponent<CatabaseEntry>();
         }
 
         instanceObject.transform.SetParent(parent, false);
