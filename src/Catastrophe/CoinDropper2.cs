@@ -141,6 +141,7 @@ namespace Catastrophe
 			    numExplosions > MAX_NUM_EXPLOSIONS)
 			{
 				Debug.LogErrorFormat("{0} is an invalid number of coin explotions", numExplosions);
+				numExplosions = Math.Min(numExplosions, MAX_NUM_EXPLOSIONS);
 			}
 
 			possibleStackPos = new List<int>() { 0, 1, 2, 3, 4 };
