@@ -80,10 +80,10 @@ namespace Catastrophe
       float progress = 0f;
       if (bossWeight != null && Points > 0) {
         elapsedTime += deltaTime;
-        // Each weight covers DEFAULT_POINTS seconds of elapsed time, and later times stay on the
-        // last weight. Example: with 4 points, elapsed 9 gives index 2 and elapsed 30 gives index
-        // 3.
-        uint index = (uint)Mathf.Min((int)(elapsedTime / DEFAULT_POINTS), (int)Points - 1);
+        // Each weight covers DuelDuration / Points seconds of elapsed time, and later times stay on the
+        // last weight. Example: with 4 points over 16 seconds, elapsed 9 gives index 2 and elapsed 30
+        // gives index 3.
+        uint index = (uint)Mathf.Min((int)(elapsedTime / (DuelDuration / Points)), (int)Points - 1);
         progress = bossWeight[index] * deltaTime * (1f + difficultyIncrease);
       }
       return progress;
@@ -138,7 +138,7 @@ namespace Catastrophe
           healthDecreaseRemaining -= randomProgress;
           bossWeight[i] = t;
 				}
-				bossWeight[points - 1] = healthDecreaseRemaining / points;
+				bossWeight[points - 1] = healthDecreaseRemaining / duelTimeWidth;
       }
     }
 

@@ -411,6 +411,14 @@ namespace Catastrophe.Tests
             Assert.True(Game.Frames(300, () => !string.IsNullOrEmpty(Shown(HUD + "Duel/Time"))), "the duel never started");
             Ticker duelCat = game.GetAllCats().Find(t => t.IsDead);
             Assert.NotNull(duelCat);
+            // Over the duel's length a copy of its timeline drains duelProgressDecrease a second, raised by its difficulty.
+            string timeline = PlayerInfo.Get.duelTimeline.ToString();
+            DuelTimeline copy = DuelTimeline.FromString(timeline);
+            float drain = 0;
+            for (int i = 0; i < DuelTimeline.DuelDuration * 100; i++) drain += copy.Evaluate(0.01f);
+            float difficulty = Convert.ToSingle(Quavarel.Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, object>>(timeline)["difficultyIncrease"]);
+            double expected = StaticVariables.Get.GetFloat("duelProgressDecrease") * DuelTimeline.DuelDuration * (1 + difficulty);
+            Assert.InRange(drain, expected * 0.99, expected * 1.01);
             UnityEngine.UI.Image bar = HeadlessEngine.Find(HUD + "Duel/Progress").GetComponent<UnityEngine.UI.Image>();
             HeadlessEngine.Wait(1);
             float drained = bar.fillAmount;
