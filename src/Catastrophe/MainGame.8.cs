@@ -458,7 +458,7 @@ public partial class MainGame : IGame, IGlobalButtonHandler, IEventListener, IDi
 
 	public static void SendEmail( string emailAddress, string subject, string body )
 	{
-		Application.OpenURL( "mailto:" + emailAddress + "?subject=" + subject + "&body=" + body );
+		Application.OpenURL( "mailto:" + emailAddress + "?subject=" + Uri.EscapeDataString( subject ) + "&body=" + Uri.EscapeDataString( body ) );
 	}
 
 	public void ForgetAboutTicker( Ticker ticker )
