@@ -346,6 +346,9 @@ namespace Catastrophe {
 					}
 				} else {
 					KoLogger.Log("No conflict detected");
+					PlayerInfo.Get.SetPause(false, GetType().Name);
+					CatSerializationManager.Get.SaveLock.Unlock(saveLock);
+					CatSerializationManager.Get.previousUUID = null;
 				}
 
 			} else {

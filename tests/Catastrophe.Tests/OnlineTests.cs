@@ -364,7 +364,17 @@ namespace Catastrophe.Tests
             Game.Start(data);
             Assert.True(CatSerializationManager.Get.SaveLocalAndCloud());
             double soft = PlayerInfo.Get.GetCurrency(CurrencyType.Soft);
-            var changes = new Dictionary<string, string> { { "soft currency", "4321" }, { "saveNumber", "100" } };
+            var changes = new Dictionary<string, string> { { "soft currency", "4321" } };
+
+            // A changed cloud save that is not newer asks nothing and leaves the game saving.
+            SaveFromAnotherDevice(changes);
+            HeadlessEngine.Focus(false);
+            HeadlessEngine.Focus(true);
+            HeadlessEngine.Frames(30);
+            Assert.Null(HeadlessEngine.Find(Popups + "PopupCloudConflict(Clone)"));
+            Assert.False(CatSerializationManager.Get.SaveLock.IsLocked);
+            Assert.False(PlayerInfo.Get.IsGamePaused);
+            changes["saveNumber"] = "100";
 
             // Keep the local save.
             SaveFromAnotherDevice(changes);
