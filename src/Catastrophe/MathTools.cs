@@ -257,7 +257,7 @@ public static class MathTools
 			// the default. Weights beyond items.Count are still summed.
 			float value = UnityEngine.Random.Range( 0, totalWeight );
 			int index = 0;
-			while( value > 0 && totalWeight > 0 )
+			while( value > 0 && totalWeight > 0 && index < items.Count )
 			{
 				float itemWeight = weights[ index++ ];
 				value -= itemWeight;
