@@ -663,7 +663,7 @@ namespace Catastrophe
         {
             if (traits == null || traits.Count == 0 || traits.Contains(ActorTrait.All))
             {
-                return GetGlobalModifiers(type);
+                return GetGlobalModifiers(type, source);
             }
 
             Modifier val = Modifier.Identity();
@@ -1060,7 +1060,7 @@ namespace Catastrophe
         {
             if (traits == null || traits.Count == 0 || traits.Contains(ActorTrait.All))
             {
-                return GetNeighbourCatModifiers(type, targetUID, instance);
+                return GetNeighbourCatModifiers(type, targetUID, instance, source);
             }
 
             IEnumerator groupEnumerator = GetGroupEnumerator(
@@ -1132,7 +1132,7 @@ namespace Catastrophe
         {
             if (traits == null || traits.Count == 0 || traits.Contains(ActorTrait.All))
             {
-                return GetCatModifiers(type, target);
+                return GetCatModifiers(type, target, source);
             }
 
             IEnumerator groupEnumerator = GetGroupEnumerator(
