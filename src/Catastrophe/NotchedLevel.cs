@@ -57,21 +57,21 @@ namespace Catastrophe
 		/// <summary>
 		/// This gives a continuous cost: it adds the difference between the previous and the new
 		/// multiplier's curves at each boundary where the multiplier changes. A boundary counts
-		/// once level reaches its upperRange.
+		/// once level passes the upperRange of the range before it.
 		/// </summary>
 		public double CalcContinuousAdjust( int level ) {
 			float prevCostMult = rangeDefs[ 0 ].costMultiplier;
 			double additionalAmount = 0;
 
 			for( int i = 1; i < rangeDefs.Count; ++i ) {
-				if( rangeDefs[ i ].upperRange > level ) {
+				if( rangeDefs[ i - 1 ].upperRange >= level ) {
 					//we're past where we need to be with our calculations
 					break;
 				}
 				if( prevCostMult != rangeDefs[ i ].costMultiplier ) {
 					//we're going to need an adjustment!
-					additionalAmount -= baseCost * Math.Pow( rangeDefs[ i ].costMultiplier, rangeDefs[ i ].upperRange );
-					additionalAmount += baseCost * Math.Pow( prevCostMult, rangeDefs[ i ].upperRange );
+					additionalAmount -= baseCost * Math.Pow( rangeDefs[ i ].costMultiplier, rangeDefs[ i - 1 ].upperRange );
+					additionalAmount += baseCost * Math.Pow( prevCostMult, rangeDefs[ i - 1 ].upperRange );
 					prevCostMult = rangeDefs[ i ].costMultiplier;
 				}
 			}
