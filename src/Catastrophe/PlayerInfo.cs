@@ -480,6 +480,7 @@ namespace Catastrophe
 			}
 
 			catSlotLevel.Clear();
+			catSlotLevel[CatSlotID.CatSlot01] = 1;
 			tickerSaves.Clear();
 
 			if ( giftInitialItems )
@@ -2351,7 +2352,7 @@ namespace Catastrophe
 		{
 			string retValue = null;
 			List<string> value = new List<string>();
-			if ( freeGachasAvailable.TryGetValue( gachaBoxID, out value ) )
+			if ( freeGachasAvailable.TryGetValue( gachaBoxID, out value ) && value.Count > 0 )
 			{
 				retValue = value[ value.Count - 1 ];
 				value.RemoveAt( value.Count-1 );
