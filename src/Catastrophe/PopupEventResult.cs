@@ -86,6 +86,8 @@ namespace Catastrophe {
 
             loseText.gameObject.SetActive(!result);
             loseHeaderImage.gameObject.SetActive(!result);
+            loseBossImage.gameObject.SetActive(false);
+            catLoseImage.gameObject.SetActive(false);
 
             // Without a fourth argument, data keeps whatever it held before and the quest section
             // may still run.
@@ -101,12 +103,12 @@ namespace Catastrophe {
                 // there is no boss sprite and at least one cat sprite id is set. Its sprite is not
                 // assigned here.
                 if (!string.IsNullOrEmpty(data.bossSpriteId)) {
-                    loseBossImage.gameObject.SetActive(true);
+                    loseBossImage.gameObject.SetActive(!result);
                     loseBossImage.sprite = KoAssetLoader.LoadSpriteFromAtlas(data.bossAtlasId, data.bossSpriteId);
                 } else if (!string.IsNullOrEmpty(data.cat3SpriteId)
                         || !string.IsNullOrEmpty(data.cat2SpriteId)
                         || !string.IsNullOrEmpty(data.catSpriteId)) {
-                    catLoseImage.gameObject.SetActive(true);
+                    catLoseImage.gameObject.SetActive(!result);
                 }
 
                 // Add Next Round Rewards U1-1.16
