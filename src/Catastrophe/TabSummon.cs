@@ -505,7 +505,7 @@ namespace Catastrophe
                 int freeCount = KoSingletonManager<PlayerInfo>.Get.TotalFreeGachasAvailable(itemData.id);
                 KoTimeWindow timeWindow = CatPurchaseManager.Get.GetTimeWindow(itemData.windowID);
                 GachaBoxData boxData = GetGatchaBoxRewards(itemData);
-                if (CanPullFromGachapon(boxData.id) == true)
+                if (boxData != null && CanPullFromGachapon(boxData.id) == true)
                 {
 
                     if (firstItem == null)
@@ -1004,7 +1004,7 @@ namespace Catastrophe
 
         public void ClearInfo()
         {
-            if (Cats.Count > 0)
+            if (Cats.Count > 0 || catEntries.Count > 0)
             {
                 for (int x = 0; x < catEntries.Count;)
                 {
