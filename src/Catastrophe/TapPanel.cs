@@ -16,6 +16,7 @@ namespace Catastrophe
         protected bool isActive = false;
 
         protected SkeletonAnimation _tapAnimation;
+        private bool _tapAnimationLoading = false;
         /// <summary>
         /// Loads lazily: the first read starts an asynchronous prefab load and still returns null,
         /// so callers must cope with null until the callback has run.
@@ -24,10 +25,12 @@ namespace Catastrophe
         {
             get
             {
-                if (_tapAnimation == null)
+                if (_tapAnimation == null && !_tapAnimationLoading)
                 {
+                    _tapAnimationLoading = true;
                     CatPrefabLoader.Get.StartCoroutine(CatPrefabLoader.Get.LoadPrefab("FuryCatBack", (prefab) =>
                         {
+                            _tapAnimationLoading = false;
                             var GO = Instantiate(prefab, Vector3.zero, Quaternion.identity);
                             GO.transform.SetParent(tapRoot, false);
                             _tapAnimation = GO.GetComponentInChildren<SkeletonAnimation>();
