@@ -932,7 +932,7 @@ namespace Catastrophe
 								}
 							}
 							
-							if (otherTicker.maxCloseCats != 0)
+							if (otherTicker.maxCloseCats != 0 && (shouldBuffNearbyDeadCats || !thisTicker.IsDead))
 							{
 								float nearRadius = thisTicker.mTickerInit.catData.sizeRadius + otherCat.nearRadius;
 								nearRadius *= nearRadius;
@@ -3144,7 +3144,7 @@ namespace Catastrophe
 			
 			for (int i = 0; i < scaleValue; ++i)
 			{
-				total += GetUpgradeCostAtLevel((i)+Level+1);
+				total += GetUpgradeCostAtLevel((i)+Level);
 			}
 			
 			for (int i = 0, iTotal=mTickerSave.catInstance.data.bonuses.Count; i < iTotal; ++i)
@@ -4095,12 +4095,14 @@ namespace Catastrophe
         #region dice rolling for buffs
         //the cache for this looks just the same as it does for getting modifiers, expect it not only uses core GetToggle to negate roll checking if so,
 		//but it then uses the core GetAggregatedModifier above so that code will actually use the cache too
+		private string cachedToggleBoostID;
 		protected bool ShouldRandomBuffHappen(string boostID)
 		{
 			bool result = false;
-			if (!shouldRefreshCache.ContainsKey(5) || shouldRefreshCache[5])
+			if (!shouldRefreshCache.ContainsKey(5) || shouldRefreshCache[5] || cachedToggleBoostID != boostID)
 			{
 				cachedToggleResults[5] = ModifierManager.Get.GetToggle(boostID,mTickerSave.catInstance.guid.ToString());
+				cachedToggleBoostID = boostID;
 				shouldRefreshCache[5] = false;
 			}
 			// An enabled toggle makes the effect certain; otherwise the effect happens with

@@ -242,6 +242,15 @@ namespace Catastrophe.Tests
             Assert.Equal(level + 10, cat.Level);
             Assert.Equal("Lv " + cat.Level, Shown(CAT1 + "levelText"));
 
+            // Near the cap x10 buys the levels left, each at the x1 price of the level it starts from.
+            level = cat.Level;
+            gold = Gold;
+            double levelsLeft = 0;
+            for (int l = level; l < cat.Cat.MaxLevel; l++) levelsLeft += cat.GetUpgradeCostAtLevel(l) * cat.SlotUpgradeScaler;
+            Tap(EXTRA);
+            Assert.Equal(cat.Cat.MaxLevel, cat.Level);
+            Assert.Equal(gold - levelsLeft, Gold, 6);
+
             // The HUD scale buttons set the scale shown.
             Click(HUD + "PurchaseScale10");
             Assert.Equal("x10", Shown(HUD + "PurchaseScale"));
