@@ -359,7 +359,10 @@ namespace Catastrophe
         public void OnNoInternetChanged(EventParamsInfo epi)
         {
             var noInternet = epi.GetParameter<bool>(0);
-            SetNoInternet(noInternet);
+            if (doubleButtons != null)
+            {
+                SetNoInternet(noInternet);
+            }
         }
 
         /// <summary>
