@@ -359,7 +359,7 @@ namespace Catastrophe
             // The enemy group belongs to PlayerInfo and is not disposed here. Its UI elements are
             // taken out of their containers first, then its ui list is disposed and set to null on
             // the shared group, so HasEnemyUI reports false afterwards.
-            if (CurrentEnemyGroup != null) {
+            if (CurrentEnemyGroup != null && CurrentEnemyGroup.ui != null) {
                 var currentEnemyGroup = CurrentEnemyGroup;
                 for (int i = 0; i < currentEnemyGroup.ui.Count; i++) {
                     currentEnemyGroup.ui[i].RemoveFromContainer();
