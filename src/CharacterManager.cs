@@ -495,7 +495,7 @@ public class CharacterManager : KoLoadableManager<CharacterManager>, ILoadable {
         // Runs after any tier has picked a wave. A boss wave is swapped for the "soulDogWave" wave
         // when the roll falls under the curve value at the prestige count and the core tutorial is
         // complete. If that wave id is missing, the original wave is kept.
-        if (waveData != null && waveData.HasBossEnemy() && locationData.canUseSoulDog) {
+        if (waveData != null && waveData.HasBossEnemy() && locationData != null && locationData.canUseSoulDog) {
             // each wave has a chance of being a replacement superboss wave
             float roll = UnityEngine.Random.value;
             int timesPrestiged = (int)KoStatManager.Get.GetStat("lifetime", "TIMES_PRESTIGED");
