@@ -253,6 +253,9 @@ KoLoadableManager<GachaponManager>, ILoadable, IGacha
         }
 
         int index = sources.IndexOf(source);
+        if (index < 0) {
+          break;
+        }
         sources.RemoveAt(index);
         weights.RemoveAt(index);
         srcModifiers.RemoveAt(index);
