@@ -48,6 +48,7 @@ namespace Quavarel
             texd.SetPixels(pixels);
             texd.Apply();
             RenderTexture.active = null;
+            Destroy(rt);
             return texd;
         }
 
