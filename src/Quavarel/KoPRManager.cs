@@ -297,6 +297,11 @@ namespace Quavarel {
                 KoCompensation compensationData = it.Current;
                 bool successfullyConsumed = false;
 
+                // Rewards can only be granted through an awarder, so wait for one before claiming.
+                while (Awarder == null) {
+                    yield return null;
+                }
+
                 // The backend must confirm the claim before anything is granted. A failed claim
                 // skips this compensation without recording it, so it is offered again on a later
                 // run.
