@@ -56,7 +56,7 @@ namespace Quavarel
 
         /// <summary>
         /// Requests the advertising ID; ready turns true only inside the callback, which may come
-        /// later or never. An error from the callback still sets ready with whatever ID was passed.
+        /// later or never. Without a usable advertising ID, ready is set with the device identifier.
         /// </summary>
         public static void Init()
         {
@@ -67,6 +67,8 @@ namespace Quavarel
                 if (!Application.RequestAdvertisingIdentifierAsync(
                     (string advertisingId, bool trackingEnabled, string error) =>
                     {
+                        if (string.IsNullOrEmpty(advertisingId) || !trackingEnabled || !string.IsNullOrEmpty(error))
+                            advertisingId = SystemInfo.deviceUniqueIdentifier;
                         uniqueID = advertisingId;
                         uniqueIDHash = uniqueID.GetHashCode();
                         ready = true;
