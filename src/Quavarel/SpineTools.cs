@@ -264,6 +264,7 @@ namespace Quavarel
             {
                 if (skelAnim.state == null)
                 {
+                    skelAnim.Reset();
                     if (skelAnim.state == null)
                     {
                         Debug.LogError("TriggerAnim failed to initialize skelAnim.state on " + KoObjectTools.FullGOName(skelAnim.transform));

@@ -15,10 +15,10 @@ namespace Spine.Unity
 			Initialize(false);
 		}
 
-		/// <summary>As when the component is added in the editor (a prefab is built): its renderer comes with it.</summary>
+		/// <summary>Builds the skeleton anew with its renderer, as when the component is added in the editor (a prefab is built).</summary>
 		public virtual void Reset()
 		{
-			AttachRenderer();
+			Initialize(true);
 		}
 
 		/// <summary>Builds the skeleton; overwrite rebuilds one that exists.</summary>
