@@ -34,7 +34,7 @@ namespace Quavarel.Utils.ActionTypes
         {
             progressedValue++;
 
-            goalUpdatedFunc.Invoke();
+            goalUpdatedFunc?.Invoke();
 
             RefreshState();
         }
