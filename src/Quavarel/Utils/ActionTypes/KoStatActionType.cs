@@ -44,10 +44,10 @@ namespace Quavarel.Utils.ActionTypes
                 {
                     if (this.goalUpdatedFunc != null)
                     {
-                        // The refresh is skipped when no update callback was given.
+                        // The update callback is only invoked when one was given.
                         this.goalUpdatedFunc.Invoke();
-                        RefreshState();
                     }
+                    RefreshState();
                 }
             });
         }
@@ -82,8 +82,9 @@ namespace Quavarel.Utils.ActionTypes
             {
                 Managers.KoSingletonManager<Managers.KoStatManager>.Get.RemoveGoals(this);
 
-                // This also ends a shared "@session" that this listener did not begin.
-                Managers.KoSingletonManager<Managers.KoStatManager>.Get.EndSession(StatSession);
+                // Only the private session that this listener began is ended.
+                if (StatSession == string.Format("action-listener-{0}", ActionListener.GUID.ToString()))
+                    Managers.KoSingletonManager<Managers.KoStatManager>.Get.EndSession(StatSession);
 
             }
 
