@@ -165,7 +165,10 @@ namespace Quavarel.Utils
             base.Dispose();
 
             // This runs without an Exists check, unlike the time types.
-            Managers.KoSingletonManager<Managers.KoStatManager>.Get.EndSession(statSession);
+            if (statSession == string.Format("action-listener-{0}", GUID.ToString()))
+            {
+                Managers.KoSingletonManager<Managers.KoStatManager>.Get.EndSession(statSession);
+            }
         }
     }
 
