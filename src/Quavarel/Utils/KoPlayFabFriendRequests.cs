@@ -107,9 +107,12 @@ namespace Quavarel.Utils
                     KoLogger.LogError("PlayFab", string.Format("[KoPlayFabFriendRequests] Error submitting new generic ID: ({0}) \"{1}\"", error.HttpCode, error.ErrorMessage));
                     SetLoadResponse(true, false, "[PlayFabFriends] Error submitting new generic ID " + error.ErrorMessage);
                 });
-                // Does not wait for registration, and the check below still runs with the code
-                // read before that registration.
-                yield return null;
+                // Waits for registration to finish; a new code needs no lookup check below.
+                while (loadResponse.loadComplete == false)
+                {
+                    yield return new WaitForEndOfFrame();
+                }
+                yield break;
             }
 
             // Confirms the saved code is still registered to this player. A missing or foreign
@@ -164,9 +167,8 @@ namespace Quavarel.Utils
             {
                 yield return new WaitForEndOfFrame();
             }
-            // Overwrites success with true after the wait, so a failure reported by a callback is
-            // not what callers see in the end.
-            SetLoadResponse(true, true);
+            // Keeps the result reported by the callback, so callers see a failure as a failure.
+            SetLoadResponse(true, loadResponse.success, loadResponse.message);
         }
 
         /// <summary>
