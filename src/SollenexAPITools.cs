@@ -54,8 +54,13 @@ public class SollenexAPITools
             response = new UserInfoResponse { success = false };
         }
 
-        // Only a failed parse yields a failure response. Any JSON that parses is passed on as it
-        // is.
+        if (!string.IsNullOrEmpty(request.error) || response == null)
+        {
+            response = new UserInfoResponse { success = false };
+        }
+
+        // A failed request, an empty body or a failed parse yields a failure response. Any other
+        // JSON that parses is passed on as it is.
         callback?.Invoke(response);
     }
 
@@ -75,6 +80,11 @@ public class SollenexAPITools
             KoLogger.LogError("Network", "Unable to deserialize the response");
             // Items is never null on a parse failure, so callers can iterate over it without
             // checking.
+            response = new UserItemResponse { success = false, items = new List<Item>() };
+        }
+
+        if (!string.IsNullOrEmpty(request.error) || response == null)
+        {
             response = new UserItemResponse { success = false, items = new List<Item>() };
         }
 
@@ -98,6 +108,11 @@ public class SollenexAPITools
         {
             KoLogger.LogError("Network", "Unable to deserialize the response");
             response = new PrivateMessageResponse { success = false, errors = new[] { "Unable to deserialize the response" } };
+        }
+
+        if (!string.IsNullOrEmpty(request.error) || response == null)
+        {
+            response = new PrivateMessageResponse { success = false, errors = new[] { string.IsNullOrEmpty(request.error) ? "Empty response" : request.error } };
         }
 
         callback?.Invoke(response);
