@@ -541,11 +541,11 @@ public class TabQuests : UIPopupBase, IEventListener
 
 			title.text = Quavarel.Managers.KoSingletonManager<KoLocalizationManager>.Get.Translate(CurrentData.titleLocalizationID) ?? string.Empty;
 
-			// When timesCompleted is an exact multiple of 10, round labels start at that block.
-			// For example, 20 completions gives offset 20, so the first slot shows round 20. Other
-			// counts keep offset 0.
+			// Round labels start at the block of 10 that contains timesCompleted.
+			// For example, 25 completions gives offset 20, so the first slot shows round 20. Counts
+			// below 10 keep offset 0.
 			int offset = 0;
-			if (mathReplacements["timesCompleted"] % 10 == 0)
+			if (mathReplacements["timesCompleted"] >= 10)
 			{
 				offset = (int)(mathReplacements["timesCompleted"] / 10) * 10;
 			}
