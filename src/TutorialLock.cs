@@ -43,6 +43,14 @@ public class TutorialLock : Quavarel.KoBaseMonoBehaviour, Quavarel.IEventListene
     /// </summary>
     public void RefreshState()
     {
+        if (!gameObject.activeInHierarchy)
+        {
+            // Coroutines cannot run on an inactive object, so the state is evaluated immediately.
+            IEnumerator refresh = DelayRefresh();
+            while (refresh.MoveNext()) { }
+            return;
+        }
+
         StartCoroutine(DelayRefresh());
     }
 
