@@ -394,14 +394,14 @@ namespace Catastrophe
                     CatInstance catInstance = new CatInstance(catData);
                     // Stars cycle across slots: slots 0..6 get 1, 2, 3, 4, 5, 1, 2.
                     catInstance.NumberOfBoostedStars = (1 + (i % 5));
-                    bool isInFlyingSlot = !chosenGachaCat.flying;
+                    bool needsPlatform = !chosenGachaCat.flying;
                     TickerSave tickerSave = new TickerSave(catInstance, GameNow, GameNow, catSlotInit.thisCatSlotID,
-                        FindBestActorPos(catData.IsFlying, out isInFlyingSlot), 0f, 0f, 0);   
+                        FindBestActorPos(catData.IsFlying, out needsPlatform), 0f, 0f, 0);   
                     KoSingletonManager<PlayerInfo>.Get.SetTickerSave(catSlotInit.thisCatSlotID, tickerSave);
                     bool showUpgradeOnStart = false;
 
                     // Spawn slot UI.
-                    ICatUI catUI = mUIPopulator.AddCat(tickerSave.CatID, -1, isInFlyingSlot, showUpgradeOnStart);
+                    ICatUI catUI = mUIPopulator.AddCat(tickerSave.CatID, -1, needsPlatform, showUpgradeOnStart);
                     // Spawn slot and Ticker.
                     bool playAnim = true;
                     Ticker ticker = new Ticker(catUI, this, chosenGachaCat, catSlotInit, mGlobalUI, mStaticVars, playAnim);

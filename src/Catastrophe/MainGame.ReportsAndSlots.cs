@@ -672,12 +672,12 @@ namespace Catastrophe{
 
                     // try and find ticker init data for this ticker
                     TickerInit tickerInit = FindTickerInit(save.CatID);
-                    // This is true when the init exists and is not flying. It is passed to AddCat
-                    // as it stands.
-                    bool flying = tickerInit != null && !tickerInit.flying;
+                    // A cat that does not fly needs a platform; this is true when the init exists
+                    // and is not flying.
+                    bool needsPlatform = tickerInit != null && !tickerInit.flying;
 
                     bool deathTimerRestart = save.DeathTimeRemaining > 0;
-                    ICatUI catUI = mUIPopulator.AddCat(save.CatID, i, flying, deathTimerRestart);
+                    ICatUI catUI = mUIPopulator.AddCat(save.CatID, i, needsPlatform, deathTimerRestart);
                     if (tickerInit != null)
                     {
                         bool showSpeech = false;
