@@ -185,9 +185,9 @@ namespace Catastrophe
           && this.catabaseScrollRect
           && this.catabaseScrollRect.isActiveAndEnabled)
       {
-        for (int surface_iteration = 0, num_surfaces = this.catabaseEntries.Count; surface_iteration < num_surfaces; ++surface_iteration)
+        for (int i = 0, count = this.catabaseEntries.Count; i < count; ++i)
         {
-          CatabaseEntry _entry = this.catabaseEntries[surface_iteration];
+          CatabaseEntry _entry = this.catabaseEntries[i];
 
           if (_entry != null && _entry.CatEntry != null && _entry.CatEntry.Instance.data.actorID == actorID)
           {
@@ -396,9 +396,9 @@ namespace Catastrophe
         SwitchPanels(false);
       }
 
-      for (int surface_iteration = 0, num_surfaces = filterButtons.Length; surface_iteration < num_surfaces; ++surface_iteration)
+      for (int i = 0, count = filterButtons.Length; i < count; ++i)
       {
-        this.filterButtons[surface_iteration].sprite = (surface_iteration == index) ? this.inActiveSprite : this.activeSprite;
+        this.filterButtons[i].sprite = (i == index) ? this.inActiveSprite : this.activeSprite;
       }
     }
 
@@ -551,9 +551,9 @@ namespace Catastrophe
       }
 
       bool check = true;
-      for (int surface_iteration = 0; surface_iteration < this.sortList.Count; ++surface_iteration)
+      for (int i = 0; i < this.sortList.Count; ++i)
       {
-        if (this.sortList[surface_iteration].activeSelf)
+        if (this.sortList[i].activeSelf)
         {
           check = false;
           break;
@@ -591,9 +591,9 @@ namespace Catastrophe
       List<CatInstance> ownedCats = CatInventoryManager.Get.GetItemsOfType<CatInstance>();
       bool mergable = false;
 
-      for (int surface_iteration = 0; surface_iteration < ownedCats.Count; ++surface_iteration)
+      for (int i = 0; i < ownedCats.Count; ++i)
       {
-        if (CanMergeAnyStar(ownedCats[surface_iteration].data))
+        if (CanMergeAnyStar(ownedCats[i].data))
         {
           mergable = true;
         }
@@ -657,9 +657,9 @@ namespace Catastrophe
         g.SetActive(false);
       }
       bool check = true;
-      for (int surface_iteration = 0; surface_iteration < this.sortList.Count; ++surface_iteration)
+      for (int i = 0; i < this.sortList.Count; ++i)
       {
-        if (this.sortList[surface_iteration].activeSelf)
+        if (this.sortList[i].activeSelf)
         {
           check = false;
           break;
@@ -708,22 +708,22 @@ namespace Catastrophe
       }
 
       bool mergable = false;
-      for (int surface_iteration = 0; surface_iteration < ownedCats.Count; ++surface_iteration)
+      for (int i = 0; i < ownedCats.Count; ++i)
       {
 
-        if (CanMergeAnyStar(ownedCats[surface_iteration].data))
+        if (CanMergeAnyStar(ownedCats[i].data))
         {
           mergable = true;
         }
 
-        if (KoSingletonManager<PlayerInfo>.Get.favoriteCats.Contains(ownedCats[surface_iteration].data.actorID))
-          favoriteCats.Add(ownedCats[surface_iteration]);
+        if (KoSingletonManager<PlayerInfo>.Get.favoriteCats.Contains(ownedCats[i].data.actorID))
+          favoriteCats.Add(ownedCats[i]);
 
-        if (!usedCats.Contains(ownedCats[surface_iteration].data))
-          usedCats.Add(ownedCats[surface_iteration].data);
+        if (!usedCats.Contains(ownedCats[i].data))
+          usedCats.Add(ownedCats[i].data);
 
-        if (!KoSingletonManager<PlayerInfo>.Get.seenCats.Contains(ownedCats[surface_iteration].Instance.data.actorID))
-          KoSingletonManager<PlayerInfo>.Get.seenCats.Add(ownedCats[surface_iteration].Instance.data.actorID);
+        if (!KoSingletonManager<PlayerInfo>.Get.seenCats.Contains(ownedCats[i].Instance.data.actorID))
+          KoSingletonManager<PlayerInfo>.Get.seenCats.Add(ownedCats[i].Instance.data.actorID);
       }
 
       this.mergeNotification.SetActive(mergable);
@@ -772,9 +772,9 @@ namespace Catastrophe
       }
 
       bool checker = true;
-      for (int surface_iteration = 0; surface_iteration < this.sortList.Count; ++surface_iteration)
+      for (int i = 0; i < this.sortList.Count; ++i)
       {
-        if (this.sortList[surface_iteration].activeSelf)
+        if (this.sortList[i].activeSelf)
         {
           checker = false;
           break;
@@ -783,9 +783,9 @@ namespace Catastrophe
 
       if (checker)
       {
-        for (int surface_iteration = 0; surface_iteration < this.afterLoadingDisable.Length; ++surface_iteration)
+        for (int i = 0; i < this.afterLoadingDisable.Length; ++i)
         {
-          this.afterLoadingDisable[surface_iteration].SetActive(false);
+          this.afterLoadingDisable[i].SetActive(false);
         }
       }
     }
@@ -810,14 +810,14 @@ namespace Catastrophe
 
       List<CatFaction> factions = new List<CatFaction>() { CatFaction.None, CatFaction.Military, CatFaction.Norse, CatFaction.Holiday, CatFaction.Halloween, CatFaction.Prestige, CatFaction.Media, CatFaction.Thanksgiving };
 
-      for (int surface_iteration = 0; surface_iteration < factions.Count; ++surface_iteration)
+      for (int i = 0; i < factions.Count; ++i)
       {
         List<CatInstance> ownedCats = new List<CatInstance>();
 
         // Index 0 (None) fetches all owned cats. Only cats whose faction matches are kept later.
-        if (surface_iteration > 0)
+        if (i > 0)
         {
-          ownedCats = CatInventoryManager.Get.GetItemsOfType<CatInstance>(new CatTraitRestriction((ActorTrait)factions[surface_iteration]));
+          ownedCats = CatInventoryManager.Get.GetItemsOfType<CatInstance>(new CatTraitRestriction((ActorTrait)factions[i]));
         }
         else
         {
@@ -844,16 +844,16 @@ namespace Catastrophe
 
               isActive = true;
 
-              for (int surface_iteration3 = 0; surface_iteration3 < ownedCats.Count; ++surface_iteration3)
+              for (int j = 0; j < ownedCats.Count; ++j)
               {
-                if (KoSingletonManager<PlayerInfo>.Get.favoriteCats.Contains(ownedCats[surface_iteration3].data.actorID))
-                  favoriteCats.Add(ownedCats[surface_iteration3]);
+                if (KoSingletonManager<PlayerInfo>.Get.favoriteCats.Contains(ownedCats[j].data.actorID))
+                  favoriteCats.Add(ownedCats[j]);
 
-                if (!usedCats.Contains(ownedCats[surface_iteration3].data))
-                  usedCats.Add(ownedCats[surface_iteration3].data);
+                if (!usedCats.Contains(ownedCats[j].data))
+                  usedCats.Add(ownedCats[j].data);
 
-                if (!KoSingletonManager<PlayerInfo>.Get.seenCats.Contains(ownedCats[surface_iteration3].Instance.data.actorID))
-                  KoSingletonManager<PlayerInfo>.Get.seenCats.Add(ownedCats[surface_iteration3].Instance.data.actorID);
+                if (!KoSingletonManager<PlayerInfo>.Get.seenCats.Contains(ownedCats[j].Instance.data.actorID))
+                  KoSingletonManager<PlayerInfo>.Get.seenCats.Add(ownedCats[j].Instance.data.actorID);
               }
 
               for (int index = 0; index < PlayerInfo.Get.tickerSaves.Count; index++)
@@ -868,7 +868,7 @@ namespace Catastrophe
 
               for (int k = 0; k < favoriteCats.Count; k++)
               {
-                if (ownedCats.Contains(favoriteCats[k]) && favoriteCats[k].data.Faction == factions[surface_iteration])
+                if (ownedCats.Contains(favoriteCats[k]) && favoriteCats[k].data.Faction == factions[i])
                 {
                   _list.Add(favoriteCats[k]);
                 }
@@ -880,7 +880,7 @@ namespace Catastrophe
 
               for (int k = 0; k < ownedCats.Count; k++)
               {
-                if (!favoriteCats.Contains(ownedCats[k]) && ownedCats[k].data.Faction == factions[surface_iteration])
+                if (!favoriteCats.Contains(ownedCats[k]) && ownedCats[k].data.Faction == factions[i])
                 {
                   _list.Add(ownedCats[k]);
                 }
@@ -896,7 +896,7 @@ namespace Catastrophe
 
           if (_list2.Count > 0)
           {
-            string text = "faction_" + factions[surface_iteration].ToString().ToLower();
+            string text = "faction_" + factions[i].ToString().ToLower();
 
             cse.SetSortEntry(CatLocalizationManager.Get.Translate(text), 0);
             StartCoroutine(this.AddEntriesToContainer(cse.container, _list2, isActive));
@@ -1129,11 +1129,11 @@ namespace Catastrophe
               _list2.Clear();
               _list.Clear();
 
-              for (int surface_iteration = 0; surface_iteration < favoriteCats.Count; ++surface_iteration)
+              for (int k = 0; k < favoriteCats.Count; ++k)
               {
-                if (ownedCats.Contains(favoriteCats[surface_iteration]) && (int)favoriteCats[surface_iteration].data.defaultRarity == i)
+                if (ownedCats.Contains(favoriteCats[k]) && (int)favoriteCats[k].data.defaultRarity == i)
                 {
-                  _list2.Add(favoriteCats[surface_iteration]);
+                  _list2.Add(favoriteCats[k]);
                 }
               }
 
@@ -1141,11 +1141,11 @@ namespace Catastrophe
 
               _list2.Clear();
 
-              for (int surface_iteration = 0; surface_iteration < ownedCats.Count; ++surface_iteration)
+              for (int k = 0; k < ownedCats.Count; ++k)
               {
-                if (!favoriteCats.Contains(ownedCats[surface_iteration]) && (int)ownedCats[surface_iteration].data.defaultRarity == i)
+                if (!favoriteCats.Contains(ownedCats[k]) && (int)ownedCats[k].data.defaultRarity == i)
                 {
-                  _list2.Add(ownedCats[surface_iteration]);
+                  _list2.Add(ownedCats[k]);
                 }
               }
 
@@ -1246,11 +1246,11 @@ namespace Catastrophe
               _list2.Clear();
               _list.Clear();
 
-              for (int surface_iteration = 0; surface_iteration < favoriteCats.Count; ++surface_iteration)
+              for (int k = 0; k < favoriteCats.Count; ++k)
               {
-                if (ownedCats.Contains(favoriteCats[surface_iteration]) && favoriteCats[surface_iteration].data.Type == types[i])
+                if (ownedCats.Contains(favoriteCats[k]) && favoriteCats[k].data.Type == types[i])
                 {
-                  _list2.Add(favoriteCats[surface_iteration]);
+                  _list2.Add(favoriteCats[k]);
                 }
               }
 
@@ -1258,33 +1258,33 @@ namespace Catastrophe
 
               _list2.Clear();
 
-              for (int surface_iteration = 0; surface_iteration < ownedCats.Count; ++surface_iteration)
+              for (int k = 0; k < ownedCats.Count; ++k)
               {
-                if (!favoriteCats.Contains(ownedCats[surface_iteration]) && ownedCats[surface_iteration].data.Type == types[i])
+                if (!favoriteCats.Contains(ownedCats[k]) && ownedCats[k].data.Type == types[i])
                 {
-                  _list2.Add(ownedCats[surface_iteration]);
+                  _list2.Add(ownedCats[k]);
                 }
               }
 
               _list.AddRange(SortList(_list2));
               _list2.Clear();
 
-              for (int surface_iteration = 0; surface_iteration < battleCats.Count; ++surface_iteration)
+              for (int k = 0; k < battleCats.Count; ++k)
               {
-                if (favoriteCats.Contains(battleCats[surface_iteration]) && battleCats[surface_iteration].data.Type == types[i])
+                if (favoriteCats.Contains(battleCats[k]) && battleCats[k].data.Type == types[i])
                 {
-                  _list2.Add(battleCats[surface_iteration]);
+                  _list2.Add(battleCats[k]);
                 }
               }
 
               _list.AddRange(SortList(_list2));
               _list2.Clear();
 
-              for (int surface_iteration = 0; surface_iteration < battleCats.Count; ++surface_iteration)
+              for (int k = 0; k < battleCats.Count; ++k)
               {
-                if (!favoriteCats.Contains(battleCats[surface_iteration]) && battleCats[surface_iteration].data.Type == types[i])
+                if (!favoriteCats.Contains(battleCats[k]) && battleCats[k].data.Type == types[i])
                 {
-                  _list2.Add(battleCats[surface_iteration]);
+                  _list2.Add(battleCats[k]);
                 }
               }
 
@@ -1298,15 +1298,15 @@ namespace Catastrophe
               _list2.Clear();
               _list.Clear();
 
-              for (int surface_iteration = 0; surface_iteration < allCats.Count; ++surface_iteration)
+              for (int k = 0; k < allCats.Count; ++k)
               {
-                if (!usedCats.Contains(allCats[surface_iteration]))
+                if (!usedCats.Contains(allCats[k]))
                 {
-                  if (allCats[surface_iteration].VisibilityWindow == null || allCats[surface_iteration].VisibilityWindow.IsActive(KoTimeTools.Now(true)))
+                  if (allCats[k].VisibilityWindow == null || allCats[k].VisibilityWindow.IsActive(KoTimeTools.Now(true)))
                   {
-                    if (allCats[surface_iteration].Type == types[i])
+                    if (allCats[k].Type == types[i])
                     {
-                      CatInstance catInstance = new CatInstance(allCats[surface_iteration]);
+                      CatInstance catInstance = new CatInstance(allCats[k]);
                       catInstance.NumberOfBoostedStars = 0;
                       _list2.Add(catInstance);
                     }
@@ -1462,11 +1462,11 @@ namespace Catastrophe
       if (LastViewedSorting == 4) // merge sorting
       {
         int numStars = 0;
-        for (int surface_iteration = 0; surface_iteration < 5; ++surface_iteration)
+        for (int i = 0; i < 5; ++i)
         {
-          if (CanMergeToStars(catCard.Cat.data, surface_iteration + 1) && catCard.StarTab != surface_iteration + 1)
+          if (CanMergeToStars(catCard.Cat.data, i + 1) && catCard.StarTab != i + 1)
           {
-            numStars = surface_iteration + 1;
+            numStars = i + 1;
           }
         }
         if (numStars > 0)
@@ -1574,9 +1574,9 @@ namespace Catastrophe
         // and portrait all match is used as is, so SetCatabaseEntryUI can skip reloading sprites.
         if (KoSingletonManager<StaticVariables>.Get.GetBool("EnableCatabaseEntryMatch"))
         {
-          for (int surface_iteration = 0, num_surfaces = KoSingletonManager<GlobalUI>.Get.catabaseEntryCacheRoot.childCount; surface_iteration < num_surfaces; ++surface_iteration)
+          for (int i = 0, count = KoSingletonManager<GlobalUI>.Get.catabaseEntryCacheRoot.childCount; i < count; ++i)
           {
-            instanceObject = KoSingletonManager<GlobalUI>.Get.catabaseEntryCacheRoot.GetChild(surface_iteration).gameObject;
+            instanceObject = KoSingletonManager<GlobalUI>.Get.catabaseEntryCacheRoot.GetChild(i).gameObject;
             entry = instanceObject.GetComponent<CatabaseEntry>();
 
             if (entry.uiState == null)
@@ -1735,10 +1735,10 @@ namespace Catastrophe
       List<CatInstance> ownCatInstances = CatInventoryManager.Get.GetItemsOfType<CatInstance>(
           new CatActorIDRestriction(actorID));
 
-      for (int surface_iteration = 0; surface_iteration < this.catabaseEntries.Count; ++surface_iteration)
+      for (int i = 0; i < this.catabaseEntries.Count; ++i)
       {
-        bool battleCat = this.catabaseEntries[surface_iteration].Instance.tickerSave != null;
-        if (!battleCat && this.catabaseEntries[surface_iteration].Instance.data.actorID == actorID)
+        bool battleCat = this.catabaseEntries[i].Instance.tickerSave != null;
+        if (!battleCat && this.catabaseEntries[i].Instance.data.actorID == actorID)
         {
           // find the cat instance that has the most stars and still isnt a battlecat
           ICatEntry catInstance = null;
@@ -1752,17 +1752,17 @@ namespace Catastrophe
           }
           if (catInstance != null)
           {
-            this.catabaseEntries[surface_iteration].CatEntry = catInstance;
+            this.catabaseEntries[i].CatEntry = catInstance;
 
-            if (this.catabaseEntries[surface_iteration].mergeNotifier != null)
+            if (this.catabaseEntries[i].mergeNotifier != null)
             {
-              this.catabaseEntries[surface_iteration].mergeNotifier.SetActive(
+              this.catabaseEntries[i].mergeNotifier.SetActive(
                   IsCatFuseable(catInstance.Instance.data));
             }
 
-            for (int index = 0; index < this.catabaseEntries[surface_iteration].starImages.Count; index++)
+            for (int index = 0; index < this.catabaseEntries[i].starImages.Count; index++)
             {
-              this.catabaseEntries[surface_iteration].starImages[index].gameObject.SetActive(index < catInstance.Instance.NumberOfBoostedStars);
+              this.catabaseEntries[i].starImages[index].gameObject.SetActive(index < catInstance.Instance.NumberOfBoostedStars);
             }
           }
           return;
@@ -1917,10 +1917,10 @@ namespace Catastrophe
               // The non-exclusive path adds the first owned copy at each star level from 1 to 5
               // for this actor.
               idRestrict.SetActorID(instance.data.actorID);
-              for (int surface_iteration = 1; surface_iteration <= 5; ++surface_iteration)
+              for (int j = 1; j <= 5; ++j)
               {
 
-                starRestrict.SetStar(surface_iteration);
+                starRestrict.SetStar(j);
                 catInstances = CatInventoryManager.Get.GetItemsOfType<CatInstance>(idRestrict, starRestrict);
                 if (catInstances.Count > 0)
                 {
@@ -1953,11 +1953,11 @@ namespace Catastrophe
             ICatUI sourceProxy = null;
 
             CatInstance catIns = instance.Instance;
-            for (int surface_iteration = 0; surface_iteration < proxies.Count; ++surface_iteration)
+            for (int j = 0; j < proxies.Count; ++j)
             {
-              if (proxies[surface_iteration].ButtonHandler.GetTicker().Cat == catIns)
+              if (proxies[j].ButtonHandler.GetTicker().Cat == catIns)
               {
-                sourceProxy = proxies[surface_iteration];
+                sourceProxy = proxies[j];
                 break;
               }
             }
@@ -1974,11 +1974,11 @@ namespace Catastrophe
             if (tickerSave != null)
             {
               int tickerSave_iterator = -1;
-              for (int surface_iteration = 0, num_surfaces = KoSingletonManager<PlayerInfo>.Get.tickerSaves.Count; surface_iteration < num_surfaces; ++surface_iteration)
+              for (int j = 0, count = KoSingletonManager<PlayerInfo>.Get.tickerSaves.Count; j < count; ++j)
               {
-                if (object.ReferenceEquals(KoSingletonManager<PlayerInfo>.Get.tickerSaves[surface_iteration], tickerSave))
+                if (object.ReferenceEquals(KoSingletonManager<PlayerInfo>.Get.tickerSaves[j], tickerSave))
                 {
-                  tickerSave_iterator = surface_iteration;
+                  tickerSave_iterator = j;
                   break;
                 }
               }
@@ -2119,9 +2119,9 @@ namespace Catastrophe
 
     public void ReleaseCatsToPool()
     {
-      for (int  surface_iteration = 0, num_surfaces = this.catabaseEntries.Count; surface_iteration < num_surfaces; ++surface_iteration)
+      for (int  i = 0, count = this.catabaseEntries.Count; i < count; ++i)
       {
-        ReleaseCatabaseEntryToPool(this.catabaseEntries[surface_iteration]);
+        ReleaseCatabaseEntryToPool(this.catabaseEntries[i]);
       }
       this.catabaseEntries.Clear();
     }
@@ -2156,9 +2156,9 @@ namespace Catastrophe
       if (_ui && catInstance != null)
       {
         var _catSlotProxies = _ui.GetCatSlotUIProxies();
-        for (int surface_iteration = 0; surface_iteration < _catSlotProxies.Count; ++surface_iteration)
+        for (int i = 0; i < _catSlotProxies.Count; ++i)
         {
-          ICatSlotUI _slotProxy = _catSlotProxies[surface_iteration];
+          ICatSlotUI _slotProxy = _catSlotProxies[i];
           if (_slotProxy != null)
           {
             if (_slotProxy.Owned || useUnownedSlots)
@@ -2189,11 +2189,11 @@ namespace Catastrophe
         this.catabaseEntries[this.catabaseEntries.Count - 1].Previous = this.catabaseEntries[this.catabaseEntries.Count - 2];
         this.catabaseEntries[this.catabaseEntries.Count - 1].Next = this.catabaseEntries[0];
 
-        for (int surface_iteration = 1, num_surfaces = this.catabaseEntries.Count - 1; surface_iteration < num_surfaces; ++surface_iteration)
+        for (int i = 1, count = this.catabaseEntries.Count - 1; i < count; ++i)
         {
-          CatabaseEntry entry = this.catabaseEntries[surface_iteration];
-          entry.Previous = this.catabaseEntries[surface_iteration - 1];
-          entry.Next = this.catabaseEntries[surface_iteration + 1];
+          CatabaseEntry entry = this.catabaseEntries[i];
+          entry.Previous = this.catabaseEntries[i - 1];
+          entry.Next = this.catabaseEntries[i + 1];
         }
 
       }
@@ -2210,9 +2210,9 @@ namespace Catastrophe
 
       if (this.catabaseEntries.Count != 0)
       {
-        for (int surface_iteration = 0; surface_iteration < this.catabaseEntries.Count; ++surface_iteration)
+        for (int i = 0; i < this.catabaseEntries.Count; ++i)
         {
-          this.ReleaseCatabaseEntryToPool(this.catabaseEntries[surface_iteration]);
+          this.ReleaseCatabaseEntryToPool(this.catabaseEntries[i]);
         }
         this.catabaseEntries.Clear();
       }
@@ -2474,9 +2474,9 @@ namespace Catastrophe
         // impossible.
         if (actualCountNeeded != 0)
         {
-          for (int surface_iteration = 0; surface_iteration < _mergeReqs.Count; ++surface_iteration)
+          for (int i = 0; i < _mergeReqs.Count; ++i)
           {
-            _mergeReqs[surface_iteration] = 0;
+            _mergeReqs[i] = 0;
           }
         }
       }
@@ -2581,15 +2581,15 @@ namespace Catastrophe
         List<int> mergeCalc;
 
         // Only tiers below 5 are counted, matching the tiers CalcMerge is allowed to consume.
-        for (int surface_iteration = 1; surface_iteration <= stars && surface_iteration < 5; ++surface_iteration)
+        for (int i = 1; i <= stars && i < 5; ++i)
         {
-          catCount[surface_iteration - 1] = KoSingletonManager<PlayerInfo>.Get.GetCatCount(data.actorID, false, true, surface_iteration);
+          catCount[i - 1] = KoSingletonManager<PlayerInfo>.Get.GetCatCount(data.actorID, false, true, i);
         }
 
         mergeCalc = CalcMerge(catCount, stars);
-        for (int surface_iteration = 0; surface_iteration < mergeCalc.Count; ++surface_iteration)
+        for (int i = 0; i < mergeCalc.Count; ++i)
         {
-          if (mergeCalc[surface_iteration] != 0)
+          if (mergeCalc[i] != 0)
           {
             canMerge = true;
             break;
