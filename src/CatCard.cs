@@ -274,17 +274,17 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener
 
 		}
 
-		int returnValue = 0;
+		int failedCount = 0;
 		// Each listener that fails to unregister adds 1, so the log reports how many failed.
-		returnValue += KoEvents.UnregisterEventListener("NEW_PHASE", this, OnNewPhase) ? 0 : 1;
-		returnValue += KoEvents.UnregisterEventListener(CatCard.close_buff_popup, this, TurnOnCat) ? 0 : 1;
-		returnValue += KoEvents.UnregisterEventListener("TAB_TRANSITION_COMPLETE", this, TabCompleted) ? 0 : 1;
-		returnValue += KoEvents.UnregisterEventListener("TAB_TRANSITION_STARTED", this, TabStarted) ? 0 : 1;
-		returnValue += KoEvents.UnregisterEventListener(CatCard.SET_DPS_HINT, this, OnSetDPSHint) ? 0 : 1;
+		failedCount += KoEvents.UnregisterEventListener("NEW_PHASE", this, OnNewPhase) ? 0 : 1;
+		failedCount += KoEvents.UnregisterEventListener(CatCard.close_buff_popup, this, TurnOnCat) ? 0 : 1;
+		failedCount += KoEvents.UnregisterEventListener("TAB_TRANSITION_COMPLETE", this, TabCompleted) ? 0 : 1;
+		failedCount += KoEvents.UnregisterEventListener("TAB_TRANSITION_STARTED", this, TabStarted) ? 0 : 1;
+		failedCount += KoEvents.UnregisterEventListener(CatCard.SET_DPS_HINT, this, OnSetDPSHint) ? 0 : 1;
 
-		if (returnValue > 0)
+		if (failedCount > 0)
 		{
-			Debug.LogError(string.Format("events did not unregister correctly. {0} failed", returnValue));
+			Debug.LogError(string.Format("events did not unregister correctly. {0} failed", failedCount));
 		}
 	}
 
@@ -1575,10 +1575,10 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener
 	public static string GetRarity(CatInstance instance)
 	{
 		string rarity = string.Empty;
-		CatRarity catSpr = instance.Rarity;
+		CatRarity catRarity = instance.Rarity;
 
 		// Rarities not listed here yield an empty string.
-		switch (catSpr)
+		switch (catRarity)
 		{
 			case CatRarity.Common:
 				rarity = CatLocalizationManager.Get.Translate("rarity_common");

@@ -658,9 +658,9 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
 			if (isIAP) {
 				// Read before the count is incremented, so it is true only for the player's first
 				// paid purchase.
-				bool speendingMoney = !Get.HasMadeIAP ();
+				bool isFirstIAP = !Get.HasMadeIAP ();
 				IncrementIAPCount (item.UnmodifiedCost.iapID);
-				KoEvents.DispatchEvent ("Purchase_Made", item, result, speendingMoney, purchaseLocation);
+				KoEvents.DispatchEvent ("Purchase_Made", item, result, isFirstIAP, purchaseLocation);
 			} else {
 				AnalyticsManager.EconomyPurchaseSuccessful(item.ID, currencyType, cost);
 			}

@@ -74,8 +74,8 @@ public class PopupTrapped : UIPopupBase
         // Remaining time is split into hours, minutes and seconds, each shown as two digits, e.g.
         // 01:05:09.
         UITools.EncodeTime(tickerSave.DeathTimeRemaining, out h, out m, out s);
-        string localTime = string.Format("{0:D2}:{1:D2}:{2:D2}", h, m, s);
-        timeLeftLabel.text = localTime;
+        string timeLeftText = string.Format("{0:D2}:{1:D2}:{2:D2}", h, m, s);
+        timeLeftLabel.text = timeLeftText;
 
         // Once the timer reaches zero, the popup closes itself.
         if(tickerSave.DeathTimeRemaining <= 0.0)

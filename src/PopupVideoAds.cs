@@ -96,14 +96,14 @@ public class PopupVideoAds : UIPopupBase, IEventListener
 
             for (int i = 0; i < cachedAdRewardsData.Count; i++)
             {
-                AdRewardData allRewardData = cachedAdRewardsData[i];
+                AdRewardData rewardData = cachedAdRewardsData[i];
 
                 // Check Ad activation for specifc Ads
                 bool activationValid = true;
 
                 // The auto heal reward is skipped when there is no current quest or the current
                 // quest is a campaign.
-                if (allRewardData.ID == "ad_auto_heal" && (CatQuestManager.Get.CurrentQuest == null || CatQuestManager.Get.CurrentQuest.Data.eventType == QuestType.Campaign))
+                if (rewardData.ID == "ad_auto_heal" && (CatQuestManager.Get.CurrentQuest == null || CatQuestManager.Get.CurrentQuest.Data.eventType == QuestType.Campaign))
                 {
                     continue;
                 }
@@ -113,16 +113,16 @@ public class PopupVideoAds : UIPopupBase, IEventListener
                     GameObject gameObjToUse = null;
                     // Buttons are cached by reward ID and reused across re-inits instead of being
                     // instantiated again.
-                    if (!adObjLookup.TryGetValue(allRewardData.ID, out gameObjToUse) && gameObjToUse == null)
+                    if (!adObjLookup.TryGetValue(rewardData.ID, out gameObjToUse) && gameObjToUse == null)
                     {
                         gameObjToUse = Instantiate(prefab, Vector3.zero, Quaternion.identity);
                         gameObjToUse.transform.SetParent(container, false);
-                        adObjLookup[allRewardData.ID] = gameObjToUse;
+                        adObjLookup[rewardData.ID] = gameObjToUse;
                     }
 
                     validButtons.Add(gameObjToUse);
                     VideoAdEntry ve = gameObjToUse.GetComponent<VideoAdEntry>();
-                    ve.Initialize(allRewardData);
+                    ve.Initialize(rewardData);
                     entries.Add(ve);
 
                     gameObjToUse.SetActive(true);

@@ -762,26 +762,26 @@ public class TabQuests : UIPopupBase, IEventListener
 	
 	private string CalcEventInProgressText()
 	{
-		string eventCategory = string.Empty;
+		string inProgressText = string.Empty;
 
 		switch (Quavarel.Managers.KoSingletonManager<PlayerInfo>.Get.currentQuestInstance.Data.eventType)
 		{
 		case QuestData.QuestType.Campaign:
-			eventCategory = Quavarel.Managers.KoSingletonManager<KoLocalizationManager>.Get.Translate("event_campaign_in_progress");
+			inProgressText = Quavarel.Managers.KoSingletonManager<KoLocalizationManager>.Get.Translate("event_campaign_in_progress");
 			break;
 		case QuestData.QuestType.Event:
-			eventCategory = Quavarel.Managers.KoSingletonManager<KoLocalizationManager>.Get.Translate("event_event_in_progress");
+			inProgressText = Quavarel.Managers.KoSingletonManager<KoLocalizationManager>.Get.Translate("event_event_in_progress");
 			break;
 		case QuestData.QuestType.Challenge:
-			eventCategory = Quavarel.Managers.KoSingletonManager<KoLocalizationManager>.Get.Translate("event_challenge_in_progress");
+			inProgressText = Quavarel.Managers.KoSingletonManager<KoLocalizationManager>.Get.Translate("event_challenge_in_progress");
 			break;
 		default:
 			Debug.LogError("unhandled case " + Quavarel.Managers.KoSingletonManager<PlayerInfo>.Get.currentQuestInstance.Data.eventType );
-			eventCategory = Quavarel.Managers.KoSingletonManager<KoLocalizationManager>.Get.Translate("event_other_in_progress");
+			inProgressText = Quavarel.Managers.KoSingletonManager<KoLocalizationManager>.Get.Translate("event_other_in_progress");
 			break;
 		}
 
-		return eventCategory;
+		return inProgressText;
 	}
 
 	/// <summary>

@@ -249,11 +249,11 @@ namespace Quavarel
                 FileInfo info = new FileInfo(CatSerializationManager.Get.SavePath());
                 string sceneToLoad = comicSceneToLoad;
 
-                bool bMovieViewed = KoSingletonManager<StaticVariables>.Get.GetBool("introComicReplays");
+                bool replayIntroComic = KoSingletonManager<StaticVariables>.Get.GetBool("introComicReplays");
 
                 // The main scene is loaded only when a save file exists and the introComicReplays
                 // flag is off. Otherwise the comic is loaded and the intro is marked as watched.
-                if ((info.Exists == true) && (bMovieViewed == false))
+                if ((info.Exists == true) && (replayIntroComic == false))
                 {					
                     sceneToLoad = mainSceneToLoad;
                 }
