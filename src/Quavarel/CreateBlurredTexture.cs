@@ -17,19 +17,19 @@ namespace Quavarel
         /// </summary>
         public static Texture2D CreateTexture(int pixelDivide = 1)
         {
-            int num = Mathf.Max(1, Screen.width / pixelDivide);
-            int num2 = Mathf.Max(1, Screen.height / pixelDivide);
-            RenderTexture rt = new RenderTexture(num, num2, 0x10);
+            int width = Mathf.Max(1, Screen.width / pixelDivide);
+            int height = Mathf.Max(1, Screen.height / pixelDivide);
+            RenderTexture rt = new RenderTexture(width, height, 0x10);
             // This must stay active until ReadPixels below has run, because ReadPixels reads from
             // the active render texture.
             RenderTexture.active = rt;
             Camera.main.targetTexture = rt;
-            UnityStandardAssets.ImageEffects.Blur component = Camera.main.gameObject.GetComponent<UnityStandardAssets.ImageEffects.Blur>();
-            if (component != null)
+            UnityStandardAssets.ImageEffects.Blur blur = Camera.main.gameObject.GetComponent<UnityStandardAssets.ImageEffects.Blur>();
+            if (blur != null)
             {
-                component.enabled = true;
+                blur.enabled = true;
                 Camera.main.Render();
-                component.enabled = false;
+                blur.enabled = false;
             }
             else
             {
@@ -38,18 +38,18 @@ namespace Quavarel
             }
             // Detached so later frames render to the screen again.
             Camera.main.targetTexture = null;
-            Texture2D texd = new Texture2D(num, num2);
-            texd.ReadPixels(new Rect(0f, 0f, (float)num, (float)num2), 0, 0);
-            Color[] pixels = texd.GetPixels();
+            Texture2D texture = new Texture2D(width, height);
+            texture.ReadPixels(new Rect(0f, 0f, width, height), 0, 0);
+            Color[] pixels = texture.GetPixels();
             for (int i = 0; i < pixels.Length; i++)
             {
                 pixels[i].a = 255f;
             }
-            texd.SetPixels(pixels);
-            texd.Apply();
+            texture.SetPixels(pixels);
+            texture.Apply();
             RenderTexture.active = null;
             Destroy(rt);
-            return texd;
+            return texture;
         }
 
         public void Update()
@@ -64,10 +64,10 @@ namespace Quavarel
         {
             if (grabFunc != null)
             {
-                Texture2D texd = new Texture2D(Screen.width, Screen.height);
-                texd.ReadPixels(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), 0, 0);
-                texd.Apply();
-                grabFunc(texd);
+                Texture2D texture = new Texture2D(Screen.width, Screen.height);
+                texture.ReadPixels(new Rect(0f, 0f, Screen.width, Screen.height), 0, 0);
+                texture.Apply();
+                grabFunc(texture);
                 grabFunc = null;
             }
         }

@@ -14,7 +14,7 @@ namespace Quavarel
         /// </summary>
         public static int CountTriggersInAnim(SkeletonAnimation skelAnim, string animName, string triggerName)
         {
-            int num = 0;
+            int count = 0;
             global::Spine.Animation animation = skelAnim.state.Data.skeletonData.FindAnimation(animName);
             if (animation != null)
             {
@@ -22,18 +22,18 @@ namespace Quavarel
                 {
                     if (timeline.GetType() == typeof(global::Spine.EventTimeline))
                     {
-                        global::Spine.EventTimeline timeline2 = (global::Spine.EventTimeline)timeline;
-                        for (int i = 0; i < timeline2.Events.Length; i++)
+                        global::Spine.EventTimeline eventTimeline = (global::Spine.EventTimeline)timeline;
+                        for (int i = 0; i < eventTimeline.Events.Length; i++)
                         {
-                            if (timeline2.Events[i].Data.name == triggerName)
+                            if (eventTimeline.Events[i].Data.name == triggerName)
                             {
-                                num++;
+                                count++;
                             }
                         }
                     }
                 }
             }
-            return num;
+            return count;
         }
 
         /// <summary>
@@ -52,12 +52,12 @@ namespace Quavarel
                 {
                     if (timeline.GetType() == typeof(global::Spine.EventTimeline))
                     {
-                        global::Spine.EventTimeline timeline2 = (global::Spine.EventTimeline)timeline;
-                        for (int i = 0; i < timeline2.Events.Length; i++)
+                        global::Spine.EventTimeline eventTimeline = (global::Spine.EventTimeline)timeline;
+                        for (int i = 0; i < eventTimeline.Events.Length; i++)
                         {
-                            if (timeline2.Events[i].Data.name == triggerName)
+                            if (eventTimeline.Events[i].Data.name == triggerName)
                             {
-                                list.Add(timeline2.frames[i]);
+                                list.Add(eventTimeline.frames[i]);
                                 count++;
                             }
                         }
@@ -81,10 +81,10 @@ namespace Quavarel
                 {
                     if (timeline.GetType() == typeof(global::Spine.EventTimeline))
                     {
-                        global::Spine.EventTimeline timeline2 = (global::Spine.EventTimeline)timeline;
-                        for (int i = 0; i < timeline2.Events.Length; i++)
+                        global::Spine.EventTimeline eventTimeline = (global::Spine.EventTimeline)timeline;
+                        for (int i = 0; i < eventTimeline.Events.Length; i++)
                         {
-                            string name = timeline2.Events[i].Data.name;
+                            string name = eventTimeline.Events[i].Data.name;
                             if (!list.Contains(name))
                             {
                                 list.Add(name);

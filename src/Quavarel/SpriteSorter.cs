@@ -42,11 +42,11 @@ namespace Quavarel
 
         public void SetPos(Vector3 pos)
         {
-            int num = (int)((pos.y - this.mWorldMinY) * this.mWorldToValueY);
+            int step = (int)((pos.y - this.mWorldMinY) * this.mWorldToValueY);
             // Renderers are touched only when the step changes.
-            if (num != this.mYValue)
+            if (step != this.mYValue)
             {
-                this.mYValue = num;
+                this.mYValue = step;
                 // A lower step gives a higher order, and orders are multiples of 10.
                 KoRenderTools.SetRenderOrder(this.mRenderCache.Renderers, (Screen.height - this.mYValue) * 10);
             }
