@@ -549,7 +549,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
                 // Flag bit 8 skips the GachaStar bonus. Only real-money purchases get it: the tier
                 // enum is raised by the modifier's integer result and capped at CatTier5, so Tier3
                 // with a bonus of 3 becomes Tier5.
-                if ((rewardCategory == RewardCategory.CatTier1 || rewardCategory == RewardCategory.CatTier2 || rewardCategory == RewardCategory.CatTier3 || rewardCategory == RewardCategory.CatTier4 || rewardCategory == RewardCategory.CatTier5) && (flags & 8) == 0) {
+                if ((rewardCategory == RewardCategory.CatTier1 || rewardCategory == RewardCategory.CatTier2 || rewardCategory == RewardCategory.CatTier3 || rewardCategory == RewardCategory.CatTier4 || rewardCategory == RewardCategory.CatTier5) && (flags & CatRewardManager.FLAG_RESTORED) == 0) {
 					if (!String.IsNullOrEmpty (item.UnmodifiedCost.iapID)) {
 						var gachaModifier = ModifierManager.Get.GetGlobalModifiers ("GachaStar");
 						int gachaValue = (int)gachaModifier.Result;
@@ -592,10 +592,10 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
 				} else {
 					// Error
 					KoLogger.LogError ("Shop", "[CatPurchaseManager] PurchaseItem: PlayFab is not connected and can not validate transactions");
-					callback.Invoke (item, purchaseLocation, new KoPurchaseResult () { resultCode = 1102 }, scalar);
+					callback.Invoke (item, purchaseLocation, new KoPurchaseResult () { resultCode = PurchaseResultConstants.RESULT_PLAYFAB_NOT_CONNECTED }, scalar);
 				}
 			} else {
-				callback.Invoke (item, purchaseLocation, new KoPurchaseResult () { resultCode = 1003 }, scalar);
+				callback.Invoke (item, purchaseLocation, new KoPurchaseResult () { resultCode = PurchaseResultConstants.RESULT_UNKNOWN_PURCHASE_ITEM }, scalar);
 			}
 		} else {
 			KoLogger.LogError ("CatPurchaseManager.PuchaseItem called with a null callback");
@@ -672,7 +672,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
 				AnalyticsManager.EconomyPurchaseFailed(item.ID, resultValue, currencyType, cost);
 				// Result code 1001 raises the not-enough-currency event; it is only raised for
 				// in-game currency purchases.
-				if(result.resultCode == 1001) {
+				if(result.resultCode == PurchaseResultConstants.RESULT_NOT_ENOUGH_CURRENCY) {
 					KoEvents.DispatchEvent(NOT_ENOUGH_CURRENCY_EVENT, item, result, scalar);
 				}					
 			}

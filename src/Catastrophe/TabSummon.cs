@@ -936,7 +936,7 @@ namespace Catastrophe
                     else
                     {
                         KoEvents.DispatchEvent("shopEntryItemFailedToPurchase", item.FirstItem, item.ID);
-                        if (result.resultCode == 1001 || PurchaseResultConstants.AreSameResultFamily(result.resultCode, 2000))
+                        if (result.resultCode == PurchaseResultConstants.RESULT_NOT_ENOUGH_CURRENCY || PurchaseResultConstants.AreSameResultFamily(result.resultCode, PurchaseResultConstants.RESULT_IAP_FAILED))
                         {
                             //no spam
                         }

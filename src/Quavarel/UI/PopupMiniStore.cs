@@ -307,7 +307,7 @@ namespace Quavarel.UI
 						KoEvents.DispatchEvent("shopEntryItemFailedToPurchase", item.FirstItem, item.ID);
 						// Code 1001 and the 2000 family show no failure popup. Other failures show
 						// one only when a connection is detected.
-						if ( result.resultCode == 1001 || PurchaseResultConstants.AreSameResultFamily(result.resultCode, 2000) )
+						if ( result.resultCode == PurchaseResultConstants.RESULT_NOT_ENOUGH_CURRENCY || PurchaseResultConstants.AreSameResultFamily(result.resultCode, PurchaseResultConstants.RESULT_IAP_FAILED) )
 						{
 						}
 						else
