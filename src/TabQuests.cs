@@ -964,7 +964,7 @@ public class TabQuests : UIPopupBase, IEventListener
 	
 	public void GoToStore()
 	{
-		Quavarel.Managers.KoSingletonManager<NavigationMenuManager>.Get.ForceChangeTabs( 4 );
+		Quavarel.Managers.KoSingletonManager<NavigationMenuManager>.Get.ForceChangeTabs( NavMenuDestination.Shop );
 	}
 	
 	/// <summary>
