@@ -111,7 +111,7 @@ namespace Catastrophe {
                     catLoseImage.gameObject.SetActive(!result);
                 }
 
-                // Add Next Round Rewards U1-1.16
+                // Add Next Round Rewards
                 QuestInstance questInst = PlayerInfo.Get.GetQuestInstance(data);
 
                 // The rewards are looked up for one less than the completed count, as a nullable
