@@ -964,7 +964,7 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener
 			}
 			else
 			{
-				GameObject tempObject = (GameObject)Instantiate(buffEntry, Vector3.zero, Quaternion.identity);
+				GameObject tempObject = Instantiate(buffEntry, Vector3.zero, Quaternion.identity);
 				tempObject.transform.SetParent(buffContainer.transform);
 				tempObject.transform.localScale = Vector3.one;
 				tempObject.GetComponent<RectTransform>().anchoredPosition3D = Vector3.zero;
@@ -1012,14 +1012,14 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener
 			}
 			else
 			{
-				GameObject tempObject = (GameObject)Instantiate(abilityEntry, Vector3.zero, Quaternion.identity);
+				GameObject tempObject = Instantiate(abilityEntry, Vector3.zero, Quaternion.identity);
 				tempObject.transform.SetParent(abilityContainer.transform);
 				tempObject.transform.localScale = Vector3.one;
 				tempObject.GetComponent<RectTransform>().anchoredPosition3D = Vector3.zero;
 				tempCCAbility = tempObject.GetComponent<CatCardAbility>();
 				abilities.Add(tempCCAbility);
 				
-				tempObject = (GameObject)Instantiate(abilityQVEntry, Vector3.zero, Quaternion.identity);
+				tempObject = Instantiate(abilityQVEntry, Vector3.zero, Quaternion.identity);
 				tempObject.transform.SetParent(abilityQVContainer.transform);
 				tempObject.transform.localScale = Vector3.one;
 				tempObject.GetComponent<RectTransform>().anchoredPosition3D = Vector3.zero;

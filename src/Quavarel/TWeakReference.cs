@@ -41,7 +41,7 @@ namespace Quavarel
         {
             get
             {
-                return (!this.IsAlive) ? ((T)((object)null)) : this.Target;
+                return (!this.IsAlive) ? null : this.Target;
             }
         }
     }

@@ -92,9 +92,9 @@ namespace Quavarel.UI
 			// logged and no entry is added.
 			GameObject prefab_shopEntry = Resources.Load<GameObject>(itemData.prefabID);
 
-			if ( !!prefab_shopEntry )
+			if ( prefab_shopEntry )
 			{
-				GameObject shopEntry = (GameObject)GameObject.Instantiate(prefab_shopEntry, Vector3.zero, Quaternion.identity);
+				GameObject shopEntry = GameObject.Instantiate(prefab_shopEntry, Vector3.zero, Quaternion.identity);
 
 				// Passing false keeps the entry from holding on to a world offset, so it sits in
 				// the parent's UI space.
@@ -141,9 +141,9 @@ namespace Quavarel.UI
 			// Purchases without an IAP id resolve without the wait overlay.
 			if ( !string.IsNullOrEmpty(item.UnmodifiedCost.iapID) )
 			{
-				IUIPrototype proto = (IUIPrototype)KoSingletonManager<GlobalUI>.Get.FullscreenUI.GetPrototype("ui_popup_simple_wait");
+				IUIPrototype proto = KoSingletonManager<GlobalUI>.Get.FullscreenUI.GetPrototype("ui_popup_simple_wait");
 
-				this.waitHandle = (UITHandle<UIEntityBase>)KoSingletonManager<GlobalUI>.Get.FullscreenUI.SpawnEntityType<UIEntityBase>(proto, CatLocalizationManager.Get.Translate("ui_please_wait"));
+				this.waitHandle = KoSingletonManager<GlobalUI>.Get.FullscreenUI.SpawnEntityType<UIEntityBase>(proto, CatLocalizationManager.Get.Translate("ui_please_wait"));
 			}
 
 			// The popup's type name is passed as the purchase location.
