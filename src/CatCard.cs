@@ -1364,7 +1364,6 @@ public class CatCard : KoBaseMonoBehaviour, IEventListener
 					tempList.Count > 0)
 				{
 					long slotLimit = PlayerInfo.Get.currentQuestInstance.Data.worldOverride.slotLimit.Value;
-					int catCount = PlayerInfo.Get.GetTickerCount;
 
 					// Under a quest slot limit, only slots numbered up to the limit accept a
 					// fighter.

@@ -260,8 +260,7 @@ public class CatPurchaseManager : KoPurchaseManager, ILoadable, ISavableSystem
 	}
 
 	public List<ShopItemData> GetSummonItems () {
-		List<ShopItemData> summons = new List<ShopItemData> ();
-		return summons;
+		return new List<ShopItemData> ();
 	}
 
 	public override IEnumWallet SecureWallet {

@@ -220,8 +220,7 @@ public class CatSerializationManager : KoSerializationManager
 
     private bool CheckForDifferentSpreadsheets(string symbolStr, bool logError)
     {
-        bool result = true;
-        return result;
+        return true;
     }
 
     public bool CheckOkayToSave()

@@ -93,8 +93,7 @@ namespace Quavarel
         public T Peek()
         {
             // Throws on an empty queue. It does not return a default value.
-            T frontItem = data[0];
-            return frontItem;
+            return data[0];
         }
 
         public int Count()

@@ -10,8 +10,7 @@ namespace Quavarel
         /// </summary>
         public static Vector4 CreateScreenSpaceClipBounds(float minX, float minY, float maxX, float maxY)
         {
-            Vector4 res = new Vector4(minX, minY, maxX, maxY);
-            return res;
+            return new Vector4(minX, minY, maxX, maxY);
         }
 
         /// <summary>

@@ -19,8 +19,7 @@ namespace Quavarel.Utils
         /// </summary>
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
-            AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName);
-            return operation;
+            return SceneManager.LoadSceneAsync(sceneName);
         }
     }
 }
