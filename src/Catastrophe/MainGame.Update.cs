@@ -299,8 +299,8 @@ namespace Catastrophe {
                     // Runs only when the group has no boss health left. Until it runs,
                     // mPerformAwayGoldCalculationsThisFrame stays set, so the away-gold path
                     // repeats on later frames.
-                    bool isBossAlive = CurrentEnemyGroup.TotalBossHealth <= 0;
-                    if (isBossAlive) {
+                    bool noBossHealthLeft = CurrentEnemyGroup.TotalBossHealth <= 0;
+                    if (noBossHealthLeft) {
                         double currencyEarnedWhileAway = Math.Max(Quavarel.Managers.KoSingletonManager<PlayerInfo>.Get.SoftCurrency - startCurrency, 0);
                         KoLogger.Log($"Currency earned while away: {currencyEarnedWhileAway}");
 
@@ -308,12 +308,12 @@ namespace Catastrophe {
                         Quavarel.Managers.KoSingletonManager<PlayerInfo>.Get.SetCurrency(CurrencyType.Soft, startCurrency);
 
                         Quavarel.Managers.KoSingletonManager<PlayerInfo>.Get.AddCurrency(CurrencyType.OfflineSoft, currencyEarnedWhileAway);
-                        const double secondsInHour = 1.0 / 3600.0;
+                        const double hoursPerSecond = 1.0 / 3600.0;
                         // Diamonds are the hourly rate times the hours away, rounded down. A rate
                         // of 2 over 5400 s gives 3. Over 1700 s it gives 0.94, which floors to 0.
                         // offlineDelta here is the unclamped welcome-back time, or the frame delta
                         // when there was none.
-                        double hardCurrency = mStaticVars.GetDouble("hardCurrencyPerHourOffline") * offlineDelta * secondsInHour;
+                        double hardCurrency = mStaticVars.GetDouble("hardCurrencyPerHourOffline") * offlineDelta * hoursPerSecond;
                         hardCurrency = Math.Floor(hardCurrency); // Users will never see fractional diamonds when away.
                         Quavarel.Managers.KoSingletonManager<PlayerInfo>.Get.AddCurrency(CurrencyType.OfflineHard, hardCurrency);
 
@@ -330,8 +330,8 @@ namespace Catastrophe {
                 HPAnimStyle animStyle = crit ? HPAnimStyle.Crit : HPAnimStyle.Normal;
                 if (HasEnemyUI) {
                     // HP max 1000 with 250 damage gives 0.75.
-                    double damageSoFar = mEnemyHPMax - damageDone;
-                    mLoggedBossHealthPercent = damageSoFar / mEnemyHPMax;
+                    double healthLeft = mEnemyHPMax - damageDone;
+                    mLoggedBossHealthPercent = healthLeft / mEnemyHPMax;
 
                     // Minion-respawn boss waves show only the boss band in the group bar.
                     if (CurrentEnemyGroup.TotalBossHealth > 0 && CurrentWave.doMinionsRespawn) {
