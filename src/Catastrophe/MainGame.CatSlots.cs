@@ -517,8 +517,8 @@ namespace Catastrophe
 			catUI.SetActorPos(tickerSave.actorPos, 0, 0);
 
 			// Install new ticker
-			bool isInBossRound = true;
-			Ticker ticker = new Ticker(catUI, this, tickerInit, catSlotInit, mGlobalUI, mStaticVars, isInBossRound);
+			bool newCat = true;
+			Ticker ticker = new Ticker(catUI, this, tickerInit, catSlotInit, mGlobalUI, mStaticVars, newCat);
 
 			List<CatBonus> bonuses = tickerSave.catInstance.data.bonuses;
 

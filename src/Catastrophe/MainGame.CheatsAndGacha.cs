@@ -403,8 +403,8 @@ namespace Catastrophe
                     // Spawn slot UI.
                     ICatUI catUI = mUIPopulator.AddCat(tickerSave.CatID, -1, needsPlatform, showUpgradeOnStart);
                     // Spawn slot and Ticker.
-                    bool playAnim = true;
-                    Ticker ticker = new Ticker(catUI, this, chosenGachaCat, catSlotInit, mGlobalUI, mStaticVars, playAnim);
+                    bool newCat = true;
+                    Ticker ticker = new Ticker(catUI, this, chosenGachaCat, catSlotInit, mGlobalUI, mStaticVars, newCat);
                     AddTicker(ticker);
                     catUI.SetTickerInit(chosenGachaCat);
                 }

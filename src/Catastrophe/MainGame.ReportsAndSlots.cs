@@ -680,8 +680,8 @@ namespace Catastrophe{
                     ICatUI catUI = mUIPopulator.AddCat(save.CatID, i, needsPlatform, deathTimerRestart);
                     if (tickerInit != null)
                     {
-                        bool showSpeech = false;
-                        Ticker newTicker = new Ticker(catUI, this, tickerInit, ticker, mGlobalUI, mStaticVars, showSpeech);
+                        bool newCat = false;
+                        Ticker newTicker = new Ticker(catUI, this, tickerInit, ticker, mGlobalUI, mStaticVars, newCat);
                         AddTicker(newTicker);
                         catUI.SetTickerInit(tickerInit);
                         // when we add new cats, the first one becomes the active one. Doesn't need to be specified in UI because
