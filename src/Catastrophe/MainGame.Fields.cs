@@ -208,8 +208,8 @@ namespace Catastrophe
         /// Sized to match MAX_ENEMIES. One array maps an enemy slot to its HP bar slot and the
         /// other maps back, so both must stay the same length.
         /// </summary>
-        private int[] mEnemyIndexToHPBarIndex = new int[6];
-        private int[] mHPBarIndextoEnemyIndex = new int[6];
+        private int[] mEnemyIndexToHPBarIndex = new int[MAX_ENEMIES];
+        private int[] mHPBarIndextoEnemyIndex = new int[MAX_ENEMIES];
         private PurchaseScaleMode mCurrentScaleMode = PurchaseScaleMode.x1;
         /// <summary>
         /// Starts true, so the grind values are refreshed on first use rather than read at their

@@ -154,7 +154,7 @@ public partial class MainGame : IGame, IGlobalButtonHandler, IEventListener, IDi
 	private void OnScreenScrolledFullTickers( EventParamsInfo epi )
 	{
 		mTickerSelectIsAllowed = false;
-		mScreenScrollPos = 2;
+		mScreenScrollPos = SCREEN_FULL_TICKER_POS;
 		SelectTickerAsActive( null );
 		MoveTickerStrip( SCROLL_FULL_TICKERS );
 	}
@@ -162,14 +162,14 @@ public partial class MainGame : IGame, IGlobalButtonHandler, IEventListener, IDi
 	private void OnScreenScrolledPartTickers( EventParamsInfo epi )
 	{
 		mTickerSelectIsAllowed = GlobalUI.Get.SmallTickersAlwaysShow;
-		mScreenScrollPos = 1;
+		mScreenScrollPos = SCREEN_PARTIAL_TICKER_POS;
 		MoveTickerStrip( SCROLL_PART_TICKERS );
 	}
 
 	private void OnScreenScrolledNoTickers( EventParamsInfo epi )
 	{
 		mTickerSelectIsAllowed = true;
-		mScreenScrollPos = 0;
+		mScreenScrollPos = SCREEN_NO_TICKER_POS;
 		MoveTickerStrip( SCROLL_NO_TICKERS );
 	}
 
@@ -179,8 +179,8 @@ public partial class MainGame : IGame, IGlobalButtonHandler, IEventListener, IDi
 	/// </summary>
 	private void OnScreenFinishedMoving( EventParamsInfo epi )
 	{
-		mTickerSelectIsAllowed = ( mScreenScrollPos == 0 );
-		if( mScreenScrollPos == 1 ) 
+		mTickerSelectIsAllowed = ( mScreenScrollPos == SCREEN_NO_TICKER_POS );
+		if( mScreenScrollPos == SCREEN_PARTIAL_TICKER_POS ) 
 		{
 			mTickerSelectIsAllowed = GlobalUI.Get.SmallTickersAlwaysShow;
 		}

@@ -479,7 +479,7 @@ namespace Catastrophe
 
             // The mapping arrays have six slots; bars for slots past the current enemy count are
             // hidden and unmapped with -1.
-            for (int i = numEnemies; i < 6; ++i)
+            for (int i = numEnemies; i < MAX_ENEMIES; ++i)
             {
                 if (mEnemyIndexToHPBarIndex[i] >= 0)
                 {
@@ -667,13 +667,13 @@ namespace Catastrophe
         {
             switch (screenScrollPos)
             {
-                case 0:
+                case SCREEN_NO_TICKER_POS:
                     KoEvents.DispatchEvent(SCROLL_NO_TICKERS, null);
                     break;
-                case 1:
+                case SCREEN_PARTIAL_TICKER_POS:
                     KoEvents.DispatchEvent(SCROLL_PART_TICKERS, null);
                     break;
-                case 2:
+                case SCREEN_FULL_TICKER_POS:
                     KoEvents.DispatchEvent(SCROLL_FULL_TICKERS, null);
                     break;
             }

@@ -34,7 +34,7 @@ namespace Catastrophe
             }
             mFrames = 0;
             mPerformLateInit = true;
-            mScreenScrollPos = 0;
+            mScreenScrollPos = SCREEN_NO_TICKER_POS;
             mRoundRobinIndex = 0;
             mDebugBlockOfflineEarnings = false;
             globalUI.SetGame(this);

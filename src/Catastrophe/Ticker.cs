@@ -1587,7 +1587,7 @@ namespace Catastrophe
 			{
 				// A revive duration of 1 s or less is replaced with 60 s before deciding death, so
 				// the death timer is meaningful.
-				mTickerSave.reviveDuration = 60;
+				mTickerSave.reviveDuration = TickerSave.DEFAULT_REVIVE_DURATION;
 			}
 
 			// Two independent signals are compared: the remaining death timer and the cat's
