@@ -228,7 +228,7 @@ namespace Catastrophe
             int nextIndex = 0;
             // Excluded IDs are skipped. Array entries left unfilled keep the enum default, and any
             // slot whose ID gives no TickerInit or CatData becomes an empty purchasable slot.
-            for (int i = startIndex; i <= 805; i++)
+            for (int i = startIndex; i <= ActorIDConst.LAST_CAT; i++)
             {
                 if (!ActorIDConst.IsCatExcluded(i))
                 {
@@ -251,7 +251,7 @@ namespace Catastrophe
             int nextIndex = 0;
             // Only index 0 is filled: the next non-excluded ID after the first slot's cat. Past
             // 805 it wraps to the lowest from 1.
-            for (int i = ((int)catID) + 1; i <= 805; i++)
+            for (int i = ((int)catID) + 1; i <= ActorIDConst.LAST_CAT; i++)
             {
                 if (!ActorIDConst.IsCatExcluded(i))
                 {
@@ -265,7 +265,7 @@ namespace Catastrophe
             }
             if (!foundCat)
             {
-                for (int i = 1; i <= 805; i++)
+                for (int i = ActorIDConst.FIRST_CAT; i <= ActorIDConst.LAST_CAT; i++)
                 {
                     if (!ActorIDConst.IsCatExcluded(i))
                     {
@@ -303,7 +303,7 @@ namespace Catastrophe
             }
             if (!foundCat)
             {
-                for (int i = 805; i >= 1; i--)
+                for (int i = ActorIDConst.LAST_CAT; i >= ActorIDConst.FIRST_CAT; i--)
                 {
                     if (!ActorIDConst.IsCatExcluded(i))
                     {

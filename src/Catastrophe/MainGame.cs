@@ -94,7 +94,7 @@ namespace Catastrophe
             int catsPerButton = 24;
             // Groups the cat IDs from 1 to 805 into debug buttons of up to 24 non-excluded cats
             // each. Excluded IDs are never used to start a group.
-            for(int i = 1; i <= 805; i++)
+            for(int i = ActorIDConst.FIRST_CAT; i <= ActorIDConst.LAST_CAT; i++)
             {
                 if (!ActorIDConst.IsCatExcluded(i))
                 {
@@ -105,7 +105,7 @@ namespace Catastrophe
                     // gives j = 25, and the label reads "1-25".
                     int j = i + 1;
                     int catsThisButton = catsPerButton - 1;
-                    for (; catsThisButton > 0 && j < 805; j++)
+                    for (; catsThisButton > 0 && j < ActorIDConst.LAST_CAT; j++)
                     {
                         if (!ActorIDConst.IsCatExcluded(j))
                             catsThisButton--;
