@@ -288,33 +288,33 @@ namespace Catastrophe
     {
       switch (LastViewedSorting)
       {
-        case 0:
+        case (int)ListSortType.Normal:
           SortNormal();
           break;
-        case 1:
+        case (int)ListSortType.Stars:
           SortStars();
           break;
-        case 2:
+        case (int)ListSortType.Rarity:
           SortRarity();
           break;
-        case 3:
+        case (int)ListSortType.Type:
           SortType();
           break;
-        case 4:
+        case (int)ListSortType.Merge:
           SortMerge();
           break;
-        case 7:
+        case (int)ListSortType.Unowned:
           this.SortUnOwned();
           break;
-        case 8:
+        case (int)ListSortType.inBattle:
           this.SortBattle();
           break;
-        case 6:
+        case (int)ListSortType.Faction:
           this.SortFaction();
           break;
         default:
           SortNormal();
-          LastViewedSorting = 0;
+          LastViewedSorting = (int)ListSortType.Normal;
           break;
       }
     }
@@ -417,7 +417,7 @@ namespace Catastrophe
       this.shopButton.SetActive(true);
 
       ClearCatabase();
-      LastViewedSorting = 0;
+      LastViewedSorting = (int)ListSortType.Normal;
       this.sortList.Clear();
 
       List<CatInstance> ownedCats = CatInventoryManager.Get.GetItemsOfType<CatInstance>();
@@ -578,7 +578,7 @@ namespace Catastrophe
       this.shopButton.SetActive(false);
 
       ClearCatabase();
-      LastViewedSorting = 8;
+      LastViewedSorting = (int)ListSortType.inBattle;
 
       HighlightButton(3);
 
@@ -685,7 +685,7 @@ namespace Catastrophe
       this.shopButton.SetActive(true);
 
       ClearCatabase();
-      LastViewedSorting = 7;
+      LastViewedSorting = (int)ListSortType.Unowned;
 
       HighlightButton(2);
 
@@ -800,7 +800,7 @@ namespace Catastrophe
       this.shopButton.SetActive(true);
 
       ClearCatabase();
-      LastViewedSorting = 6;
+      LastViewedSorting = (int)ListSortType.Faction;
 
       HighlightButton(2);
       List<CatInstance> favoriteCats = new List<CatInstance>();
@@ -932,7 +932,7 @@ namespace Catastrophe
       this.shopButton.SetActive(true);
 
       ClearCatabase();
-      LastViewedSorting = 1;
+      LastViewedSorting = (int)ListSortType.Stars;
 
       HighlightButton(1);
       this.sortList.Clear();
@@ -1065,7 +1065,7 @@ namespace Catastrophe
       this.shopButton.SetActive(true);
 
       ClearCatabase();
-      LastViewedSorting = 2;
+      LastViewedSorting = (int)ListSortType.Rarity;
 
       HighlightButton(0);
 
@@ -1185,7 +1185,7 @@ namespace Catastrophe
       KoSingletonManager<MainGameBehaviour>.Get.mMainGame.isPlayerInMerge = false;
 
       ClearCatabase();
-      LastViewedSorting = 3;
+      LastViewedSorting = (int)ListSortType.Type;
 
       List<CatData> allCats = new List<CatData>();
       List<CatData> usedCats = new List<CatData>();
@@ -1344,7 +1344,7 @@ namespace Catastrophe
 
       ClearCatabase();
 
-      LastViewedSorting = 4;
+      LastViewedSorting = (int)ListSortType.Merge;
       HighlightButton(4);
 
       List<CatInstance> ownedCats = CatInventoryManager.Get.GetItemsOfType<CatInstance>(new CatMergableRestriction());
@@ -1459,7 +1459,7 @@ namespace Catastrophe
 
       // In merge sorting, the card jumps to the highest star level that can be merged and is not
       // already shown. For example, if 2 and 3 are both reachable, 3 is chosen.
-      if (LastViewedSorting == 4) // merge sorting
+      if (LastViewedSorting == (int)ListSortType.Merge) // merge sorting
       {
         int numStars = 0;
         for (int i = 0; i < 5; ++i)
@@ -1682,7 +1682,7 @@ namespace Catastrophe
     private void FavoriteRefresh(EventParamsInfo epi)
     {
       ActorID actorID = epi.GetParameter<ActorID>(0, ActorID.Null);
-      if (this.LastViewedSorting == 0)
+      if (this.LastViewedSorting == (int)ListSortType.Normal)
       {
         if (!KoSingletonManager<PlayerInfo>.Get.favoriteCats.Contains(actorID))
         {
@@ -2331,8 +2331,8 @@ namespace Catastrophe
 
       string friendlyNum;
       string suffix;
-      MathTools.CreateFriendlyNumString(KoSingletonManager<PlayerInfo>.Get.EnhanceCurrency, out suffix, out friendlyNum);
-      this.shardWallet.text = CatLocalizationManager.Get.Translate("shards_currency", new Dictionary<string, string>() { { "amount", suffix }, { "scale", friendlyNum } });
+      MathTools.CreateFriendlyNumString(KoSingletonManager<PlayerInfo>.Get.EnhanceCurrency, out friendlyNum, out suffix);
+      this.shardWallet.text = CatLocalizationManager.Get.Translate("shards_currency", new Dictionary<string, string>() { { "amount", friendlyNum }, { "scale", suffix } });
 
       // In merge mode, if the card's cat can no longer merge at any star, the first list entry
       // opens instead (unless it is the card's own cat, which would reopen it forever).
