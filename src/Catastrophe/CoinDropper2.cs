@@ -227,12 +227,12 @@ namespace Catastrophe
 				}
 
 				// Need to re-activate the sensor, if there is one
-				var careless = data.go.transform.Find("sensor");
+				var sensorTransform = data.go.transform.Find("sensor");
 				// A reused sensor is detached and put back under the shared parent before it is
 				// positioned below.
-				if (careless != null) 
+				if (sensorTransform != null) 
 				{
-					go = careless.gameObject;
+					go = sensorTransform.gameObject;
 					
 					// If the we orphaned during the apocalypse and couldn't find our way home, fix that sh-t.
 					go.transform.SetParent (null);
@@ -299,13 +299,13 @@ namespace Catastrophe
 			float animDelayInSecs = .4f;
 			float tweenInSecs = GLOW_SPAWN_DELAY;
 			Vector3 pos = data.go.transform.localPosition;
-			var startPos = CalcAnimEndPos();
+			var animEndPos = CalcAnimEndPos();
 			Vector3 endPos = GetCoinPosition(data.go.transform.parent.GetComponent<RectTransform> ());
 
 			// The tween moves the whole stack so the point where its launch animation ends lands
 			// on the gold icon. Example: stack at (0,0) and icon at (-200,700) give (0,0) +
 			// ((-200,700) - (-180,720)) = (-20,-20). The tween starts after 0.4 s and lasts 0.3 s.
-			Vector3 newendPos = data.go.transform.localPosition + (endPos - startPos);
+			Vector3 newendPos = data.go.transform.localPosition + (endPos - animEndPos);
 			
             GOTweaker.StartLater (data.go, animDelayInSecs, new GOTweaker.GOTweakerMove(pos, newendPos, tweenInSecs, true, GOTweaker.MoveStyle.Linear, "stack"));
 

@@ -593,13 +593,13 @@ namespace Catastrophe
 			bool visibleUpgrade = true;
 			int unlockableSlots = 0;
 
-			// Despite its name, this is true at 4 or more saved cats. From then on every updater
+			// This is true at 4 or more saved cats. From then on every updater
 			// is visible. Below that, the first updater is always visible, and each later one is
 			// visible only if the one before it was unlockable.
-			bool hasMoreThan4Slots = KoSingletonManager<PlayerInfo>.Get.tickerSaves.Count >= 4;
+			bool hasAtLeast4Cats = KoSingletonManager<PlayerInfo>.Get.tickerSaves.Count >= 4;
 			for(int idx = 0; idx < mCatSlotUpdaters.Count; idx++)
 			{
-				mCatSlotUpdaters[idx].Visible = visibleUpgrade || hasMoreThan4Slots;
+				mCatSlotUpdaters[idx].Visible = visibleUpgrade || hasAtLeast4Cats;
 				visibleUpgrade = false;
 
 				bool slotUnlockable = mCatSlotUpdaters[idx].CalcIsSlotUnlockable();

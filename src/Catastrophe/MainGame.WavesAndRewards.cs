@@ -39,14 +39,14 @@ namespace Catastrophe
             {
                 // CalcChestHours gives hours; multiplying by 60 * 60 converts to seconds so the
                 // clamp below compares like units, e.g. 8 hours caps away time at 28800 seconds.
-                double maxHours = CalcChestHours() * 60 * 60;
+                double maxSeconds = CalcChestHours() * 60 * 60;
 
                 // Duration() makes the gap absolute, so a device clock set backwards still yields
                 // a positive away time instead of a negative one.
                 mUnclampedWelcomeBackSeconds = (GameNow - lastTime).Duration().TotalSeconds;
                 // The unclamped value is still shown to the player as time away, while only the
                 // clamped value feeds offline rewards.
-                mClampedWelcomeBackSeconds = Math.Min(mUnclampedWelcomeBackSeconds, maxHours);
+                mClampedWelcomeBackSeconds = Math.Min(mUnclampedWelcomeBackSeconds, maxSeconds);
                 
                 float timeUntilWelcomeBack = mTimeBetweenSaves + mAdditionalDelayToTriggerWelcomeBack;
                 // Gaps no longer than one save interval plus the extra delay count as a normal

@@ -562,8 +562,8 @@ namespace Catastrophe
             {
                 PowerupData powerup = powerups[i];
 
-                Modifier moo = GetModifiers(type: ABILITY_POTENCY, target: powerup.abilityID);
-                abilityModifiers[HashedString.StringToUInt(powerup.abilityID)] = moo;
+                Modifier potency = GetModifiers(type: ABILITY_POTENCY, target: powerup.abilityID);
+                abilityModifiers[HashedString.StringToUInt(powerup.abilityID)] = potency;
             }
         }
 
@@ -1596,19 +1596,19 @@ namespace Catastrophe
 
             if (boostID == DAMAGE_PROXIMITY_MOD)
             {
-                float digitCount = 0;
+                float matchingNeighbours = 0;
                 if (nextCat != null && nextCat.tickerSave.CatID == thisCatID) {
-                    digitCount++;
+                    matchingNeighbours++;
                 }
                 if (prevCat != null && prevCat.tickerSave.CatID == thisCatID) {
-                    digitCount++;
+                    matchingNeighbours++;
                 }
 
                 // With one matching neighbour PercentCompounding becomes 1, and with two it
                 // becomes 2, replacing any compounding value from the modifiers. With none, the
                 // modifier is returned unchanged.
-                if (digitCount > float.Epsilon) {
-                    modifier.PercentCompounding = digitCount;
+                if (matchingNeighbours > float.Epsilon) {
+                    modifier.PercentCompounding = matchingNeighbours;
                 }
 
                 return modifier;

@@ -480,57 +480,57 @@ namespace Catastrophe
 
 			// Each crate type with free boxes is shown and counted; order ends up as the number of
 			// visible crate icons.
-			bool flag = PlayerInfo.Get.GetFreeGachaBoxCount("gacha_common") > 0;
-			if (crateCommon.activeSelf != flag)
+			bool hasFreeBox = PlayerInfo.Get.GetFreeGachaBoxCount("gacha_common") > 0;
+			if (crateCommon.activeSelf != hasFreeBox)
 			{
-				crateCommon.SetActive(flag);
+				crateCommon.SetActive(hasFreeBox);
 			}
 
-			if (flag)
-			{
-				order++;
-			}
-
-			flag = PlayerInfo.Get.GetFreeGachaBoxCount("gacha_premium") > 0;
-			if (cratePremium.activeSelf != flag)
-			{
-				cratePremium.SetActive(flag);
-			}
-
-			if (flag)
+			if (hasFreeBox)
 			{
 				order++;
 			}
 
-			flag = PlayerInfo.Get.GetFreeGachaBoxCount("gacha_prestige_uncommon") > 0;
-			if (cratePrestige.activeSelf != flag)
+			hasFreeBox = PlayerInfo.Get.GetFreeGachaBoxCount("gacha_premium") > 0;
+			if (cratePremium.activeSelf != hasFreeBox)
 			{
-				cratePrestige.SetActive(flag);
+				cratePremium.SetActive(hasFreeBox);
 			}
 
-			if (flag)
-			{
-				order++;
-			}
-
-			flag = PlayerInfo.Get.GetFreeGachaBoxCount("gacha_box_media") > 0;
-			if (crateMedia.activeSelf != flag)
-			{
-				crateMedia.SetActive(flag);
-			}
-
-			if (flag)
+			if (hasFreeBox)
 			{
 				order++;
 			}
 
-			flag = PlayerInfo.Get.GetFreeGachaBoxCount("gacha_box_event") > 0;
-			if (crateEvent.activeSelf != flag)
+			hasFreeBox = PlayerInfo.Get.GetFreeGachaBoxCount("gacha_prestige_uncommon") > 0;
+			if (cratePrestige.activeSelf != hasFreeBox)
 			{
-				crateEvent.SetActive(flag);
+				cratePrestige.SetActive(hasFreeBox);
 			}
 
-			if (flag)
+			if (hasFreeBox)
+			{
+				order++;
+			}
+
+			hasFreeBox = PlayerInfo.Get.GetFreeGachaBoxCount("gacha_box_media") > 0;
+			if (crateMedia.activeSelf != hasFreeBox)
+			{
+				crateMedia.SetActive(hasFreeBox);
+			}
+
+			if (hasFreeBox)
+			{
+				order++;
+			}
+
+			hasFreeBox = PlayerInfo.Get.GetFreeGachaBoxCount("gacha_box_event") > 0;
+			if (crateEvent.activeSelf != hasFreeBox)
+			{
+				crateEvent.SetActive(hasFreeBox);
+			}
+
+			if (hasFreeBox)
 			{
 				order++;
 			}
