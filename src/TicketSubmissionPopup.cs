@@ -39,10 +39,10 @@ public class TicketSubmissionPopup : UIPopupBase
 		headers["Authorization"] = "Basic " + KoSingletonManager<CatCryptography>.Get.Decryptor.Decrypt( "" );
 		headers["Content-Type"] = "application/json";
 
-		string name = EscapeJson( nameField.textComponent.text );
-		string subject = EscapeJson( subjectField.textComponent.text );
-		string email = EscapeJson( emailField.textComponent.text );
-		string ticket = EscapeJson( ticketField.textComponent.text );
+		string name = EscapeJson( nameField.text );
+		string subject = EscapeJson( subjectField.text );
+		string email = EscapeJson( emailField.text );
+		string ticket = EscapeJson( ticketField.text );
 
 		string postData = "{\"ticket\": {\"requester\": {\"name\": \"" + name + "\", \"email\": \"" + email + "\"}, \"submitter_id\": " + SubmitterId + ", \"subject\": \"" + subject + "\", \"comment\": { \"body\": \"" + ticket + "\" }}}";
 
@@ -52,13 +52,13 @@ public class TicketSubmissionPopup : UIPopupBase
 		if( !string.IsNullOrEmpty( request.error ) )
 		{
 			print( request.error );
+			Manager.Spawn( "ui_popup_simple_okay", CatLocalizationManager.Get.Translate( "ticket_failed_title" ), CatLocalizationManager.Get.Translate( "ticket_failed_desc" ) );
 		}
 		else
 		{
 			Debug.Log( request.text );
+			AnimateAndClose();
 		}
-
-		AnimateAndClose();
 	} // End SendTicket
 
 	//-----------------------------------------------------------------------------------

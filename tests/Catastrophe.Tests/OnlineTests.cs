@@ -279,6 +279,11 @@ namespace Catastrophe.Tests
             {
                 Assert.True(HeadlessEngine.Type(ticket + "/" + field, field == "Email" ? "ann@example.org" : "Lost \"cats\""));
             }
+            // Unanswered, the ticket stays typed in and the player is told; answered, it closes.
+            Click(ticket + "/SubmitButton", 30);
+            Assert.Equal("Ticket not sent", Shown(Popups + "PopupSimpleOkay(Clone)/Title"));
+            Click(Popups + "PopupSimpleOkay(Clone)/OkayButton", 30);
+            File.WriteAllText(data + "/web/support.example/api/v2/tickets.json", "{}");
             Click(ticket + "/SubmitButton", 30);
             Assert.Null(HeadlessEngine.Find(ticket));
             string posted = File.ReadAllText(data + "/web/support.example/api/v2/tickets.json.request");
