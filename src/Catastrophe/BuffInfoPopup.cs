@@ -40,7 +40,12 @@ namespace Catastrophe
 
 				buffEntryIsActive = (cat.GetBonusIndexOwnedState(i) == CatInstance.CatBonusOwnedState.NotOwned) ? false : true;
 
+				entry.gameObject.SetActive( true );
 				entry.SetData( cat.data.bonuses[ i ], buffEntryIsActive, false );
+			}
+			for( int i = cat.data.bonuses.Count; i < buffs.Count; i++ )
+			{
+				buffs[ i ].gameObject.SetActive( false );
 			}
 		}
 
