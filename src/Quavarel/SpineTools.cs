@@ -252,7 +252,7 @@ namespace Quavarel
         /// <summary>
         /// Plays animStr on track 0, mixing from the current animation over blendTime. When loop is
         /// false, a looping followupAnim is queued to start with no mix, and endOfAnimFunc is added
-        /// to the state's End event.
+        /// to the End event of animStr's track entry.
         /// </summary>
         public static void TriggerAnim(SkeletonAnimation skelAnim, string animStr, bool loop, string followupAnim, global::Spine.AnimationState.StartEndDelegate endOfAnimFunc, bool resetPose, float blendTime = 0f)
         {
@@ -279,7 +279,7 @@ namespace Quavarel
                     // names use it too.
                     skelAnim.state.Data.SetMix(current.animation.name, animStr, blendTime);
                 }
-                skelAnim.state.SetAnimation(0, animStr, loop);
+                global::Spine.TrackEntry entry = skelAnim.state.SetAnimation(0, animStr, loop);
                 if (resetPose)
                 {
                     // Runs after SetAnimation so bones the new animation does not key start from
@@ -296,9 +296,7 @@ namespace Quavarel
                     }
                     if (endOfAnimFunc != null)
                     {
-                        // Added to the whole state, not to this track entry, and it stays attached
-                        // after it fires.
-                        skelAnim.state.End += endOfAnimFunc;
+                        entry.End += endOfAnimFunc;
                     }
                 }
             }

@@ -1,6 +1,6 @@
 // Stand-in for Spine.AnimationState (Spine runtime 2.x, spine-csharp): plays animations on tracks,
-// queues follow-ups and reports each end through its End event; as in the 2.x runtime, a
-// non-looping animation with nothing queued after it is cleared from its track when it ends.
+// queues follow-ups and reports each end through the track entry's End event and its own; as in
+// the 2.x runtime, a non-looping animation with nothing queued after it is cleared from its track when it ends.
 namespace Spine
 {
 	public class AnimationState
@@ -63,11 +63,13 @@ namespace Spine
 
 		private void ClearTrack(int trackIndex)
 		{
-			if (GetCurrent(trackIndex) == null)
+			TrackEntry current = GetCurrent(trackIndex);
+			if (current == null)
 			{
 				return;
 			}
 			mTracks.Items[trackIndex] = null;
+			current.OnEnd(this, trackIndex);
 			End?.Invoke(this, trackIndex);
 		}
 
@@ -127,6 +129,7 @@ namespace Spine
 			if (current != null)
 			{
 				mTracks.Items[index] = null;
+				current.OnEnd(this, index);
 				End?.Invoke(this, index);
 			}
 			mTracks.Items[index] = entry;
