@@ -1503,13 +1503,14 @@ namespace Catastrophe
     }
     /// <summary>
     /// Runs only when the caller is the last active loader, when curAmount is exactly 1. It resets
-    /// the counter, swaps the loading objects back and relinks the entry ring.
+    /// the counter, marks loading done, swaps the loading objects back and relinks the entry ring.
     /// </summary>
     private void FinishLoading()
     {
       if (curAmount == 1)
       {
         curAmount = 0;
+        this.isDoneLoading = true;
 
         if (this.afterLoadingDisable != null)
         {
