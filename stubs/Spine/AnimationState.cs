@@ -1,6 +1,7 @@
 // Stand-in for Spine.AnimationState (Spine runtime 2.x, spine-csharp): plays animations on tracks,
 // queues follow-ups and reports each end through the track entry's End event and its own; as in
-// the 2.x runtime, a non-looping animation with nothing queued after it is cleared from its track when it ends.
+// the 2.x runtime, a non-looping animation with nothing queued after it is cleared from its track
+// when it ends.
 namespace Spine
 {
 	public class AnimationState
